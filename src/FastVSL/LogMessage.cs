@@ -1,0 +1,25 @@
+namespace FastVSL
+{
+	public class LogMessage
+	{
+		private readonly string _message;
+		private readonly string _stack;
+
+		public LogMessage(string m, string s)
+		{
+			_message = m;
+			_stack = s;
+		}
+
+		/// <summary>
+		/// Message, then stack, each ending in a newline, plus a blank line between entries.
+		/// </summary>
+		public override string ToString()
+		{
+			var tmpString = string.Empty;
+			tmpString += _message + "\n";
+			tmpString += _stack + "\n\n";
+			return tmpString;
+		}
+	}
+}

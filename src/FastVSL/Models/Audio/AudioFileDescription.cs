@@ -1,0 +1,11 @@
+using System;
+
+namespace FastVSL.Models.Audio
+{
+    [Serializable]
+    public class AudioFileDescription
+    {
+        public string Name;
+        public string UniqueIdentifier;
+    }
+}

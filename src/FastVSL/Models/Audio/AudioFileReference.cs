@@ -1,0 +1,8 @@
+namespace FastVSL.Models.Audio
+{
+    [System.Serializable]
+    public class AudioFileReference : AudioFileDescription
+    {
+        public long ReferenceCount;
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using JetBrains.Annotations;
+
+namespace FastVSL.Pool
+{
+    [System.Serializable]
+    public class PoolController
+    {
+        private readonly Queue<GameObject> _pool;
+        private readonly Transform _rootTransform;
+        private readonly ICreatorOfPoolObject _parent;
+
+        public PoolController([NotNull] ICreatorOfPoolObject parent, [NotNull] Transform rootTransform)
+        {
+            _pool = new Queue<GameObject>();
+            _parent = parent;
+            _rootTransform = rootTransform;
+        }
+
+        public virtual GameObject GetObject(int indexOfObject)
+        {
+            return _pool.Count > 0 ? _pool.Dequeue() : _parent.CreateListViewCell();
+        }
+
+        public virtual void ReturnObject(Transform go)
+        {
+            _pool.Enqueue(go.gameObject);
+            go.SetParent(_rootTransform, false);
+        }
+    }
+}

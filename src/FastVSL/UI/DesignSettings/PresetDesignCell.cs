@@ -1,0 +1,9 @@
+namespace FastVSL.UI.DesignSettings {
+  /// <summary>
+  /// Selecting a preset cell creates no new template.
+  /// </summary>
+  public class PresetDesignCell : BaseDesignCell {
+    internal override void CreateNewTemplate() {
+    }
+  }
+}

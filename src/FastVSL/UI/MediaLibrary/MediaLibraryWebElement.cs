@@ -1,0 +1,82 @@
+using System;
+using FastVSL.Core.Data;
+using FastVSL.Pixabay;
+using FastVSL.Presentations;
+using FastVSL.Utils;
+using UnityEngine;
+
+namespace FastVSL.UI.MediaLibrary
+{
+    public class MediaLibraryWebElement : MediaLibraryElement
+    {
+        private PixabayData _pixabayData;
+
+        public string ThumbnailId { get; private set; }
+
+        public PixabayData PixabayData
+        {
+            get { return _pixabayData; }
+            set
+            {
+                // Setting the same photo again keeps the ids unchanged; a null value throws here
+                // once data is set.
+                if (_pixabayData != null && _pixabayData.Id.Equals(value.Id))
+                {
+                    return;
+                }
+
+                _pixabayData = value;
+                // For Id 123 this gives ElementId "pixabay-123" and ThumbnailId
+                // "thumb-pixabay-123".
+                ElementId = "pixabay-" + _pixabayData.Id;
+                ThumbnailId = "thumb-" + ElementId;
+            }
+        }
+
+        protected override void Import(Action<bool, int, int, string> callback)
+        {
+            // ElementId is copied so the callbacks use the id that was current when the import
+            // began.
+            var element = ElementId;
+            if (element == null || PixabayData == null)
+            {
+                callback(false, 0, 0, null);
+                return;
+            }
+
+            var container = Presentation.Current.Container;
+            // A texture already in the current presentation is reused with the reported full image
+            // size, not the loaded texture size.
+            if (container.Contains<Texture2D>(element, false))
+            {
+                callback(true, PixabayData.ImageWidth, PixabayData.ImageHeight, element);
+                return;
+            }
+
+            FileLoader.LoadFile(new Uri(PixabayData.WebformatUrl),
+                www =>
+                {
+                    var texture = www.texture;
+                    TaskUtil.RunInBackground(() =>
+                    {
+                        try
+                        {
+                            // The full texture goes to both the presentation and the shared
+                            // web-image cache under the same id.
+                            container.Put(texture, element);
+                            Configuration.PixabayStorage.Put(texture, element);
+                            TaskUtil.RunSafeInMainThread(() => callback(true, texture.width, texture.height, element));
+                        }
+                        catch (Exception ex)
+                        {
+                            Debug.LogException(ex);
+                            // On failure the callback runs on the background thread, unlike the
+                            // success path.
+                            callback(false, 0, 0, null);
+                        }
+                    });
+                },
+                message => { callback(false, 0, 0, null); });
+        }
+    }
+}

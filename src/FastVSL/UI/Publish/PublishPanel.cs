@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using FastVSL.Core.Data;
+using FastVSL.Models;
+using FastVSL.UI.Alerts;
+using FastVSL.Vidello;
+using FastVSL.Youtube;
+using JetBrains.Annotations;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
+
+namespace FastVSL.UI.Publish
+{
+    public class PublishPanel : MonoBehaviour
+    {
+        public string PresentationVideoPath { get; set; }
+
+        [UsedImplicitly]
+        public void OnOpenVideo()
+        {
+            // The video is opened with the operating system's default handler for its file type.
+            Process.Start(PresentationVideoPath);
+        }
+
+        [UsedImplicitly]
+        public void OnShowInFolder()
+        {
+            // A path with no directory part yields null, so an empty string is passed in its
+            // place.
+            Process.Start(Path.GetDirectoryName(PresentationVideoPath)??String.Empty);
+        }
+
+        [UsedImplicitly]
+        public void OnYoutube()
+        {
+            YoutubeController.sharedInstance.TryUploadVideo(PresentationVideoPath);
+        }
+
+        [UsedImplicitly]
+        public void OnVidello()
+        {
+            VidelloController.sharedInstance.TryUploadVideo(PresentationVideoPath);
+        }
+
+        [UsedImplicitly]
+        public void OnVimeo()
+        {
+			// Availability is checked before queuing so nothing is stored for an unavailable
+			// service.
+			if (!Configuration.IsVimeoAvailable) 
+			{
+                Alert.Build(AlertType.Simple)
+                     .SetTitle("Attention")
+                     .SetText("For some reason, the Vimeo service is not available. Try again later.")
+                     .Display ();
+				return;
+			}
+
+            UploadVideo(FileUploadStatus.ProviderType.Vimeo);
+        }
+
+        [UsedImplicitly]
+        public void OnWistia()
+        {
+			if (!Configuration.IsWistiaAvailable) 
+			{
+                Alert.Build(AlertType.Simple)
+                     .SetTitle("Attention")
+                     .SetText("For some reason, the Wistia service is not available. Try again later.")
+                     .Display ();
+				return;
+			}
+            UploadVideo(FileUploadStatus.ProviderType.Wistia);
+        }
+
+        private void UploadVideo(FileUploadStatus.ProviderType provider)
+        {
+            var container = Configuration.MainStorage;
+            var status = new FileUploadStatus
+            {
+                Provider = provider,
+                FullPath = PresentationVideoPath,
+                Name = Path.GetFileNameWithoutExtension(PresentationVideoPath)
+            };
+
+            // Only a status record is stored, under a fresh GUID, so each click queues a separate
+            // upload of the same file.
+            container.Put(status, Guid.NewGuid().ToString());
+        }
+    }
+}
