@@ -18,7 +18,7 @@ namespace FastVSL
         private bool _activityOpened;
         private AsyncOperation _operation;
 
-        private static SceneController Instance
+        internal static SceneController Instance
         {
             get
             {
@@ -38,7 +38,7 @@ namespace FastVSL
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
-        private void StartLoadScene(string sceneName)
+        internal void StartLoadScene(string sceneName)
         {
             // Undo history and storage caches are cleared before loading, so no action or cached
             // object carries over to the next scene.

@@ -68,8 +68,8 @@ namespace FastVSL.Utils
 
       if (ActivityIndicator != null)
       {
-        ActivityIndicator.Show();
-        ActivityIndicator.SetTranslucent();
+        ActivityIndicator.Show(true);
+        ActivityIndicator.SetTranslucent(true);
       }
 
       var manager = globalAudio 

@@ -84,6 +84,15 @@ namespace FastVSL.Utils
             }
         }
 
+        /// <summary>
+        ///     Decodes image bytes into a texture, from any thread; null when they don't decode.
+        /// </summary>
+        [CanBeNull]
+        public static Texture2D LoadImage([NotNull] this byte[] data)
+        {
+            return PngFormatter.LoadImage(data);
+        }
+
         private static string ComputeThumbnailId(string oid)
         {
             return "thumb-" + oid;

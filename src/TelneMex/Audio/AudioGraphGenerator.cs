@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
-using TelneMex.Models.Audio;
-using TelneMex.Presentations;
+using FastVSL.Models.Audio;
+using FastVSL.Presentations;
 using Svelto.Tasks;
 using UnityEngine;
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
     /// <summary>
     /// Builds a small waveform preview texture for one audio clip, drawn a column at a time over

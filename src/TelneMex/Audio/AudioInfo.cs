@@ -3,7 +3,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Process = System.Diagnostics.Process;
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
 	/// <summary>
 	/// Reads stream details of an audio file with ffprobe. The first instance to wake becomes

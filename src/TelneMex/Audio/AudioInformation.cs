@@ -1,6 +1,6 @@
 using System;
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
     public class AudioInformation
 	{

@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using Svelto.Tasks;
 using UnityEngine;
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
     public class AudioManager : MonoBehaviour
     {

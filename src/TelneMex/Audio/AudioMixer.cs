@@ -6,10 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using TelneMex.Presentations;
+using FastVSL.Presentations;
 
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
 	/// <summary>
 	/// Mixes timed audio files into one Ogg soundtrack by running ffmpeg several times in sequence.

@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
-using TelneMex.Presentations;
+using FastVSL.Presentations;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
     /// <summary>
     /// One timed use of an audio file, with its own identifier, a start offset and a volume.

@@ -2,12 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TelneMex.Utils.Text;
+using FastVSL.Utils.Text;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
     /// <summary>
     /// An ordered list of audio tracks, raising add and remove events for views.

@@ -1,16 +1,16 @@
 using System;
-using TelneMex.Local;
-using TelneMex.Presentations;
-using TelneMex.Scenes;
-using TelneMex.UI.Common.LoopScrollView;
-using TelneMex.UI.FullScreenProgressbar;
-using TelneMex.UI.TimelineBar;
+using FastVSL.Local;
+using FastVSL.Presentations;
+using FastVSL.Scenes;
+using FastVSL.UI.Common.LoopScrollView;
+using FastVSL.UI.FullScreenProgressbar;
+using FastVSL.UI.TimelineBar;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 
-namespace TelneMex.Audio
+namespace FastVSL.Audio
 {
     /// <summary>
     /// A list row for one audio track, with a name label, a volume slider and a popup that shows

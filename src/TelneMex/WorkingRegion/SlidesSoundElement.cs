@@ -1,11 +1,11 @@
 using System;
-using TelneMex.Models.Audio;
-using TelneMex.Utils.Text;
+using FastVSL.Models.Audio;
+using FastVSL.Utils.Text;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TelneMex.WorkingRegion
+namespace FastVSL.WorkingRegion
 {
 	public class SlidesSoundElement : MonoBehaviour
 	{

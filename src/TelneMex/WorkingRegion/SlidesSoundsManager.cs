@@ -1,21 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TelneMex.Presentations;
+using FastVSL.Presentations;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using TelneMex.Audio;
-using TelneMex.Internationalization;
-using TelneMex.Models.Audio;
-using TelneMex.UI;
-using TelneMex.UI.FullScreenProgressbar;
-using TelneMex.UI.Slides;
-using TelneMex.Utils;
+using FastVSL.Audio;
+using FastVSL.Internationalization;
+using FastVSL.Models.Audio;
+using FastVSL.UI;
+using FastVSL.UI.FullScreenProgressbar;
+using FastVSL.UI.Slides;
+using FastVSL.Utils;
 
-namespace TelneMex.WorkingRegion
+namespace FastVSL.WorkingRegion
 {
 	[RequireComponent( typeof(LayoutElement) )]
 	public class SlidesSoundsManager : MonoBehaviour, SlidesSoundElement.IDelegate, IAudioManagerListener

@@ -1,7 +1,7 @@
 using System.IO;
-using TelneMex.Internationalization;
-using TelneMex.UI.Alerts;
-using TelneMex.Utils.WindowManager;
+using FastVSL.Internationalization;
+using FastVSL.UI.Alerts;
+using FastVSL.Utils.WindowManager;
 using JetBrains.Annotations;
 using Ionic.Zlib;
 using UnityEngine;
@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System;
 
-namespace TelneMex.Youtube
+namespace FastVSL.Youtube
 {
 	public class YoutubeController : UiWindow
 	{

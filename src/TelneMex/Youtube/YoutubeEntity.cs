@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 
-namespace TelneMex.Youtube
+namespace FastVSL.Youtube
 {
 	/// <summary>
 	/// Serializable public fields shape the JSON error body; field names must match its keys.

@@ -7,7 +7,7 @@ namespace FastVSL.Utils.UI
 	public class ToggleText : MonoBehaviour
 	{
 		[SerializeField]
-		private Text text;
+		private UnityEngine.UI.Text text;
 
 		/// <summary>
 		/// Both colours default to white, so the text doesn't change until they are set in the

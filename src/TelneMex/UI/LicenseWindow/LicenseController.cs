@@ -1,7 +1,7 @@
 using System;
-using TelneMex.Internationalization;
-using TelneMex.License;
-using TelneMex.UI.Alerts;
+using FastVSL.Internationalization;
+using FastVSL.License;
+using FastVSL.UI.Alerts;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,7 +9,7 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
 
-namespace TelneMex.UI.LicenseWindow
+namespace FastVSL.UI.LicenseWindow
 {
   /// <summary>
   /// Drives the license flow at startup: the agreement first, then the key entry, then the online

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
 
-namespace TelneMex.UI.MediaLibrary
+namespace FastVSL.UI.MediaLibrary
 {
   /// <summary>
   /// Base for media library lists. It keeps the element list in the same order as the UI children

@@ -1,12 +1,12 @@
-using TelneMex.Core.Data;
-using TelneMex.Presentations;
-using TelneMex.Utils.WindowManager;
+using FastVSL.Core.Data;
+using FastVSL.Presentations;
+using FastVSL.Utils.WindowManager;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.MediaLibrary
+namespace FastVSL.UI.MediaLibrary
 {
   /// <summary>
   /// Modal window wrapper for the media library, exposed as a static instance.

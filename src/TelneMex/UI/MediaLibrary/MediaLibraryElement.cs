@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
-using TelneMex.Core.Data;
-using TelneMex.Presentations;
-using TelneMex.TextPanel;
-using TelneMex.UI.Slides;
-using TelneMex.Utils;
+using FastVSL.Core.Data;
+using FastVSL.Presentations;
+using FastVSL.TextPanel;
+using FastVSL.UI.Slides;
+using FastVSL.Utils;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
 
-namespace TelneMex.UI.MediaLibrary
+namespace FastVSL.UI.MediaLibrary
 {
   /// <summary>
   /// One cell of the media library: thumbnail, name and action panel, with deferred name layout and

@@ -1,12 +1,12 @@
 using System.Linq;
-using TelneMex.UI.Common.LoopScrollView;
-using TelneMex.UI.Slides;
+using FastVSL.UI.Common.LoopScrollView;
+using FastVSL.UI.Slides;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.TimelineBar
+namespace FastVSL.UI.TimelineBar
 {
     /// <summary>
     /// Horizontal row of slide cells whose widths are slide duration times the timeline scale, so

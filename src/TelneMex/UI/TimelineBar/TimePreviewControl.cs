@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.TimelineBar
+namespace FastVSL.UI.TimelineBar
 {
     public class TimePreviewControl : MonoBehaviour
     {

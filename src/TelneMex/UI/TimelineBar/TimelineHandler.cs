@@ -1,10 +1,10 @@
-using TelneMex.Presentations;
+using FastVSL.Presentations;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.TimelineBar
+namespace FastVSL.UI.TimelineBar
 {
     /// <summary>
     /// Playhead marker: follows the player's time each frame and, when dragged, seeks the player,

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using TelneMex.Pool;
-using TelneMex.Presentations;
+using FastVSL.Pool;
+using FastVSL.Presentations;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI.Extensions;
 
-namespace TelneMex.UI.TimelineBar
+namespace FastVSL.UI.TimelineBar
 {
     /// <summary>
     /// Draws the time ruler: major ticks with time labels, minor ticks between them, scrolled and

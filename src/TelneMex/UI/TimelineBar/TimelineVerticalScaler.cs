@@ -1,9 +1,9 @@
-using TelneMex.Audio;
-using TelneMex.Presentations;
+using FastVSL.Audio;
+using FastVSL.Presentations;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.TimelineBar
+namespace FastVSL.UI.TimelineBar
 {
     /// <summary>
     /// Grows the timeline height by one cell per audio track, capped at three rows.

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
-using TelneMex.Audio;
-using TelneMex.Presentations;
-using TelneMex.UI.Common.LoopScrollView;
+using FastVSL.Audio;
+using FastVSL.Presentations;
+using FastVSL.UI.Common.LoopScrollView;
 using JetBrains.Annotations;
 using Svelto.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.TimelineBar
+namespace FastVSL.UI.TimelineBar
 {
     /// <summary>
     /// Audio rows under one static slide row, all sharing one scale and one horizontal scroll

@@ -1,12 +1,12 @@
 using System;
-using TelneMex.Presentations;
+using FastVSL.Presentations;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.TimelineBar
+namespace FastVSL.UI.TimelineBar
 {
     /// <summary>
     /// Turns the slider into a pixels-per-second scale; slider value 1 fits the whole presentation

@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TelneMex.UI.TimelineSlidesList
+namespace FastVSL.UI.TimelineSlidesList
 {
     /// <summary>
     /// Shows an error message that destroys itself after lifeTime seconds.

@@ -240,8 +240,8 @@ namespace FastVSL.Core.Data.Containers
             // Throws FileNotFoundException when nothing was stored under this key and type.
             using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
             {
-                // A null type makes the formatter use TValue itself.
-                cacheValue = formatter.Deserialize<TValue>(stream, null);
+                // The stored type decides how the file is read, also when TValue is a base type.
+                cacheValue = formatter.Deserialize<TValue>(stream, type);
                 stream.Close();
             }
             DataCache[dataKey] = cacheValue;

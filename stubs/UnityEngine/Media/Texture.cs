@@ -1,0 +1,361 @@
+// Stand-in for Unity's UnityEngine.Texture, Texture2D, Sprite and texture enums (engine host; not rebuilt):
+// a real RGBA pixel buffer kept bottom row first like Unity; PNG/JPG decoding through StbImageSharp and
+// PNG encoding through StbImageWriteSharp. Nothing is uploaded to a GPU.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum FilterMode
+    {
+        Point = 0,
+        Bilinear = 1,
+        Trilinear = 2
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat = 0,
+        Clamp = 1,
+        Mirror = 2,
+        MirrorOnce = 3
+    }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1,
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5,
+        RGB565 = 7,
+        BGRA32 = 14
+    }
+
+    public class Texture : Object
+    {
+        protected int m_Width;
+        protected int m_Height;
+
+        public virtual int width { get { return m_Width; } set { m_Width = value; } }
+        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
+        public virtual int mipmapCount { get { return 1; } }
+
+        // The colour a renderer target holds after its last clear (used by ReadPixels); plain textures use their pixels.
+        internal Color clearColor;
+    }
+
+    public class Texture2D : Texture
+    {
+        private Color32[] m_Pixels;
+        private TextureFormat m_Format;
+        private bool m_MipChain;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            m_Format = textureFormat;
+            m_MipChain = mipChain;
+            Allocate(width, height);
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain)
+        {
+        }
+
+        public TextureFormat format { get { return m_Format; } }
+        public override int mipmapCount { get { return m_MipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1; } }
+
+        public override int width { get { return m_Width; } set { throw new NotImplementedException(); } }
+        public override int height { get { return m_Height; } set { throw new NotImplementedException(); } }
+
+        private void Allocate(int w, int h)
+        {
+            m_Width = Math.Max(0, w);
+            m_Height = Math.Max(0, h);
+            m_Pixels = new Color32[m_Width * m_Height];
+            if (!HasAlpha(m_Format))
+            {
+                for (int i = 0; i < m_Pixels.Length; i++)
+                {
+                    m_Pixels[i].a = 255;
+                }
+            }
+        }
+
+        private static bool HasAlpha(TextureFormat f)
+        {
+            return f != TextureFormat.RGB24 && f != TextureFormat.RGB565;
+        }
+
+        private Color32 Store(Color32 c)
+        {
+            if (!HasAlpha(m_Format))
+            {
+                c.a = 255;
+            }
+            return c;
+        }
+
+        private int Index(int x, int y)
+        {
+            if (wrapMode == TextureWrapMode.Clamp || wrapMode == TextureWrapMode.MirrorOnce)
+            {
+                x = Mathf.Clamp(x, 0, m_Width - 1);
+                y = Mathf.Clamp(y, 0, m_Height - 1);
+            }
+            else
+            {
+                x = ((x % m_Width) + m_Width) % m_Width;
+                y = ((y % m_Height) + m_Height) % m_Height;
+            }
+            return y * m_Width + x;
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            return m_Pixels.Length == 0 ? new Color(0f, 0f, 0f, 0f) : (Color)m_Pixels[Index(x, y)];
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
+            {
+                m_Pixels[y * m_Width + x] = Store(color);
+            }
+        }
+
+        public Color[] GetPixels() { return GetPixels(0, 0, m_Width, m_Height); }
+        public Color[] GetPixels(int miplevel) { return GetPixels(); }
+
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var result = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+            {
+                for (int i = 0; i < blockWidth; i++)
+                {
+                    result[j * blockWidth + i] = m_Pixels[(y + j) * m_Width + x + i];
+                }
+            }
+            return result;
+        }
+
+        public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
+        public Color32[] GetPixels32(int miplevel) { return GetPixels32(); }
+
+        public void SetPixels(Color[] colors) { SetPixels(0, 0, m_Width, m_Height, colors); }
+        public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            if (colors == null || colors.Length < blockWidth * blockHeight)
+            {
+                throw new ArgumentException("Array size must be at least width*height");
+            }
+            for (int j = 0; j < blockHeight; j++)
+            {
+                for (int i = 0; i < blockWidth; i++)
+                {
+                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+                }
+            }
+        }
+
+        public void SetPixels32(Color32[] colors) { SetPixels32(colors, 0); }
+
+        public void SetPixels32(Color32[] colors, int miplevel)
+        {
+            if (colors == null || colors.Length < m_Pixels.Length)
+            {
+                throw new ArgumentException("Array size must be at least width*height");
+            }
+            for (int i = 0; i < m_Pixels.Length; i++)
+            {
+                m_Pixels[i] = Store(colors[i]);
+            }
+        }
+
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
+        // Unity leaves the content undefined after a resize; here it is cleared.
+        public bool Resize(int width, int height)
+        {
+            Allocate(width, height);
+            return true;
+        }
+
+        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
+        {
+            m_Format = format;
+            m_MipChain = hasMipMap;
+            Allocate(width, height);
+            return true;
+        }
+
+        // Copies from the active render target (or the screen); the renderer stand-in draws nothing, so
+        // the pixels read are the target's cleared colour.
+        public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
+
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            RenderTexture target = RenderTexture.active;
+            Color32 colour = target != null ? target.clearColor : RenderTexture.screenColor;
+            int w = (int)source.width;
+            int h = (int)source.height;
+            if (target != null)
+            {
+                w = Math.Min(w, target.width - (int)source.x);
+                h = Math.Min(h, target.height - (int)source.y);
+            }
+            for (int j = 0; j < h; j++)
+            {
+                for (int i = 0; i < w; i++)
+                {
+                    int x = destX + i;
+                    int y = destY + j;
+                    if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
+                    {
+                        m_Pixels[y * m_Width + x] = Store(colour);
+                    }
+                }
+            }
+        }
+
+        public byte[] GetRawTextureData()
+        {
+            int bpp = m_Format == TextureFormat.RGB24 ? 3 : m_Format == TextureFormat.Alpha8 ? 1 : 4;
+            var data = new byte[m_Pixels.Length * bpp];
+            for (int i = 0; i < m_Pixels.Length; i++)
+            {
+                Color32 c = m_Pixels[i];
+                int o = i * bpp;
+                switch (m_Format)
+                {
+                    case TextureFormat.RGB24:
+                        data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b;
+                        break;
+                    case TextureFormat.Alpha8:
+                        data[o] = c.a;
+                        break;
+                    case TextureFormat.ARGB32:
+                        data[o] = c.a; data[o + 1] = c.r; data[o + 2] = c.g; data[o + 3] = c.b;
+                        break;
+                    case TextureFormat.BGRA32:
+                        data[o] = c.b; data[o + 1] = c.g; data[o + 2] = c.r; data[o + 3] = c.a;
+                        break;
+                    default:
+                        data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; data[o + 3] = c.a;
+                        break;
+                }
+            }
+            return data;
+        }
+
+        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
+
+        // Like Unity: PNG gives RGBA32, JPG gives RGB24; undecodable data leaves an 8x8 placeholder and returns false.
+        public bool LoadImage(byte[] data, bool markNonReadable)
+        {
+            StbImageSharp.ImageResult image = null;
+            try
+            {
+                if (data != null && data.Length > 0)
+                {
+                    image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+                }
+            }
+            catch (Exception)
+            {
+                image = null;
+            }
+            if (image == null || image.Width <= 0 || image.Height <= 0)
+            {
+                m_Format = TextureFormat.RGBA32;
+                Allocate(8, 8);
+                for (int i = 0; i < m_Pixels.Length; i++)
+                {
+                    m_Pixels[i] = new Color32(255, 0, 0, 255);
+                }
+                return false;
+            }
+            bool jpeg = data.Length > 1 && data[0] == 0xFF && data[1] == 0xD8;
+            m_Format = jpeg ? TextureFormat.RGB24 : TextureFormat.RGBA32;
+            Allocate(image.Width, image.Height);
+            for (int y = 0; y < m_Height; y++)
+            {
+                int src = (m_Height - 1 - y) * m_Width * 4;
+                for (int x = 0; x < m_Width; x++)
+                {
+                    int o = src + x * 4;
+                    m_Pixels[y * m_Width + x] = Store(new Color32(image.Data[o], image.Data[o + 1], image.Data[o + 2], image.Data[o + 3]));
+                }
+            }
+            return true;
+        }
+
+        public byte[] EncodeToPNG()
+        {
+            bool alpha = HasAlpha(m_Format);
+            int comps = alpha ? 4 : 3;
+            var data = new byte[m_Width * m_Height * comps];
+            for (int y = 0; y < m_Height; y++)
+            {
+                int dst = (m_Height - 1 - y) * m_Width * comps;
+                for (int x = 0; x < m_Width; x++)
+                {
+                    Color32 c = m_Pixels[y * m_Width + x];
+                    int o = dst + x * comps;
+                    data[o] = c.r;
+                    data[o + 1] = c.g;
+                    data[o + 2] = c.b;
+                    if (alpha)
+                    {
+                        data[o + 3] = c.a;
+                    }
+                }
+            }
+            using (var stream = new MemoryStream())
+            {
+                new StbImageWriteSharp.ImageWriter().WritePng(data, m_Width, m_Height,
+                    alpha ? StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha : StbImageWriteSharp.ColorComponents.RedGreenBlue, stream);
+                return stream.ToArray();
+            }
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect { get { return rect; } }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        public Bounds bounds
+        {
+            get
+            {
+                Vector2 size = rect.size / pixelsPerUnit;
+                Vector2 centre = (rect.size * 0.5f - pivot) / pixelsPerUnit;
+                return new Bounds(centre, size);
+            }
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return Create(texture, rect, pivot, 100f);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit };
+        }
+    }
+}

@@ -1,0 +1,626 @@
+// Stand-in for Unity's uGUI auto layout (LayoutElement, LayoutGroup and its kinds, ContentSizeFitter, AspectRatioFitter, RectOffset,
+// LayoutRebuilder, LayoutUtility; not rebuilt): components hold their settings; a forced rebuild sizes fitters and places the children
+// of layout groups plainly from the upper left (childAlignment and flexible sizes are not applied).
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    [System.Serializable]
+    public class RectOffset
+    {
+        public RectOffset()
+        {
+        }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+
+        public int horizontal
+        {
+            get { return left + right; }
+        }
+
+        public int vertical
+        {
+            get { return top + bottom; }
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+        int layoutPriority { get; }
+    }
+
+    public interface ILayoutIgnorer
+    {
+        bool ignoreLayout { get; }
+    }
+
+    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    {
+        public virtual bool ignoreLayout { get; set; }
+        public virtual float minWidth { get; set; } = -1f;
+        public virtual float minHeight { get; set; } = -1f;
+        public virtual float preferredWidth { get; set; } = -1f;
+        public virtual float preferredHeight { get; set; } = -1f;
+        public virtual float flexibleWidth { get; set; } = -1f;
+        public virtual float flexibleHeight { get; set; } = -1f;
+        public virtual int layoutPriority { get; set; } = 1;
+    }
+
+    public abstract class LayoutGroup : UIBehaviour, ILayoutElement
+    {
+        [SerializeField]
+        protected RectOffset m_Padding = new RectOffset();
+
+        [SerializeField]
+        protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+
+        public RectOffset padding
+        {
+            get { return m_Padding; }
+            set { m_Padding = value; }
+        }
+
+        public TextAnchor childAlignment
+        {
+            get { return m_ChildAlignment; }
+            set { m_ChildAlignment = value; }
+        }
+
+        protected RectTransform rectTransform
+        {
+            get { return transform as RectTransform; }
+        }
+
+        protected List<RectTransform> rectChildren
+        {
+            get
+            {
+                var list = new List<RectTransform>();
+                Transform t = transform;
+                for (int i = 0; i < t.childCount; i++)
+                {
+                    var child = t.GetChild(i) as RectTransform;
+                    if (child == null || !child.gameObject.activeInHierarchy)
+                    {
+                        continue;
+                    }
+                    var ignorer = child.GetComponent<ILayoutIgnorer>();
+                    if (ignorer != null && ignorer.ignoreLayout && (!(ignorer is Behaviour) || ((Behaviour)ignorer).isActiveAndEnabled))
+                    {
+                        continue;
+                    }
+                    list.Add(child);
+                }
+                return list;
+            }
+        }
+
+        public virtual float minWidth
+        {
+            get { return padding.horizontal; }
+        }
+
+        public virtual float minHeight
+        {
+            get { return padding.vertical; }
+        }
+
+        public virtual float flexibleWidth
+        {
+            get { return -1f; }
+        }
+
+        public virtual float flexibleHeight
+        {
+            get { return -1f; }
+        }
+
+        public virtual int layoutPriority
+        {
+            get { return 0; }
+        }
+
+        public abstract float preferredWidth { get; }
+
+        public abstract float preferredHeight { get; }
+
+        internal abstract void ArrangeChildren();
+
+        protected static void PlaceChild(RectTransform child, float x, float y, float width, float height)
+        {
+            child.anchorMin = new Vector2(0f, 1f);
+            child.anchorMax = new Vector2(0f, 1f);
+            child.sizeDelta = new Vector2(width, height);
+            Vector2 pivot = child.pivot;
+            child.anchoredPosition = new Vector2(x + width * pivot.x, -y - height * (1f - pivot.y));
+        }
+
+        protected void SetDirty()
+        {
+        }
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        [SerializeField]
+        protected float m_Spacing;
+
+        public float spacing
+        {
+            get { return m_Spacing; }
+            set { m_Spacing = value; }
+        }
+
+        public bool childForceExpandWidth { get; set; } = true;
+        public bool childForceExpandHeight { get; set; } = true;
+        public bool childControlWidth { get; set; } = true;
+        public bool childControlHeight { get; set; } = true;
+
+        protected abstract bool isVertical { get; }
+
+        private float ChildSize(RectTransform child, int axis)
+        {
+            bool controlled = axis == 0 ? childControlWidth : childControlHeight;
+            if (!controlled)
+            {
+                return axis == 0 ? child.rect.width : child.rect.height;
+            }
+            return LayoutUtility.GetPreferredSize(child, axis);
+        }
+
+        private float TotalPreferred(int axis)
+        {
+            List<RectTransform> children = rectChildren;
+            bool along = (axis == 1) == isVertical;
+            float total = 0f;
+            for (int i = 0; i < children.Count; i++)
+            {
+                float size = ChildSize(children[i], axis);
+                total = along ? total + size : Mathf.Max(total, size);
+            }
+            if (along && children.Count > 1)
+            {
+                total += spacing * (children.Count - 1);
+            }
+            return total + (axis == 0 ? padding.horizontal : padding.vertical);
+        }
+
+        public override float preferredWidth
+        {
+            get { return TotalPreferred(0); }
+        }
+
+        public override float preferredHeight
+        {
+            get { return TotalPreferred(1); }
+        }
+
+        internal override void ArrangeChildren()
+        {
+            Rect rect = rectTransform.rect;
+            float innerWidth = rect.width - padding.horizontal;
+            float innerHeight = rect.height - padding.vertical;
+            float position = isVertical ? padding.top : padding.left;
+            foreach (RectTransform child in rectChildren)
+            {
+                float width = ChildSize(child, 0);
+                float height = ChildSize(child, 1);
+                if (isVertical && childControlWidth && childForceExpandWidth)
+                {
+                    width = innerWidth;
+                }
+                if (!isVertical && childControlHeight && childForceExpandHeight)
+                {
+                    height = innerHeight;
+                }
+                if (isVertical)
+                {
+                    PlaceChild(child, padding.left, position, width, height);
+                    position += height + spacing;
+                }
+                else
+                {
+                    PlaceChild(child, position, padding.top, width, height);
+                    position += width + spacing;
+                }
+            }
+        }
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        protected override bool isVertical
+        {
+            get { return false; }
+        }
+    }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        protected override bool isVertical
+        {
+            get { return true; }
+        }
+    }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Corner
+        {
+            UpperLeft,
+            UpperRight,
+            LowerLeft,
+            LowerRight
+        }
+
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+
+        public enum Constraint
+        {
+            Flexible,
+            FixedColumnCount,
+            FixedRowCount
+        }
+
+        [SerializeField]
+        protected int m_ConstraintCount = 2;
+
+        public Corner startCorner { get; set; }
+        public Axis startAxis { get; set; }
+        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        public Vector2 spacing { get; set; }
+        public Constraint constraint { get; set; }
+
+        public int constraintCount
+        {
+            get { return m_ConstraintCount; }
+            set { m_ConstraintCount = Mathf.Max(1, value); }
+        }
+
+        private int ColumnCount(int childCount, float width)
+        {
+            if (constraint == Constraint.FixedColumnCount)
+            {
+                return m_ConstraintCount;
+            }
+            if (constraint == Constraint.FixedRowCount)
+            {
+                return Mathf.Max(1, Mathf.CeilToInt(childCount / (float)m_ConstraintCount));
+            }
+            float step = cellSize.x + spacing.x;
+            return step <= 0f ? Mathf.Max(1, childCount) : Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / step));
+        }
+
+        public override float preferredWidth
+        {
+            get
+            {
+                int count = rectChildren.Count;
+                int columns = constraint == Constraint.Flexible ? Mathf.CeilToInt(Mathf.Sqrt(count)) : ColumnCount(count, 0f);
+                return padding.horizontal + (cellSize.x + spacing.x) * columns - spacing.x;
+            }
+        }
+
+        public override float preferredHeight
+        {
+            get
+            {
+                int count = rectChildren.Count;
+                int columns = ColumnCount(count, rectTransform.rect.width);
+                int rows = Mathf.CeilToInt(count / (float)Mathf.Max(1, columns));
+                return padding.vertical + (cellSize.y + spacing.y) * rows - spacing.y;
+            }
+        }
+
+        internal override void ArrangeChildren()
+        {
+            List<RectTransform> children = rectChildren;
+            int columns = ColumnCount(children.Count, rectTransform.rect.width);
+            for (int i = 0; i < children.Count; i++)
+            {
+                int column = i % columns;
+                int row = i / columns;
+                PlaceChild(children[i], padding.left + column * (cellSize.x + spacing.x), padding.top + row * (cellSize.y + spacing.y), cellSize.x, cellSize.y);
+            }
+        }
+    }
+
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode
+        {
+            Unconstrained,
+            MinSize,
+            PreferredSize
+        }
+
+        public FitMode horizontalFit { get; set; }
+        public FitMode verticalFit { get; set; }
+
+        internal void Fit()
+        {
+            var rt = transform as RectTransform;
+            if (horizontalFit != FitMode.Unconstrained)
+            {
+                rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, horizontalFit == FitMode.MinSize ? LayoutUtility.GetMinWidth(rt) : LayoutUtility.GetPreferredWidth(rt));
+            }
+            if (verticalFit != FitMode.Unconstrained)
+            {
+                rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, verticalFit == FitMode.MinSize ? LayoutUtility.GetMinHeight(rt) : LayoutUtility.GetPreferredHeight(rt));
+            }
+        }
+    }
+
+    public class AspectRatioFitter : UIBehaviour
+    {
+        public enum AspectMode
+        {
+            None,
+            WidthControlsHeight,
+            HeightControlsWidth,
+            FitInParent,
+            EnvelopeParent
+        }
+
+        [SerializeField]
+        private AspectMode m_AspectMode = AspectMode.None;
+
+        [SerializeField]
+        private float m_AspectRatio = 1f;
+
+        public AspectMode aspectMode
+        {
+            get { return m_AspectMode; }
+            set
+            {
+                m_AspectMode = value;
+                UpdateRect();
+            }
+        }
+
+        public float aspectRatio
+        {
+            get { return m_AspectRatio; }
+            set
+            {
+                m_AspectRatio = value;
+                UpdateRect();
+            }
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            UpdateRect();
+        }
+
+        internal void UpdateRect()
+        {
+            var rt = transform as RectTransform;
+            if (!IsActive() || rt == null || float.IsNaN(m_AspectRatio) || float.IsInfinity(m_AspectRatio) || m_AspectRatio <= 0f)
+            {
+                return;
+            }
+            switch (m_AspectMode)
+            {
+                case AspectMode.WidthControlsHeight:
+                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rt.rect.width / m_AspectRatio);
+                    break;
+                case AspectMode.HeightControlsWidth:
+                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rt.rect.height * m_AspectRatio);
+                    break;
+                case AspectMode.FitInParent:
+                case AspectMode.EnvelopeParent:
+                    var parent = rt.parent as RectTransform;
+                    if (parent == null)
+                    {
+                        break;
+                    }
+                    Vector2 parentSize = parent.rect.size;
+                    Vector2 size = new Vector2(parentSize.x, parentSize.x / m_AspectRatio);
+                    bool tooTall = size.y > parentSize.y;
+                    if (tooTall == (m_AspectMode == AspectMode.FitInParent))
+                    {
+                        size = new Vector2(parentSize.y * m_AspectRatio, parentSize.y);
+                    }
+                    rt.anchorMin = Vector2.zero;
+                    rt.anchorMax = Vector2.one;
+                    rt.anchoredPosition = Vector2.zero;
+                    rt.sizeDelta = new Vector2(size.x - parentSize.x, size.y - parentSize.y);
+                    break;
+            }
+        }
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            if (layoutRoot == null || !layoutRoot.gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            foreach (ContentSizeFitter fitter in layoutRoot.GetComponents<ContentSizeFitter>())
+            {
+                if (fitter.isActiveAndEnabled)
+                {
+                    fitter.Fit();
+                }
+            }
+            foreach (AspectRatioFitter fitter in layoutRoot.GetComponents<AspectRatioFitter>())
+            {
+                fitter.UpdateRect();
+            }
+            foreach (LayoutGroup group in layoutRoot.GetComponents<LayoutGroup>())
+            {
+                if (group.isActiveAndEnabled)
+                {
+                    group.ArrangeChildren();
+                }
+            }
+            for (int i = 0; i < layoutRoot.childCount; i++)
+            {
+                var child = layoutRoot.GetChild(i) as RectTransform;
+                if (child != null)
+                {
+                    ForceRebuildLayoutImmediate(child);
+                }
+            }
+        }
+
+        public static void MarkLayoutForRebuild(RectTransform rect)
+        {
+            if (rect == null)
+            {
+                return;
+            }
+            RectTransform root = rect;
+            for (var parent = rect.parent as RectTransform; parent != null && parent.GetComponent<LayoutGroup>() != null; parent = parent.parent as RectTransform)
+            {
+                root = parent;
+            }
+            ForceRebuildLayoutImmediate(root);
+        }
+    }
+
+    public static class LayoutUtility
+    {
+        public static float GetLayoutProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue)
+        {
+            ILayoutElement source;
+            return GetLayoutProperty(rect, property, defaultValue, out source);
+        }
+
+        public static float GetLayoutProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue, out ILayoutElement source)
+        {
+            source = null;
+            if (rect == null)
+            {
+                return 0f;
+            }
+            float min = defaultValue;
+            int maxPriority = int.MinValue;
+            foreach (ILayoutElement layoutComp in rect.GetComponents<ILayoutElement>())
+            {
+                if (layoutComp is Behaviour && !((Behaviour)layoutComp).isActiveAndEnabled)
+                {
+                    continue;
+                }
+                int priority = layoutComp.layoutPriority;
+                if (priority < maxPriority)
+                {
+                    continue;
+                }
+                float prop = property(layoutComp);
+                if (prop < 0f)
+                {
+                    continue;
+                }
+                if (priority > maxPriority)
+                {
+                    min = prop;
+                    maxPriority = priority;
+                    source = layoutComp;
+                }
+                else if (prop > min)
+                {
+                    min = prop;
+                    source = layoutComp;
+                }
+            }
+            return min;
+        }
+
+        private static bool HasLayoutElement(RectTransform rect)
+        {
+            foreach (ILayoutElement layoutComp in rect.GetComponents<ILayoutElement>())
+            {
+                if (!(layoutComp is Behaviour) || ((Behaviour)layoutComp).isActiveAndEnabled)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public static float GetMinSize(RectTransform rect, int axis)
+        {
+            return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect);
+        }
+
+        public static float GetPreferredSize(RectTransform rect, int axis)
+        {
+            return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect);
+        }
+
+        public static float GetFlexibleSize(RectTransform rect, int axis)
+        {
+            return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect);
+        }
+
+        public static float GetMinWidth(RectTransform rect)
+        {
+            return GetLayoutProperty(rect, e => e.minWidth, 0f);
+        }
+
+        public static float GetMinHeight(RectTransform rect)
+        {
+            return GetLayoutProperty(rect, e => e.minHeight, 0f);
+        }
+
+        // A rect with no layout element at all measures as its own size (the stand-in's fallback).
+        public static float GetPreferredWidth(RectTransform rect)
+        {
+            if (rect != null && !HasLayoutElement(rect))
+            {
+                return rect.rect.width;
+            }
+            return Mathf.Max(GetLayoutProperty(rect, e => e.minWidth, 0f), GetLayoutProperty(rect, e => e.preferredWidth, 0f));
+        }
+
+        public static float GetPreferredHeight(RectTransform rect)
+        {
+            if (rect != null && !HasLayoutElement(rect))
+            {
+                return rect.rect.height;
+            }
+            return Mathf.Max(GetLayoutProperty(rect, e => e.minHeight, 0f), GetLayoutProperty(rect, e => e.preferredHeight, 0f));
+        }
+
+        public static float GetFlexibleWidth(RectTransform rect)
+        {
+            return GetLayoutProperty(rect, e => e.flexibleWidth, 0f);
+        }
+
+        public static float GetFlexibleHeight(RectTransform rect)
+        {
+            return GetLayoutProperty(rect, e => e.flexibleHeight, 0f);
+        }
+    }
+}
