@@ -137,9 +137,18 @@ namespace FastVSL.OAuth2
         {
             Debug.Log("Have response");
             var listener = (HttpListener)result.AsyncState;
-            var context = listener.EndGetContext(result);
-            // Restarting webserver listener
-            _httpListener.BeginGetContext(new AsyncCallback(ListenerCallback), _httpListener);
+            HttpListenerContext context;
+            try
+            {
+                context = listener.EndGetContext(result);
+                // Restarting webserver listener
+                listener.BeginGetContext(new AsyncCallback(ListenerCallback), listener);
+            }
+            catch (Exception)
+            {
+                // The listener was closed by Dispose: the pending wait ends with an exception.
+                return;
+            }
 
             var request = context.Request;
 
@@ -156,8 +165,9 @@ namespace FastVSL.OAuth2
             }
             else
             {
-                Debug.LogWarning("An undefined query was received.");
-                return;
+                // Answered too, so the browser does not wait for ever.
+                Debug.LogWarning(Constants.AUTHENTICATION_UNDEFINED_ERROR);
+                message = Constants.HTML_AUTHENTICATION_UNDEFINED_ERROR;
             }
             var response = context.Response;
             var buffer = System.Text.Encoding.UTF8.GetBytes(message);
