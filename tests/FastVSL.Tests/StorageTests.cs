@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FastVSL.Core.Data;
+using FastVSL.Core.Data.Containers;
+using FastVSL.Internationalization;
+using FastVSL.Models;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace FastVSL.Tests
+{
+    public class StorageTests
+    {
+        private class Recorder : BasicContainerListener
+        {
+            public readonly List<string> Events = new List<string>();
+            public int MainThread = Thread.CurrentThread.ManagedThreadId;
+            public bool OffMainThread;
+
+            public override void ObjectWasAdded<TKey, TValue>(object sender, TKey key, TValue value) { Note("added " + key); }
+            public override void ObjectWasModified<TKey, TValue>(object sender, TKey key, TValue value) { Note("modified " + key); }
+            public override void ObjectWasRemoved<TKey>(object sender, TKey key, Type type) { Note("removed " + key); }
+
+            private void Note(string text)
+            {
+                OffMainThread |= Thread.CurrentThread.ManagedThreadId != MainThread;
+                Events.Add(text);
+            }
+        }
+
+        [Fact]
+        public void ValuesSurviveANewContainerOnTheSameFolder()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                string folder = Path.Combine(Application.persistentDataPath, "Store");
+                IContainer first = new FileSystemContainer(folder);
+                first.Put(new FileUploadStatus { Name = "clip.mp4", TotalBytes = 42 }, "upload-1");
+                first.Put(new FileUploadStatus { Name = "other.mp4" }, "upload-2");
+                var texture = new Texture2D(3, 2);
+                texture.SetPixel(1, 1, Color.red);
+                texture.Apply();
+                first.Put(texture, "thumb");
+
+                IContainer second = new FileSystemContainer(folder);
+                var status = second.Get<FileUploadStatus>("upload-1");
+                Assert.Equal("clip.mp4", status.Name);
+                Assert.Equal(42UL, status.TotalBytes);
+                var image = second.Get<Texture2D>("thumb");
+                Assert.Equal(3, image.width);
+                Assert.Equal(Color.red, image.GetPixel(1, 1));
+                Assert.Equal(new[] { "upload-1", "upload-2" }, second.Query<FileUploadStatus>().OrderBy(k => k));
+
+                second.Remove<FileUploadStatus>("upload-1");
+                Assert.False(new FileSystemContainer(folder).Contains<FileUploadStatus>("upload-1"));
+                Assert.Equal(new[] { "upload-2" }, new FileSystemContainer(folder).Query<FileUploadStatus>());
+            });
+        }
+
+        [Fact]
+        public void ListenersHearChangesOnTheMainThread()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                IContainer container = new FileSystemContainer(Path.Combine(Application.persistentDataPath, "Store"));
+                var recorder = new Recorder();
+                container.SubscriberManager.Subscribe<FileUploadStatus>(recorder);
+
+                var worker = new Thread(() =>
+                {
+                    container.Put(new FileUploadStatus(), "a");
+                    container.Put(new FileUploadStatus { UploadedBytes = 1 }, "a");
+                    container.Remove<FileUploadStatus>("a");
+                });
+                worker.Start();
+                worker.Join();
+                Assert.Empty(recorder.Events);
+                Engine.RunFrames(3);
+
+                Assert.Equal(new[] { "added a", "modified a", "removed a" }, recorder.Events);
+                Assert.False(recorder.OffMainThread);
+            });
+        }
+
+        [Fact]
+        public void LocalizationLoadsTheShippedTable()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                new GameObject("Localization").AddComponent<Localization>();
+                Engine.Step();
+                var table = (System.Collections.Hashtable) Localization.Singleton.Get("_langHash");
+                Assert.Equal("Folder does not exist", table["Folder does not exist"]);
+                Assert.Equal("OK or Cancel", Localization.Localize("{0} or {1}", "OK", "Cancel"));
+            });
+        }
+    }
+}
