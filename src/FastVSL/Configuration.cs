@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using FastVSL.Core.Data;
 using FastVSL.Core.Data.Containers;
+using FastVSL.LorviVik;
 using JetBrains.Annotations;
 using UnityEngine;
 
@@ -16,6 +18,13 @@ namespace FastVSL
         private const string _PIXABAY_STORAGE_FOLDER = "PixabayCache";
         private const string _PRESENTATIONS_FOLDER = "Presentations";
         private const string _AUDIO_LIBRARY_FOLDER = "AudioLibrary";
+        private const string _DEFAULT_STORAGE_FOLDER = "DefaultStorage";
+
+        /// <summary>
+        /// The setting (environment variable) holding the asset store's address, e.g.
+        /// "http://127.0.0.1:5000/". Without it sign-in fails with a connection error.
+        /// </summary>
+        public const string AssetStoreAddressSetting = "FASTVSL_ASSETSTORE_URL";
 
         private static readonly object _lock = new object();
         private static IContainer _mainStorage;
@@ -24,7 +33,8 @@ namespace FastVSL
         /// <summary>
         /// The program's persistent storage: presentation library, media library, global audio
         /// library, background templates, upload queue, sign-in data. Its SubscriberManager is the
-        /// program's change notification bus.
+        /// program's change notification bus. It is the asset store's container: the data stored here
+        /// over the read-only defaults shipped under StreamingAssets, and the signed-in user's templates.
         /// </summary>
         [NotNull]
         public static IContainer MainStorage
@@ -33,7 +43,9 @@ namespace FastVSL
             {
                 lock (_lock)
                 {
-                    return _mainStorage ?? (_mainStorage = new FileSystemContainer(GetDataFolder(_MAIN_STORAGE_FOLDER)));
+                    return _mainStorage ?? (_mainStorage = new LorviVikContainer(AssetStoreUri,
+                        new FileSystemContainer(GetDataFolder(_MAIN_STORAGE_FOLDER)),
+                        new ImmutableFileSystemContainer(Path.Combine(Application.streamingAssetsPath, _DEFAULT_STORAGE_FOLDER))));
                 }
             }
         }
@@ -84,6 +96,16 @@ namespace FastVSL
             {
                 _mainStorage = null;
                 _pixabayStorage = null;
+            }
+        }
+
+        [NotNull]
+        private static Uri AssetStoreUri
+        {
+            get
+            {
+                string address = Environment.GetEnvironmentVariable(AssetStoreAddressSetting);
+                return new Uri(string.IsNullOrEmpty(address) ? "http://127.0.0.1:0/" : address.TrimEnd('/') + "/");
             }
         }
 

@@ -1,11 +1,11 @@
-using FastVSL.Utils;
-using UnityEngine;
+using System;
+using System.IO;
 
 namespace FastVSL
 {
 	/// <summary>
-	/// Both paths point to the Windows x86 builds under StreamingAssets and are computed once, on
-	/// first access.
+	/// Both paths point to the installed ffmpeg and ffprobe in the folder the setting FASTVSL_FFMPEG_DIR names
+	/// (without it, the ones on PATH) and are computed once, on first access.
 	/// </summary>
 	public static class FfmpegMain
 	{
@@ -18,12 +18,12 @@ namespace FastVSL
 
 		private static string InitializeFfmpegPath()
 		{
-			return Application.streamingAssetsPath + "/Plugins/WIN/x86/ffmpeg.exe";
+			return Path.Combine(Environment.GetEnvironmentVariable("FASTVSL_FFMPEG_DIR") ?? string.Empty, "ffmpeg");
 		}
 
 		private static string InitializeFfprobePath()
 		{
-			return Application.streamingAssetsPath + "/Plugins/WIN/x86/ffprobe.exe";
+			return Path.Combine(Environment.GetEnvironmentVariable("FASTVSL_FFMPEG_DIR") ?? string.Empty, "ffprobe");
 		}
 	}
 }

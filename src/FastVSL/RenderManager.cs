@@ -1,3 +1,4 @@
+using FastVSL.UI.Slides;
 using UnityEngine;
 
 namespace FastVSL
@@ -39,6 +40,21 @@ namespace FastVSL
             screenShot.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
             screenShot.Apply();
             Scaled(screenShot, 256, 144, ref thumbnail);
+        }
+
+        /// <summary>
+        /// Renders one slide, which is usually hidden: it is shown on top of the others for the
+        /// render and then put back as it was.
+        /// </summary>
+        internal void MakeThumbnail(SlideController slide, Texture2D thumbnail)
+        {
+            bool wasActive = slide.gameObject.activeSelf;
+            int index = slide.transform.GetSiblingIndex();
+            slide.gameObject.SetActive(true);
+            slide.transform.SetAsLastSibling();
+            MakeThumbnail(ref thumbnail);
+            slide.transform.SetSiblingIndex(index);
+            slide.gameObject.SetActive(wasActive);
         }
 
         internal void MakeSnapshot(ref Texture2D snapshot)

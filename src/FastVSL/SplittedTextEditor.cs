@@ -8,7 +8,6 @@ using FastVSL.SlideElements;
 using FastVSL.UI.Slides;
 using System.Collections.Generic;
 using FastVSL.UI.StageBar;
-using FastVSL.Voiceover;
 using JetBrains.Annotations;
 using Svelto.Tasks;
 using UnityEngine;
@@ -160,7 +159,8 @@ namespace FastVSL
 				// keep cycling through the template.
 				var slide = kineticTemplate.Slides[_cellList.Count % kineticTemplate.Slides.Count];
 				var textElements = slide.Elements
-										.Where(item => item.Type == SlideElementType.Text);
+										.Where(item => item.Type == SlideElementType.Text)
+										.OrderByDescending(item => item.Position.y);
 
 				var textElementDataList = textElements.Select(slideElement => new SentenceData {
 																				MaxSentenceLenght = (slideElement as TextSlideElement).Text.Length,

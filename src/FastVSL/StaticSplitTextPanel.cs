@@ -6,7 +6,7 @@ using FastVSL.Presentations;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
-using static SceneController;
+using static FastVSL.SceneController;
 
 namespace FastVSL
 {

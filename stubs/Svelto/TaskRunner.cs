@@ -93,16 +93,6 @@ namespace Svelto.Tasks
             }
         }
     }
-
-    // Not part of Svelto.Tasks: no version has ThreadSafeRunOnSchedule with an IRunner receiver, but the project calls
-    // runner.ThreadSafeRunOnSchedule(enumerator) (CommonAudioManager.cs), so this extension gives that call form.
-    public static class NotInSveltoRunnerExtensions
-    {
-        public static ContinuationWrapper ThreadSafeRunOnSchedule(this IRunner runner, IEnumerator task)
-        {
-            return TaskRunner.Instance.ThreadSafeRunOnSchedule(runner, task);
-        }
-    }
 }
 
 namespace Svelto.Tasks.Enumerators

@@ -57,7 +57,7 @@ namespace FastVSL.Audio
 				var proxy = new AudioProxy(description, new Uri(path), _scheduler);
 				proxy.Subscribe(result);
 				_audioProxies.Add(key, proxy);
-				_scheduler.ThreadSafeRunOnSchedule(proxy.CreateTask(isLoadStream));
+				proxy.CreateTask(isLoadStream).ThreadSafeRunOnSchedule(_scheduler);
 			}
 		}
 
@@ -113,8 +113,8 @@ namespace FastVSL.Audio
 					{
 						_audioItem.Clip = www.GetAudioClip(false, isLoadStream);
 						_audioItem.Clip.name = _audioItem.AudioDescription.Name;
-						_scheduler.ThreadSafeRunOnSchedule(CallInMainThread());
-					}, errorMessage => StandardSchedulers.multiThreadScheduler.ThreadSafeRunOnSchedule(CallInMainThread()));
+						CallInMainThread().ThreadSafeRunOnSchedule(_scheduler);
+					}, errorMessage => CallInMainThread().ThreadSafeRunOnSchedule(StandardSchedulers.multiThreadScheduler));
 			}
 
 			private IEnumerator CallInMainThread()

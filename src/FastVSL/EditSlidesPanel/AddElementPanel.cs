@@ -1,10 +1,7 @@
 using FastVSL.Presentations;
-using FastVSL.Presentations.Elements;
-using Packages.FastVSL.Common;
 
 using UnityEngine;
 using UnityEngine.UI;
-using FastVSL.Presentations.Slides;
 
 namespace FastVSL.EditSlidesPanel
 {

@@ -1,4 +1,3 @@
-using FastVSL.Presentations.Slides;
 using FastVSL.TextPanel;
 using UnityEngine;
 using UnityEngine.Events;

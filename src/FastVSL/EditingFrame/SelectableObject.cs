@@ -2,7 +2,6 @@ using System;
 using FastVSL.Core;
 using FastVSL.Presentations;
 using FastVSL.UI.Slides;
-using FastVSL.Xml;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;
@@ -68,8 +67,8 @@ namespace FastVSL.EditingFrame
 
 		public virtual void OnBeginDrag ( PointerEventData eventData )
 		{
-			//-- backup current transformation data
-			BackupData = TransformData;
+			//-- backup a copy of the current transformation data: OnDrag changes TransformData in place
+			BackupData = new TransformData ( TransformData );
 
 			_beginDragEventPosition = eventData.position;
 			_beginDragObjectPosition = FrameRect.localPosition;

@@ -57,13 +57,13 @@ namespace FastVSL.EditingFrame
 		{
 			var info = new Hashtable();
 			info.Add ( _RECT_POSITION_PROPERTY_NAME,
-					   $"{this.RectPosition.x},{this.RectPosition.y}" );
+					   FormattableString.Invariant ( $"{this.RectPosition.x},{this.RectPosition.y}" ) );
 			info.Add ( _ANCHOR_MIN_PROPERTY_NAME,
-					   $"{this.MinAnchor.x},{this.MinAnchor.y}" );
+					   FormattableString.Invariant ( $"{this.MinAnchor.x},{this.MinAnchor.y}" ) );
 			info.Add ( _ANCHOR_MAX_PROPERTY_NAME,
-					   $"{this.MaxAnchor.x},{this.MaxAnchor.y}" );
+					   FormattableString.Invariant ( $"{this.MaxAnchor.x},{this.MaxAnchor.y}" ) );
 			info.Add ( _PIVOT_PROPERTY_NAME,
-					   $"{this.Pivot.x},{this.Pivot.y}" );
+					   FormattableString.Invariant ( $"{this.Pivot.x},{this.Pivot.y}" ) );
 			info.Add ( _ANGLE_Z_PROPERTY_NAME,
 					   this.RotationAngleZ.ToString ( CultureInfo.InvariantCulture ) );
 			info.Add ( _WIDTH_PROPERTY_NAME,
@@ -81,27 +81,27 @@ namespace FastVSL.EditingFrame
 
 			valueString = value[_RECT_POSITION_PROPERTY_NAME] as string;
 			separatedValueString = valueString.Split(',');
-			transformData.RectPosition = new Vector2 ( Convert.ToSingle ( separatedValueString[0] ),
-													   Convert.ToSingle ( separatedValueString[1] ) );
+			transformData.RectPosition = new Vector2 ( Convert.ToSingle ( separatedValueString[0], CultureInfo.InvariantCulture ),
+													   Convert.ToSingle ( separatedValueString[1], CultureInfo.InvariantCulture ) );
 
 			valueString = value[_ANCHOR_MIN_PROPERTY_NAME] as string;
 			separatedValueString = valueString.Split(',');
-			transformData.MinAnchor = new Vector2 ( Convert.ToSingle ( separatedValueString[0] ),
-													Convert.ToSingle ( separatedValueString[1] ) );
+			transformData.MinAnchor = new Vector2 ( Convert.ToSingle ( separatedValueString[0], CultureInfo.InvariantCulture ),
+													Convert.ToSingle ( separatedValueString[1], CultureInfo.InvariantCulture ) );
 
 			valueString = value[_ANCHOR_MAX_PROPERTY_NAME] as string;
 			separatedValueString = valueString.Split(',');
-			transformData.MaxAnchor = new Vector2 ( Convert.ToSingle ( separatedValueString[0] ),
-													Convert.ToSingle ( separatedValueString[1] ) );
+			transformData.MaxAnchor = new Vector2 ( Convert.ToSingle ( separatedValueString[0], CultureInfo.InvariantCulture ),
+													Convert.ToSingle ( separatedValueString[1], CultureInfo.InvariantCulture ) );
 
 			valueString = value[_PIVOT_PROPERTY_NAME] as string;
 			separatedValueString = valueString.Split(',');
-			transformData.Pivot = new Vector2 ( Convert.ToSingle ( separatedValueString[0] ),
-												Convert.ToSingle ( separatedValueString[1] ) );
+			transformData.Pivot = new Vector2 ( Convert.ToSingle ( separatedValueString[0], CultureInfo.InvariantCulture ),
+												Convert.ToSingle ( separatedValueString[1], CultureInfo.InvariantCulture ) );
 
-			transformData.RotationAngleZ = Convert.ToSingle ( value[_ANGLE_Z_PROPERTY_NAME] );
-			transformData.Width = Convert.ToSingle ( value[_WIDTH_PROPERTY_NAME] );
-			transformData.Height = Convert.ToSingle ( value[_HEIGHT_PROPERTY_NAME] );
+			transformData.RotationAngleZ = Convert.ToSingle ( value[_ANGLE_Z_PROPERTY_NAME], CultureInfo.InvariantCulture );
+			transformData.Width = Convert.ToSingle ( value[_WIDTH_PROPERTY_NAME], CultureInfo.InvariantCulture );
+			transformData.Height = Convert.ToSingle ( value[_HEIGHT_PROPERTY_NAME], CultureInfo.InvariantCulture );
 			return transformData;
 		}
 

@@ -1,14 +1,9 @@
-using FastVSL.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 using FastVSL.Presentations;
 using System.Collections;
-using FastVSL.EditingToolbar;
-using FastVSL.Presentations.Elements;
-using FastVSL.Presentations.Elements.Extensions;
 using FastVSL.TextPanel;
 using UnityEngine.Events;
-using FastVSL.Presentations.Slides;
 
 
 namespace FastVSL.EditingFrame

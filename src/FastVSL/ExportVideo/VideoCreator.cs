@@ -230,7 +230,7 @@ namespace FastVSL.ExportVideo
 					Console.WriteLine(exception);
 					_isHasError = true;
 					Application.targetFrameRate = targetFrameRateBackUp;
-					throw;
+					yield break;
 				}
 
 				// Cancel is checked only after the current frame has been written.

@@ -36,8 +36,8 @@ namespace FastVSL.LorviVik {
       _defaultData = defaultData;
       DefaultHeaders = new Dictionary<string, string>();
 
-      _formatterManager.Register(new UserCredentialFormatter());
-      _formatterManager.Register(new AuthDataFormatter());
+      _formatterManager.Register<UserCredential>(new UserCredentialFormatter());
+      _formatterManager.Register<AuthData>(new AuthDataFormatter());
 
       SubscriberManager.Subscribe<TemplateBrief>(new TemplateBriefListener(this));
       SubscriberManager.Subscribe<AuthData>(new AuthListener(this));
@@ -222,7 +222,7 @@ namespace FastVSL.LorviVik {
     /// </summary>
     /// <param name="error">The occurred error.</param>
     private void ProcessWebError([NotNull] Exception error, Type type) {
-      SubscriberManager.ObjectDidError(this, null, error, type);
+      SubscriberManager.ObjectDidError<string, Exception>(this, null, error, type);
     }
     
     /// Requests template briefs from the server for the authenticated user.

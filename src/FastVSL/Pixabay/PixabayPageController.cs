@@ -31,7 +31,7 @@ namespace FastVSL.Pixabay
             if (String.Compare(searchRequestText, searchText) == 0
                 && String.Compare(key, apiKey) == 0)
             {
-                if (page * 20 <= maxRequests)
+                if (page * 200 < maxRequests)
                 {
                     page++;
 

@@ -459,7 +459,7 @@ namespace FastVSL.TextPanel
                 // falls back to changing the stored backup.
                 if (slidesManager.Collection.Schedule(this._action, this._unituqeIdentifier) == true)
                 {
-                    slidesManager.ForceUpdateSlide(null);
+                    slidesManager.ForceUpdateSlide(slidesManager.Collection.GetSlideData(this._unituqeIdentifier));
                 }
                 else
                 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.IO;
 using FastVSL.UI.Alerts;
@@ -13,6 +14,12 @@ namespace FastVSL.Vidello
 	/// </summary>
 	public class VidelloController : MonoBehaviour
 	{
+		/// <summary>
+		/// The environment variables holding the base addresses of Vidello's API and of the file host.
+		/// </summary>
+		public const string AddressSetting = "FASTVSL_VIDELLO_URL";
+		public const string FileHostAddressSetting = "FASTVSL_FILEIO_URL";
+
 		[SerializeField]
 		private FullScreenProgressbarController progressBar;
 
@@ -67,6 +74,12 @@ namespace FastVSL.Vidello
 
 			// The modal background stays shown until CloseVidello.
 			videlloWindow.ShowModalBackground();
+		}
+
+		private static string Address(string setting)
+		{
+			string value = Environment.GetEnvironmentVariable(setting) ?? string.Empty;
+			return value.EndsWith("/") ? value : value + "/";
 		}
 
 		private IEnumerator CheckVidelloResponce(string url, WWWForm form, UnityEngine.Events.UnityAction<string> callback)
@@ -125,7 +138,7 @@ namespace FastVSL.Vidello
 			// response handlers.
 			videlloWindow.HideVidelloPanel();
 
-			StartCoroutine(CheckVidelloResponce("https://api.vidello.com/v1/integrations/projects", form,
+			StartCoroutine(CheckVidelloResponce(Address(AddressSetting) + "v1/integrations/projects", form,
 			                                    ReadProjectListResponce));
 		}
 
@@ -164,7 +177,7 @@ namespace FastVSL.Vidello
 
 			WWWForm form = new WWWForm();
 			form.AddBinaryData("file", videoContent);
-			StartCoroutine(CheckVidelloResponce("https://file.io", form, ReadUploadFileResponce));
+			StartCoroutine(CheckVidelloResponce(Address(FileHostAddressSetting), form, ReadUploadFileResponce));
 		}
 
 		private void ReadUploadFileResponce(string json)
@@ -189,7 +202,7 @@ namespace FastVSL.Vidello
 			form.AddField("name", videloVideoName);
 			videlloWindow.HideVidelloPanel();
 
-			StartCoroutine(CheckVidelloResponce("https://api.vidello.com/v1/integrations/import-video", form,
+			StartCoroutine(CheckVidelloResponce(Address(AddressSetting) + "v1/integrations/import-video", form,
 			                                    ReadUploadToVidelloResponce));
 		}
 

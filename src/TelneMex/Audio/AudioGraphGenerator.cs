@@ -107,9 +107,9 @@ namespace FastVSL.Audio
                 // Each chunk is read after a frame ends, so a long clip is spread over many frames
                 // rather than stalling one.
                 yield return new WaitForEndOfFrame();
-                // Remaind starts at the clip's sample count and is reduced by the number of chunk
-                // values read, so this offset advances one chunk at a time.
-                int offset = _audioClip.samples - graphStatus.Remaind;
+                // Remaind counts the interleaved values still to read and the offset is in frames,
+                // so this offset advances one chunk at a time.
+                int offset = _audioClip.samples - graphStatus.Remaind / channelCount;
                 _audioClip.GetData(graphStatus.Chunk, offset);
                 int samplesRead = Math.Min(graphStatus.Chunk.Length, graphStatus.Remaind);
                 graphStatus.Remaind -= samplesRead;
@@ -196,8 +196,8 @@ namespace FastVSL.Audio
         }
 
         /// <summary>
-        /// PerColumn is frames per pixel column; for example, 441000 stereo samples over a width of
-        /// 100 gives 2205.
+        /// PerColumn is frames per pixel column; for example, 441000 frames (10 s at 44.1 kHz) over a
+        /// width of 100 gives 4410.
         /// </summary>
         private static GraphStatus InitGraphStatus(int samplesCount, int channelCount, int width, int height)
         {
@@ -205,8 +205,8 @@ namespace FastVSL.Audio
             {
                 Width = width,
                 Height = height,
-                Remaind = samplesCount,
-                PerColumn = Mathf.FloorToInt(samplesCount / (channelCount * 1f) / width),
+                Remaind = samplesCount * channelCount,
+                PerColumn = Mathf.FloorToInt(samplesCount * 1f / width),
                 NumOfRead = 0,
                 Bounds = new float[2],
                 ColumnCounter = 0,

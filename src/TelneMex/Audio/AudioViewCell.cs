@@ -1,7 +1,5 @@
 using System;
-using FastVSL.Local;
 using FastVSL.Presentations;
-using FastVSL.Scenes;
 using FastVSL.UI.Common.LoopScrollView;
 using FastVSL.UI.FullScreenProgressbar;
 using FastVSL.UI.TimelineBar;

@@ -48,6 +48,7 @@ namespace FastVSL.SlideElements.Datas
             TextFx = source.TextFx;
             CharacterLimit = source.CharacterLimit;
             MultiLine = source.MultiLine;
+            MarkerType = source.MarkerType;
         }
 
         public string Text { get; set; }

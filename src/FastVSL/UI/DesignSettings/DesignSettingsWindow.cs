@@ -153,7 +153,7 @@ namespace FastVSL.UI.DesignSettings
 					collection.PushBack(slidesData.ToArray());
 					manager.SetSelectedSlideIdentifier(slidesData.First().Id);
 
-					Presentation.Current.Save();
+					Presentation.Current.Save(false);
 				}
 
 				// Removing the settings data stops Open from showing the design panel again for
@@ -174,9 +174,9 @@ namespace FastVSL.UI.DesignSettings
 		private void SetDesignSettingsToPresentation(Presentation presentation, DesignSettingsData data)
 		{
 			// Both the selected pattern and the one named in the settings data are copied into the
-			// presentation.
-			presentation.CopyPattern(_currentPanel.SelectedCell.PatternId);
-			presentation.CopyPattern(data.TemplateId);
+			// presentation's keyless slot, the template of slides that have no TemplateId.
+			presentation.CopyPattern(_currentPanel.SelectedCell.PatternId, null);
+			presentation.CopyPattern(data.TemplateId, null);
 
 			var panel = _currentPanel as StaticDesignPanel;
 			if (panel == null)

@@ -8,7 +8,6 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 
 using FastVSL.Presentations;
-using FastVSL.Utils.Extensions;
 using FastVSL.Core.Data;
 
 namespace FastVSL.UI.DesignSettings

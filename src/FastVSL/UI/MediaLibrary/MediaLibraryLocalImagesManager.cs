@@ -132,7 +132,7 @@ namespace FastVSL.UI.MediaLibrary
                 item = CreateCell(string.Empty);
                 item.ElementId = oid;
                 // Overrides the delete action set in CreateCell with one bound to this same item.
-                UnityAction action = () => RemoveImage(item);
+                UnityAction action = () => DeleteImage(item);
                 item.OnDeleteEvent = action;
                 item.ActivityIndicatorActive = true;
             }
@@ -217,14 +217,28 @@ namespace FastVSL.UI.MediaLibrary
         }
 
         /// <summary>
-        /// Every cell created here gets a delete action that removes it from the list.
+        /// Every cell created here gets a delete action that removes it from the list and the library.
         /// </summary>
         protected override MediaLibraryElement CreateCell(string texturePath)
         {
             var element = base.CreateCell(texturePath);
-            UnityAction action = () => RemoveImage(element);
+            UnityAction action = () => DeleteImage(element);
             element.OnDeleteEvent = action;
             return element;
+        }
+
+        /// <summary>
+        /// Removes the image's metadata from MainStorage, so it does not come back at the next opening, and
+        /// its cell. The textures stay: other stored data (e.g. a background template) may share them.
+        /// </summary>
+        private void DeleteImage(MediaLibraryElement item)
+        {
+            // A cell still importing has no id yet and nothing stored.
+            if (item.ElementId != null)
+            {
+                Configuration.MainStorage.Remove<ImageMetadata>(item.ElementId);
+            }
+            RemoveImage(item);
         }
 
         public void Search(string searchText)

@@ -4,6 +4,7 @@ using System.IO;
 using FastVSL.Core.Data;
 using FastVSL.Models;
 using FastVSL.UI.Alerts;
+using FastVSL.UI.PublishSettings;
 using FastVSL.Vidello;
 using FastVSL.Youtube;
 using JetBrains.Annotations;
@@ -17,11 +18,17 @@ namespace FastVSL.UI.Publish
     {
         public string PresentationVideoPath { get; set; }
 
+        private void Start()
+        {
+            // A finished export hands its video to this panel.
+            PublishSettingsController.Instance.OnSuccessfulExport = path => PresentationVideoPath = path;
+        }
+
         [UsedImplicitly]
         public void OnOpenVideo()
         {
             // The video is opened with the operating system's default handler for its file type.
-            Process.Start(PresentationVideoPath);
+            Process.Start(new ProcessStartInfo(PresentationVideoPath) {UseShellExecute = true});
         }
 
         [UsedImplicitly]
@@ -29,7 +36,7 @@ namespace FastVSL.UI.Publish
         {
             // A path with no directory part yields null, so an empty string is passed in its
             // place.
-            Process.Start(Path.GetDirectoryName(PresentationVideoPath)??String.Empty);
+            Process.Start(new ProcessStartInfo(Path.GetDirectoryName(PresentationVideoPath)??String.Empty) {UseShellExecute = true});
         }
 
         [UsedImplicitly]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using FastVSL.Core.Data;
-using FastVSL.Common.Log;
 using FastVSL.Models;
 using FastVSL.UI.FullScreenProgressbar;
 using FastVSL.Utils;

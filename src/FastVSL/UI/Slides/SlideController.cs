@@ -138,7 +138,7 @@ namespace FastVSL.UI.Slides
 			if (_thumbnail == null)
 				_thumbnail = new Texture2D(256, 144, TextureFormat.RGB24, false);
 
-			ThumbnailRenderer.Instance.MakeThumbnail(this, _thumbnail);
+			RenderManager.Instance.MakeThumbnail(this, _thumbnail);
 		}
 
 		public void RemoveElement(string id)
@@ -399,6 +399,20 @@ namespace FastVSL.UI.Slides
 				return;
 			LayersControler.Instance.LayoutElementOfLayers.preferredHeight = -1;
 			LayersControler.Instance.OnAccorditionOpen();
+		}
+
+		public void UpForward(BaseSlideElementController element)
+		{
+			element.transform.SetSiblingIndex(element.transform.GetSiblingIndex() + 1);
+			UpdateElementsOrder();
+			LayersControler.Instance.UpdateElementOrderAccordition();
+		}
+
+		public void DownBackward(BaseSlideElementController element)
+		{
+			element.transform.SetSiblingIndex(Mathf.Max(0, element.transform.GetSiblingIndex() - 1));
+			UpdateElementsOrder();
+			LayersControler.Instance.UpdateElementOrderAccordition();
 		}
 
 		public void UpdateElementsOrder()

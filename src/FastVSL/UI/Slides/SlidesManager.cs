@@ -643,7 +643,7 @@ namespace FastVSL.UI.Slides {
 
                 // Inserting at data.Order shifts every later slide up by one, so each of them is
                 // renumbered.
-                _orderedData.Insert(data, data.Order);
+                ArrayExtension.Insert(ref _orderedData, data, data.Order);
                 for (int i = data.Order + 1; i < _orderedData.Length; ++i) {
                     _orderedData[i].DidChangeOrder(i);
                 }
@@ -663,7 +663,7 @@ namespace FastVSL.UI.Slides {
                 }
 
                 AdjustTime(data, installIndex);
-                _installedData.Insert(data, installIndex);
+                ArrayExtension.Insert(ref _installedData, data, installIndex);
                 ++installIndex;
 
                 // Every installed slide after the inserted one starts where its predecessor ends.
@@ -697,7 +697,7 @@ namespace FastVSL.UI.Slides {
                 _manager._slideEvent.DidRemove(data);
                 _slides.Remove(uniqueIdentifier);
 
-                _orderedData.Slice(data.Order);
+                ArrayExtension.Slice(ref _orderedData, data.Order);
                 for (int i = data.Order; i < _orderedData.Length; ++i) {
                     _orderedData[i].DidChangeOrder(i);
                 }
@@ -713,7 +713,7 @@ namespace FastVSL.UI.Slides {
                     }
                 }
 
-                _installedData.Slice(i2);
+                ArrayExtension.Slice(ref _installedData, i2);
                 // Start times are rebuilt from the removed slot onward to close the gap it leaves.
                 for (; i2 < _installedData.Length; ++i2) {
                     if (i2 == 0) {
@@ -810,7 +810,7 @@ namespace FastVSL.UI.Slides {
 
                 previousSlideData.Duration = duration;
                 AdjustTime(slideData, installIndex);
-                _installedData.Insert(slideData, installIndex);
+                ArrayExtension.Insert(ref _installedData, slideData, installIndex);
                 slideData.IsOnTimeline = true;
                 _manager._slideEvent.DidInstall(slideData, previousSlideData);
                 _manager._slideEvent.DidUpdate(previousSlideData);
@@ -841,7 +841,7 @@ namespace FastVSL.UI.Slides {
                 // presentation length does not change.
                 previousSlideData.Duration += slideData.Duration;
 
-                _installedData.Slice(installIndex);
+                ArrayExtension.Slice(ref _installedData, installIndex);
 
                 slideData.IsOnTimeline = false;
                 _manager._slideEvent.DidUninstall(slideData, previousSlideData);
@@ -1265,13 +1265,13 @@ namespace FastVSL.UI.Slides {
         
         public void ChangeListMarker(ListMarkerType markerType) {
             TextElementController changedElement = SelectedObject as TextElementController;
-            TextElementData currentElement = changedElement.Data as TextElementData;
+            TextElementData currentElement = new TextElementData(changedElement.Data as TextElementData);
             if (currentElement.MarkerType.Equals(markerType)) {
                 return;
             }
 
             string id = currentElement.UniqueIdentifier;
-            // Undo puts back the data object captured before the change. Redo applies the marker
+            // Undo puts back a copy of the data taken before the change. Redo applies the marker
             // again by id.
             UndoController.Singleton.Add(() => {
                 TextElementController controller = GetElementById(id) as TextElementController;
@@ -1341,7 +1341,7 @@ namespace FastVSL.UI.Slides {
 
             // Undo needs the transform from before the alignment and redo needs the one after, so
             // both are read around the call. Both steps find the element by id.
-            TransformData previousData = obj.TransformData;
+            TransformData previousData = new TransformData(obj.TransformData);
 
             obj.AlignmentLeft();
             
@@ -1366,7 +1366,7 @@ namespace FastVSL.UI.Slides {
                 return;
             }
 
-            TransformData previousData = obj.TransformData;
+            TransformData previousData = new TransformData(obj.TransformData);
 
             obj.AlignmentCenterHorizontal();
             
@@ -1391,7 +1391,7 @@ namespace FastVSL.UI.Slides {
                 return;
             }
 
-            TransformData previousData = obj.TransformData;
+            TransformData previousData = new TransformData(obj.TransformData);
 
             obj.AlignmentRight();
             
@@ -1416,7 +1416,7 @@ namespace FastVSL.UI.Slides {
                 return;
             }
 
-            TransformData previousData = obj.TransformData;
+            TransformData previousData = new TransformData(obj.TransformData);
 
             obj.AlignmentTop();
             
@@ -1438,7 +1438,7 @@ namespace FastVSL.UI.Slides {
 
         public void AlignCenterVertical(SelectableObject obj){
             if (obj != null) {
-                TransformData previousData = obj.TransformData;
+                TransformData previousData = new TransformData(obj.TransformData);
                 
                 obj.AlignmentCenterVertical();
 
@@ -1460,7 +1460,7 @@ namespace FastVSL.UI.Slides {
 
         public void AlignBottom(SelectableObject obj){
             if (obj != null) {
-                TransformData previousData = obj.TransformData;
+                TransformData previousData = new TransformData(obj.TransformData);
                 
                 obj.AlignmentBottom();
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using FastVSL.UI.Slides;
-using FastVSL.UI.Slides.RecentHistory;
 using FastVSL.UI.TimelineBar;
 using FastVSL.UI.Common.LoopScrollView;
 using JetBrains.Annotations;

@@ -64,6 +64,12 @@ namespace FastVSL.UI.TimelineBar
 
         private void SetPosition()
         {
+            // Before the first zoom there is no scale to place the playhead by.
+            if (_scale <= 0)
+            {
+                return;
+            }
+
             // Time at the left edge of the view. With length 100 s, view width 400 px and scale 8,
             // 50 s is visible, so scroll 0.5 starts the view at 25 s.
             var startTime = (Presentation.Current.PresentationLength - ParentTransform.rect.width / _scale) *

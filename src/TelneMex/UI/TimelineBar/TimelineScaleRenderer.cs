@@ -76,7 +76,7 @@ namespace FastVSL.UI.TimelineBar
             {
                 _coefficient *= _STEP_MODIFIER;
                 // Recursion ends because each step doubles or halves the value; a scale of zero
-                // would never reach the range.
+                // would never reach the range, so UpdateTimeline waits for the first zoom.
                 value = EvaluateScale(scale);
             }
             else if (value > _STEP_SIZE + step)
@@ -102,7 +102,7 @@ namespace FastVSL.UI.TimelineBar
 
         private void UpdateTimeline()
         {
-            if (!_initialized)
+            if (!_initialized || _scaleData.Scale <= 0)
             {
                 return;
             }

@@ -1,0 +1,9 @@
+using UnityEngine.EventSystems;
+
+namespace FastVSL.EditingFrame
+{
+	public interface IDoubleClickHandler : IEventSystemHandler
+	{
+		void OnDoubleClick(PointerEventData eventData);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine.EventSystems;
+
+namespace FastVSL.EditingFrame
+{
+	public interface ISelectElementHandler : IEventSystemHandler
+	{
+		void OnSelectElement(PointerEventData eventData);
+	}
+}
