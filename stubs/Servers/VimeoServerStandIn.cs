@@ -16,13 +16,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 
 namespace UnityStandIn.Servers
 {
-    public sealed class VimeoServerStandIn : LocalHttpServer
+    public sealed class VimeoServerStandIn : VideoHostStandIn
     {
         /// <summary>The environment variable VimeoContainer reads the server address from.</summary>
         public const string AddressSetting = "FASTVSL_VIMEO_URL";
@@ -37,79 +36,30 @@ namespace UnityStandIn.Servers
             public byte[] ReadBytes() => File.ReadAllBytes(FilePath);
         }
 
-        readonly string _folder;
         readonly ConcurrentDictionary<string, Upload> _uploads = new ConcurrentDictionary<string, Upload>();
-        readonly ConcurrentDictionary<string, bool> _codes = new ConcurrentDictionary<string, bool>();
-        readonly ConcurrentDictionary<string, bool> _tokens = new ConcurrentDictionary<string, bool>();
-        volatile string _refusal;
-        int _nextId = 100000, _aborted;
+        int _nextId = 100000;
 
-        public VimeoServerStandIn(string folder)
+        public VimeoServerStandIn(string folder) : base(folder)
         {
-            _folder = folder;
-            Directory.CreateDirectory(folder);
         }
 
         /// <summary>Videos created so far, in creation order, with their stored bytes.</summary>
         public IReadOnlyList<Upload> Uploads => _uploads.Values.OrderBy(u => u.Id).ToList();
-        /// <summary>Upload requests whose body broke off (the client stopped sending).</summary>
-        public int AbortedUploads => _aborted;
-        /// <summary>Pause after each 16 KiB of upload body read, so a test can cancel midway.</summary>
-        public TimeSpan ChunkDelay { get; set; }
         /// <summary>Authorization headers that carry a token are checked against the issued tokens.</summary>
         public bool RequireIssuedToken { get; set; } = true;
-
-        /// <summary>The next video creation is answered 403 with Vimeo's error shape and this message.</summary>
-        public void RefuseNextUpload(string message) => _refusal = message;
-
-        /// <summary>Plays the browser: opens the authorisation URL (as Application.OpenURL logged it) and
-        /// follows the redirect to the program's callback. Returns the callback page's text.</summary>
-        public string SignIn(string authorizeUrl)
-        {
-            using (var client = new HttpClient())
-                return client.GetStringAsync(authorizeUrl).GetAwaiter().GetResult();
-        }
 
         protected override void Handle(HttpListenerContext context)
         {
             var request = context.Request;
             var path = PathOf(request);
             var method = request.HttpMethod;
-            if (path == "oauth/authorize" && method == "GET") Authorize(context);
-            else if (path == "oauth/access_token" && method == "POST") Token(context);
+            if (path == "oauth/authorize" && method == "GET") Authorize(context, c => Error(c, 400, "The authorization request is invalid.", 2204));
+            else if (path == "oauth/access_token" && method == "POST")
+                Token(context, "The authorization code is invalid or was used.", token => new { access_token = token, token_type = "bearer", scope = "public private upload" });
             else if (path == "me/videos" && method == "POST") CreateVideo(context);
             else if (path.StartsWith("upload/", StringComparison.Ordinal) && (method == "PATCH" || method == "HEAD"))
                 ReceiveChunk(context, path.Substring("upload/".Length));
             else AnswerStatus(context, 404);
-        }
-
-        void Authorize(HttpListenerContext context)
-        {
-            var query = context.Request.QueryString;
-            var redirect = query["redirect_uri"];
-            if (string.IsNullOrEmpty(redirect) || query["response_type"] != "code")
-            {
-                Error(context, 400, "The authorization request is invalid.", 2204);
-                return;
-            }
-            var code = Guid.NewGuid().ToString("N");
-            _codes[code] = true;
-            var location = redirect + (redirect.Contains("?") ? "&" : "?") + "code=" + code;
-            if (query["state"] != null) location += "&state=" + Uri.EscapeDataString(query["state"]);
-            context.Response.Redirect(location);
-        }
-
-        void Token(HttpListenerContext context)
-        {
-            var form = ReadForm(context.Request);
-            if (form["grant_type"] != "authorization_code" || form["code"] == null || !_codes.TryRemove(form["code"], out _))
-            {
-                AnswerJson(context, new { error = "invalid_grant", error_description = "The authorization code is invalid or was used." }, 400);
-                return;
-            }
-            var token = Guid.NewGuid().ToString("N");
-            _tokens[token] = true;
-            AnswerJson(context, new { access_token = token, token_type = "bearer", scope = "public private upload" });
         }
 
         bool Authorized(HttpListenerContext context)
@@ -124,7 +74,7 @@ namespace UnityStandIn.Servers
         void CreateVideo(HttpListenerContext context)
         {
             if (!Authorized(context)) return;
-            var refusal = Interlocked.Exchange(ref _refusal, null);
+            var refusal = TakeRefusal();
             if (refusal != null)
             {
                 Error(context, 403, refusal, 4102);
@@ -178,30 +128,12 @@ namespace UnityStandIn.Servers
                 }
                 using (var file = new FileStream(video.FilePath, FileMode.Append, FileAccess.Write, FileShare.Read))
                 {
-                    try { ReadSlowly(request, file); }
-                    catch (Exception) { Interlocked.Increment(ref _aborted); throw; }
+                    ReadSlowly(request, file, _ => file.Flush());
                 }
             }
             response.AddHeader("Upload-Offset", video.ReceivedBytes.ToString());
             response.AddHeader("Upload-Length", video.Size.ToString());
             AnswerStatus(context, request.HttpMethod == "PATCH" ? 204 : 200);
-        }
-
-        /// <summary>Copies the body, pausing after each block; counts a body that broke off.</summary>
-        void ReadSlowly(HttpListenerRequest request, Stream destination)
-        {
-            var source = request.InputStream;
-            long total = 0;
-            var buffer = new byte[16 * 1024];
-            int read;
-            while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
-            {
-                destination.Write(buffer, 0, read);
-                total += read;
-                destination.Flush();
-                if (ChunkDelay > TimeSpan.Zero) Thread.Sleep(ChunkDelay);
-            }
-            if (request.ContentLength64 > 0 && total < request.ContentLength64) throw new IOException("The body broke off.");
         }
 
         static void Error(HttpListenerContext context, int status, string message, int code) =>

@@ -14,12 +14,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Threading;
 
 namespace UnityStandIn.Servers
 {
-    public sealed class WistiaServerStandIn : LocalHttpServer
+    public sealed class WistiaServerStandIn : VideoHostStandIn
     {
         /// <summary>The environment variable WistiaController reads the server address from.</summary>
         public const string AddressSetting = "FASTVSL_WISTIA_URL";
@@ -32,94 +31,43 @@ namespace UnityStandIn.Servers
             public byte[] ReadBytes() => File.ReadAllBytes(FilePath);
         }
 
-        readonly string _folder;
         readonly ConcurrentQueue<Upload> _uploads = new ConcurrentQueue<Upload>();
-        readonly ConcurrentDictionary<string, bool> _codes = new ConcurrentDictionary<string, bool>();
-        readonly ConcurrentDictionary<string, bool> _tokens = new ConcurrentDictionary<string, bool>();
-        volatile string _refusal;
         long _nextId = 5000000, _received;
-        int _aborted;
 
-        public WistiaServerStandIn(string folder)
+        public WistiaServerStandIn(string folder) : base(folder)
         {
-            _folder = folder;
-            Directory.CreateDirectory(folder);
         }
 
         /// <summary>Media received whole, in arrival order.</summary>
         public IReadOnlyList<Upload> Uploads => _uploads.ToList();
-        /// <summary>Upload requests whose body broke off (the client stopped sending).</summary>
-        public int AbortedUploads => _aborted;
         /// <summary>Upload body bytes read so far, over all requests (grows while an upload runs).</summary>
         public long ReceivedBytes => Interlocked.Read(ref _received);
-        /// <summary>Pause after each 16 KiB of upload body read, so a test can cancel midway.</summary>
-        public TimeSpan ChunkDelay { get; set; }
         /// <summary>Tokens are checked against the issued ones.</summary>
         public bool RequireIssuedToken { get; set; } = true;
-
-        /// <summary>The next upload is answered 400 with Wistia's error shape and this message.</summary>
-        public void RefuseNextUpload(string message) => _refusal = message;
-
-        /// <summary>Plays the browser: opens the authorisation URL (as Application.OpenURL logged it) and
-        /// follows the redirect to the program's callback. Returns the callback page's text.</summary>
-        public string SignIn(string authorizeUrl)
-        {
-            using (var client = new HttpClient())
-                return client.GetStringAsync(authorizeUrl).GetAwaiter().GetResult();
-        }
 
         protected override void Handle(HttpListenerContext context)
         {
             var path = PathOf(context.Request);
             var method = context.Request.HttpMethod;
-            if (path == "oauth/authorize" && method == "GET") Authorize(context);
-            else if (path == "oauth/token" && method == "POST") Token(context);
+            if (path == "oauth/authorize" && method == "GET") Authorize(context, c => AnswerJson(c, new { error = "invalid_request" }, 400));
+            else if (path == "oauth/token" && method == "POST")
+                Token(context, "The authorization code is invalid or was used.", token => new
+                {
+                    access_token = token,
+                    token_type = "bearer",
+                    expires_in = 7200,
+                    refresh_token = Guid.NewGuid().ToString("N"),
+                    created_at = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                });
             else if (path == "upload" && method == "POST") ReceiveUpload(context);
             else AnswerStatus(context, 404);
-        }
-
-        void Authorize(HttpListenerContext context)
-        {
-            var query = context.Request.QueryString;
-            var redirect = query["redirect_uri"];
-            if (string.IsNullOrEmpty(redirect) || query["response_type"] != "code")
-            {
-                AnswerJson(context, new { error = "invalid_request" }, 400);
-                return;
-            }
-            var code = Guid.NewGuid().ToString("N");
-            _codes[code] = true;
-            var location = redirect + (redirect.Contains("?") ? "&" : "?") + "code=" + code;
-            if (query["state"] != null) location += "&state=" + Uri.EscapeDataString(query["state"]);
-            context.Response.Redirect(location);
-        }
-
-        void Token(HttpListenerContext context)
-        {
-            var form = ReadForm(context.Request);
-            if (form["grant_type"] != "authorization_code" || form["code"] == null || !_codes.TryRemove(form["code"], out _))
-            {
-                AnswerJson(context, new { error = "invalid_grant", error_description = "The authorization code is invalid or was used." }, 400);
-                return;
-            }
-            var token = Guid.NewGuid().ToString("N");
-            _tokens[token] = true;
-            AnswerJson(context, new
-            {
-                access_token = token,
-                token_type = "bearer",
-                expires_in = 7200,
-                refresh_token = Guid.NewGuid().ToString("N"),
-                created_at = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-            });
         }
 
         void ReceiveUpload(HttpListenerContext context)
         {
             var request = context.Request;
             var body = new MemoryStream();
-            try { ReadSlowly(request, body); }
-            catch (Exception) { Interlocked.Increment(ref _aborted); throw; }
+            ReadSlowly(request, body, read => Interlocked.Add(ref _received, read));
             var parts = ParseMultipart(request.ContentType, body.ToArray());
 
             var header = request.Headers["Authorization"] ?? "";
@@ -131,7 +79,7 @@ namespace UnityStandIn.Servers
                 AnswerJson(context, new { error = "Unauthorized: invalid or missing access token" }, 401);
                 return;
             }
-            var refusal = Interlocked.Exchange(ref _refusal, null);
+            var refusal = TakeRefusal();
             if (refusal != null)
             {
                 AnswerJson(context, new { error = refusal }, 400);
@@ -155,23 +103,6 @@ namespace UnityStandIn.Servers
             File.WriteAllBytes(upload.FilePath, file.Data);
             _uploads.Enqueue(upload);
             AnswerJson(context, new { id, hashed_id = upload.HashedId, name = upload.Name, type = "Video", progress = 0.0 });
-        }
-
-        /// <summary>Copies the body, pausing after each block; counts a body that broke off.</summary>
-        void ReadSlowly(HttpListenerRequest request, Stream destination)
-        {
-            var source = request.InputStream;
-            long total = 0;
-            var buffer = new byte[16 * 1024];
-            int read;
-            while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
-            {
-                destination.Write(buffer, 0, read);
-                total += read;
-                Interlocked.Add(ref _received, read);
-                if (ChunkDelay > TimeSpan.Zero) Thread.Sleep(ChunkDelay);
-            }
-            if (request.ContentLength64 > 0 && total < request.ContentLength64) throw new IOException("The body broke off.");
         }
     }
 }

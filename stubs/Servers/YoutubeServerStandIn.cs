@@ -15,13 +15,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 
 namespace UnityStandIn.Servers
 {
-    public sealed class YoutubeServerStandIn : LocalHttpServer
+    public sealed class YoutubeServerStandIn : VideoHostStandIn
     {
         /// <summary>The environment variable YoutubeManager reads the server address from.</summary>
         public const string AddressSetting = "FASTVSL_YOUTUBE_URL";
@@ -34,42 +33,26 @@ namespace UnityStandIn.Servers
             public byte[] ReadBytes() => File.ReadAllBytes(FilePath);
         }
 
-        readonly string _folder;
         readonly ConcurrentDictionary<string, Upload> _uploads = new ConcurrentDictionary<string, Upload>();
-        readonly ConcurrentDictionary<string, bool> _codes = new ConcurrentDictionary<string, bool>();
-        readonly ConcurrentDictionary<string, bool> _tokens = new ConcurrentDictionary<string, bool>();
-        volatile string _refusal;
         int _nextId;
 
-        public YoutubeServerStandIn(string folder)
+        public YoutubeServerStandIn(string folder) : base(folder)
         {
-            _folder = folder;
-            Directory.CreateDirectory(folder);
         }
 
         /// <summary>Videos whose upload session was opened, in order.</summary>
         public IReadOnlyList<Upload> Uploads => _uploads.Values.OrderBy(u => u.Id).ToList();
 
-        /// <summary>The next upload session is answered 403 with Google's error shape and this message.</summary>
-        public void RefuseNextUpload(string message) => _refusal = message;
-
         /// <summary>Forgets every issued token, so the next call answers 401 "Invalid Credentials".</summary>
         public void RevokeTokens() => _tokens.Clear();
-
-        /// <summary>Plays the browser: opens the authorisation URL (as Application.OpenURL logged it) and
-        /// follows the redirect to the program's callback. Returns the callback page's text.</summary>
-        public string SignIn(string authorizeUrl)
-        {
-            using (var client = new HttpClient())
-                return client.GetStringAsync(authorizeUrl).GetAwaiter().GetResult();
-        }
 
         protected override void Handle(HttpListenerContext context)
         {
             var path = PathOf(context.Request);
             var method = context.Request.HttpMethod;
-            if (path == "oauth2/auth" && method == "GET") Authorize(context);
-            else if (path == "oauth2/token" && method == "POST") Token(context);
+            if (path == "oauth2/auth" && method == "GET") Authorize(context, c => Error(c, 400, "Invalid authorization request"));
+            else if (path == "oauth2/token" && method == "POST")
+                Token(context, "Bad Request", token => new { access_token = token, token_type = "Bearer", expires_in = 3599 });
             else if (path == "youtube/v3/videoCategories" && method == "GET")
                 AnswerJson(context, new
                 {
@@ -85,35 +68,6 @@ namespace UnityStandIn.Servers
         static object Category(string id, string title, bool assignable) =>
             new { kind = "youtube#videoCategory", id, snippet = new { title, assignable, channelId = "UCBR8-60-B28hp2BmDPdntcQ" } };
 
-        void Authorize(HttpListenerContext context)
-        {
-            var query = context.Request.QueryString;
-            var redirect = query["redirect_uri"];
-            if (string.IsNullOrEmpty(redirect) || query["response_type"] != "code")
-            {
-                Error(context, 400, "Invalid authorization request");
-                return;
-            }
-            var code = Guid.NewGuid().ToString("N");
-            _codes[code] = true;
-            var location = redirect + (redirect.Contains("?") ? "&" : "?") + "code=" + code;
-            if (query["state"] != null) location += "&state=" + Uri.EscapeDataString(query["state"]);
-            context.Response.Redirect(location);
-        }
-
-        void Token(HttpListenerContext context)
-        {
-            var form = ReadForm(context.Request);
-            if (form["grant_type"] != "authorization_code" || form["code"] == null || !_codes.TryRemove(form["code"], out _))
-            {
-                AnswerJson(context, new { error = "invalid_grant", error_description = "Bad Request" }, 400);
-                return;
-            }
-            var token = Guid.NewGuid().ToString("N");
-            _tokens[token] = true;
-            AnswerJson(context, new { access_token = token, token_type = "Bearer", expires_in = 3599 });
-        }
-
         bool Authorized(HttpListenerContext context)
         {
             var header = context.Request.Headers["Authorization"] ?? "";
@@ -125,7 +79,7 @@ namespace UnityStandIn.Servers
         void OpenSession(HttpListenerContext context)
         {
             if (!Authorized(context)) return;
-            var refusal = Interlocked.Exchange(ref _refusal, null);
+            var refusal = TakeRefusal();
             if (refusal != null)
             {
                 Error(context, 403, refusal);
@@ -159,7 +113,9 @@ namespace UnityStandIn.Servers
                 Error(context, 404, "Upload session not found");
                 return;
             }
-            File.WriteAllBytes(video.FilePath, ReadBytes(context.Request));
+            var body = new MemoryStream();
+            ReadSlowly(context.Request, body, _ => { });
+            File.WriteAllBytes(video.FilePath, body.ToArray());
             AnswerJson(context, new
             {
                 kind = "youtube#video",

@@ -24,7 +24,7 @@ namespace FastVSL.Tests
     public class EditorTests
     {
         /// <summary>The editor part of the "WorkingRegion" scene, with its serialized fields set as the scene sets them.</summary>
-        private class Editor
+        internal class Editor
         {
             public SlidesManager Manager;
             public EditListViewController List;
@@ -60,7 +60,7 @@ namespace FastVSL.Tests
             return component;
         }
 
-        private static Editor BuildEditor()
+        internal static Editor BuildEditor()
         {
             var e = new Editor();
             WindowManagerIdle();
@@ -142,7 +142,7 @@ namespace FastVSL.Tests
 
         private static void WindowManagerIdle() => Utils.WindowManager.WindowManager.Singleton.gameObject.SetActive(false);
 
-        private static Presentation NewPresentation(string id)
+        internal static Presentation NewPresentation(string id)
         {
             var presentation = new Presentation(id);
             Presentation.SetCurrentPresentation(presentation);

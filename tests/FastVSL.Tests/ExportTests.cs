@@ -160,8 +160,7 @@ namespace FastVSL.Tests
         private static Presentation TwoSlidesAndOneTrack()
         {
             Environment.SetEnvironmentVariable("TMPDIR", PrivateTemp);
-            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            var project = (Presentation)typeof(EditorTests).GetMethod("NewPresentation", flags).Invoke(null, new object[] {Guid.NewGuid().ToString()});
+            var project = EditorTests.NewPresentation(Guid.NewGuid().ToString());
             project.Container.Put(new TextFontAndColor());
             var transitions = (AnimationSettings)ScriptableObject.CreateInstance(typeof(AnimationSettings));
             var clip = new AnimationClip {name = "Fade"}.Set("m_Length", 0.3f);
@@ -169,7 +168,7 @@ namespace FastVSL.Tests
             Engine.RegisterResource("AssetFiles/AnimationSettings", transitions);
             Add<SnapshotView>("Snapshot").Set("_backgrounSnapshot", Add<RawImage>("Back")).Set("_foregrounSnapshot", Add<RawImage>("Front"))
                 .Set("_snapshotAnimation", Add<Animation>("Animation"));
-            var slides = (SlidesManager)typeof(EditorTests).GetMethod("BuildEditor", flags).Invoke(null, null).Get("Manager");
+            var slides = EditorTests.BuildEditor().Manager;
             slides.Collection.PushBack(new[]
             {
                 new SlideData("first") {IsOnTimeline = true, Duration = 0.6f},

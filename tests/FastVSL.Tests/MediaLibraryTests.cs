@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using FastVSL.Internationalization;
 using FastVSL.Pixabay;
@@ -84,9 +83,6 @@ namespace FastVSL.Tests
 
         private static Library BuildLibrary()
         {
-            // As at the program's start, the first image work runs on the main thread: PngFormatter takes
-            // the thread that first uses it for the main one.
-            ImageTools.LoadImage(new Texture2D(16, 16).EncodeToPNG());
             new GameObject("EventSystem").AddComponent<EventSystem>();
             new GameObject("Localization").AddComponent<Localization>();
             var l = new Library();
@@ -125,10 +121,9 @@ namespace FastVSL.Tests
         /// <summary>The editor of EditorTests on a new presentation.</summary>
         internal static SlidesManager BuildEditor()
         {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-            typeof(EditorTests).GetMethod("NewPresentation", flags).Invoke(null, new object[] { Guid.NewGuid().ToString() });
+            EditorTests.NewPresentation(Guid.NewGuid().ToString());
             Presentation.Current.Container.Put(new TextFontAndColor());
-            return (SlidesManager)typeof(EditorTests).GetMethod("BuildEditor", flags).Invoke(null, null).Get("Manager");
+            return EditorTests.BuildEditor().Manager;
         }
 
         /// <summary>The editor with one slide selected and the image element prefab.</summary>

@@ -19,7 +19,7 @@ namespace FastVSL.Vimeo
     /// sends the bytes in chunks (PATCH upload_link with Upload-Offset), reporting the confirmed
     /// offset after each chunk. Runs synchronously on the caller's (background) thread.
     /// </summary>
-    public class FileUploader
+    public class FileUploader : OAuth2.IFileUploader
     {
         /// <summary>
         /// Raised for an answer of the Vimeo API that is not a success; carries its error body.

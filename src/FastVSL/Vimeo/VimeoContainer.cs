@@ -1,14 +1,8 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
-using FastVSL.Core.Data;
 using FastVSL.Models;
 using FastVSL.OAuth2;
-using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Networking;
 using VimeoErrorResponse = FastVSL.Vimeo.Models.ErrorResponse;
@@ -16,26 +10,18 @@ using VimeoErrorResponse = FastVSL.Vimeo.Models.ErrorResponse;
 namespace FastVSL.Vimeo
 {
     /// <summary>
-    /// The Vimeo upload client. It listens for FileUploadStatus entries of Provider Vimeo put into
-    /// MainStorage, signs in through OAuth2 in the browser when it has no token, uploads the file
-    /// on a background thread (FileUploader) putting the status back with UploadedBytes and
-    /// TotalBytes as the bytes go up, and removes the entry when the upload ends. Failures reach the
+    /// The Vimeo upload client (UploadClient, for entries of Provider Vimeo). Failures reach the
     /// storage's listeners as ObjectDidError: sign-in and Vimeo error answers with this client as
     /// sender and a Models.ErrorResponse, other failures with the FileUploader as sender and the
-    /// exception. The cancel broadcast (an UploadCancelingException error) stops the uploads.
-    /// The host's address comes from the FASTVSL_VIMEO_URL setting; without it Vimeo is unavailable.
+    /// exception. The host's address comes from the FASTVSL_VIMEO_URL setting.
     /// </summary>
-    public class VimeoContainer : AuthorizationClient, IContainerListener
+    public class VimeoContainer : UploadClient<FileUploader>
     {
         /// <summary>
         /// The environment variable holding the base address of the API, upload and OAuth endpoints.
         /// </summary>
         public const string AddressSetting = "FASTVSL_VIMEO_URL";
 
-        private const string _CLIENT_ID = "fastvsl-desktop";
-        private const string _CLIENT_SECRET = "fastvsl-desktop-secret";
-        private const string _AUTHORIZE_ROUTE = "oauth/authorize";
-        private const string _TOKEN_ROUTE = "oauth/access_token";
         private const string _ACCEPT = "application/vnd.vimeo.*+json";
         private const string _API_VERSION = "version=3.4";
         private static readonly string[] _SCOPE = {"public", "private", "upload"};
@@ -44,86 +30,23 @@ namespace FastVSL.Vimeo
             "http://127.0.0.1:52741/vimeo/", "http://127.0.0.1:52742/vimeo/", "http://127.0.0.1:52743/vimeo/"
         };
 
-        /// <summary>
-        /// The client that made Vimeo available, so an older client's end does not withdraw it.
-        /// </summary>
-        private static VimeoContainer _availableClient;
-
-        private readonly IContainer _storage;
-        private readonly object _lock = new object();
-        private readonly Dictionary<string, FileUploadStatus> _waitingForToken = new Dictionary<string, FileUploadStatus>();
-        private readonly Dictionary<string, FileUploader> _uploads = new Dictionary<string, FileUploader>();
-        private AccessTokenResponse _accessToken;
-        private bool _isAuthorizing;
-        private volatile bool _isDisposed;
-
-        public VimeoContainer() : base(_CLIENT_ID, _CLIENT_SECRET, _CALLBACK_URLS)
+        public VimeoContainer() : base("Vimeo", FileUploadStatus.ProviderType.Vimeo, AddressSetting, "oauth/access_token", _SCOPE, _CALLBACK_URLS)
         {
-            HostUrl = ReadAddress(AddressSetting);
-            if (HostUrl == null)
+        }
+
+        protected override bool IsAvailable
+        {
+            set { Configuration.IsVimeoAvailable = value; }
+        }
+
+        protected override object SignInError(string message, ErrorResponse error)
+        {
+            return new VimeoErrorResponse
             {
-                Debug.LogWarning("Vimeo is unavailable: " + AddressSetting + " is not set.");
-            }
-            _storage = Configuration.MainStorage;
-            _storage.SubscriberManager.Subscribe<FileUploadStatus>(this);
-        }
-
-        public override void Dispose()
-        {
-            if (!_isDisposed)
-            {
-                _isDisposed = true;
-                if (_availableClient == this)
-                {
-                    _availableClient = null;
-                    Configuration.IsVimeoAvailable = false;
-                }
-                _storage.SubscriberManager.Unsubcribe<FileUploadStatus>(this);
-                Cancel(null, true);
-            }
-            base.Dispose();
-        }
-
-        /// <summary>
-        /// The base address from the setting, ending with '/', or null when unset or not absolute.
-        /// </summary>
-        [CanBeNull]
-        private static string ReadAddress([NotNull] string setting)
-        {
-            string value = Environment.GetEnvironmentVariable(setting);
-            Uri uri;
-            if (string.IsNullOrEmpty(value) || !Uri.TryCreate(value, UriKind.Absolute, out uri))
-            {
-                return null;
-            }
-            return value.EndsWith("/") ? value : value + "/";
-        }
-
-        #region AuthorizationClient
-
-        protected override void OnListenerStarted()
-        {
-            if (_isDisposed || HostUrl == null)
-            {
-                return;
-            }
-            _availableClient = this;
-            Configuration.IsVimeoAvailable = true;
-        }
-
-        protected override string GetAuthorizationEndpoint(IEnumerable<string> scope)
-        {
-            return BuildUrl(_AUTHORIZE_ROUTE, GetQueryString(GetQueryStringsParams(scope)));
-        }
-
-        protected override void OnAccessCodeResived(string code)
-        {
-            RequestAccessToken(_TOKEN_ROUTE, code);
-        }
-
-        protected override void OnGetAccessCodeFailed(string message)
-        {
-            FailWaiting(new VimeoErrorResponse {Error = "Vimeo sign-in failed: " + message});
+                Error = message,
+                DeveloperMessage = error != null ? error.Error : null,
+                Link = error != null ? error.ErrorUri : null
+            };
         }
 
         protected override UnityWebRequest CreateExchangeAccessCodeRequest(string url, string code)
@@ -139,258 +62,33 @@ namespace FastVSL.Vimeo
             return request;
         }
 
-        protected override void AccesDataWasRecived(AccessTokenResponse accessTokenData)
+        protected override FileUploader CreateUploader(string accessToken)
         {
-            if (accessTokenData == null || string.IsNullOrEmpty(accessTokenData.AccessToken))
-            {
-                FailWaiting(new VimeoErrorResponse {Error = "Vimeo sign-in failed: no access token was given."});
-                return;
-            }
-            List<KeyValuePair<string, FileUploadStatus>> waiting;
-            lock (_lock)
-            {
-                _accessToken = accessTokenData;
-                _isAuthorizing = false;
-                waiting = _waitingForToken.ToList();
-                _waitingForToken.Clear();
-            }
-            foreach (KeyValuePair<string, FileUploadStatus> item in waiting)
-            {
-                item.Value.AccessTokenData = accessTokenData;
-                StartUpload(item.Key, item.Value);
-            }
+            return new FileUploader(HostUrl, accessToken);
         }
 
-        protected override void OnActivationFailed(ErrorResponse error)
+        protected override string UploadPathOf(FileUploader uploader)
         {
-            FailWaiting(new VimeoErrorResponse
-            {
-                Error = "Vimeo sign-in failed: " + (error.ErrorDescription ?? error.Error),
-                DeveloperMessage = error.Error,
-                Link = error.ErrorUri
-            });
-        }
-
-        #endregion
-
-        #region IContainerListener
-
-        /// <summary>
-        /// A new Vimeo entry: uploads at once with a token, otherwise waits for the sign-in (the
-        /// first waiting entry opens the browser).
-        /// </summary>
-        public void ObjectWasAdded<TKey, TValue>(object sender, TKey key, TValue value)
-        {
-            var status = value as FileUploadStatus;
-            var statusKey = key as string;
-            if (_isDisposed || status == null || statusKey == null || status.Provider != FileUploadStatus.ProviderType.Vimeo)
-            {
-                return;
-            }
-            if (HostUrl == null || CallbackUrl == null)
-            {
-                Fail(statusKey, this, new VimeoErrorResponse {Error = "The Vimeo service is not available."});
-                return;
-            }
-
-            bool authorize = false;
-            lock (_lock)
-            {
-                if (_uploads.ContainsKey(statusKey) || _waitingForToken.ContainsKey(statusKey))
-                {
-                    return;
-                }
-                if (status.AccessTokenData == null || string.IsNullOrEmpty(status.AccessTokenData.AccessToken))
-                {
-                    if (_accessToken == null)
-                    {
-                        _waitingForToken[statusKey] = status;
-                        authorize = !_isAuthorizing;
-                        _isAuthorizing = true;
-                    }
-                    else
-                    {
-                        status.AccessTokenData = _accessToken;
-                    }
-                }
-            }
-
-            if (authorize)
-            {
-                CreateState();
-                Authorize(_SCOPE);
-            }
-            else if (status.AccessTokenData != null)
-            {
-                StartUpload(statusKey, status);
-            }
-        }
-
-        public void ObjectWasModified<TKey, TValue>(object sender, TKey key, TValue value)
-        {
+            return uploader.VideoUri;
         }
 
         /// <summary>
-        /// An entry removed by someone else stops its upload.
+        /// A Vimeo error answer comes from this client with its body (a refused token is forgotten);
+        /// other failures from the uploader with the exception.
         /// </summary>
-        public void ObjectWasRemoved<TKey>(object sender, TKey key, Type type)
+        protected override void OnUploadFailed(string key, FileUploadStatus status, FileUploader uploader, Exception exception)
         {
-            var statusKey = key as string;
-            if (statusKey != null)
-            {
-                Cancel(statusKey, false);
-            }
-        }
-
-        /// <summary>
-        /// The cancel broadcast (UploadCancelingException; a null key means every upload).
-        /// </summary>
-        public void ObjectDidError<TKey, TError>(object sender, TKey key, TError error, Type type)
-        {
-            if (error is UploadCancelingException)
-            {
-                Cancel(key as string, true);
-            }
-        }
-
-        #endregion
-
-        private void StartUpload([NotNull] string key, [NotNull] FileUploadStatus status)
-        {
-            var uploader = new FileUploader(HostUrl, status.AccessTokenData.AccessToken);
-            lock (_lock)
-            {
-                _uploads[key] = uploader;
-            }
-            new Thread(() => Upload(key, status, uploader)) {IsBackground = true, Name = "Vimeo upload"}.Start();
-        }
-
-        /// <summary>
-        /// Runs on the upload's thread. Storage notifications reach the listeners on the main thread.
-        /// </summary>
-        private void Upload([NotNull] string key, [NotNull] FileUploadStatus status, [NotNull] FileUploader uploader)
-        {
-            try
-            {
-                if (string.IsNullOrEmpty(status.FullPath) || !File.Exists(status.FullPath))
-                {
-                    throw new FileNotFoundException("The video file was not found: " + status.FullPath, status.FullPath);
-                }
-                uploader.Upload(status.FullPath, status.Name, (uploaded, total) =>
-                {
-                    status.UploadedBytes = uploaded;
-                    status.TotalBytes = total;
-                    // A copy, so each notification carries the numbers of its moment.
-                    _storage.Put(Copy(status), key);
-                });
-                status.UploadPath = uploader.VideoUri;
-                Debug.Log("Vimeo: uploaded " + status.FullPath + " as " + uploader.VideoUri);
-            }
-            catch (FileUploader.ApiException exception) when (!uploader.IsCanceled)
-            {
-                if (exception.StatusCode == HttpStatusCode.Unauthorized)
-                {
-                    lock (_lock)
-                    {
-                        if (_accessToken == status.AccessTokenData)
-                        {
-                            _accessToken = null;
-                        }
-                    }
-                }
-                ReportError(key, this, exception.Response);
-            }
-            catch (Exception exception) when (!uploader.IsCanceled)
+            var apiException = exception as FileUploader.ApiException;
+            if (apiException == null)
             {
                 ReportError(key, uploader, exception);
+                return;
             }
-            catch (Exception)
+            if (apiException.StatusCode == HttpStatusCode.Unauthorized)
             {
-                Debug.Log("Vimeo: the upload of " + status.FullPath + " was canceled.");
+                ForgetToken(status.AccessTokenData);
             }
-            finally
-            {
-                lock (_lock)
-                {
-                    _uploads.Remove(key);
-                }
-                try
-                {
-                    _storage.Remove<FileUploadStatus>(key);
-                }
-                catch (Exception exception)
-                {
-                    Debug.LogException(exception);
-                }
-            }
-        }
-
-        [NotNull]
-        private static FileUploadStatus Copy([NotNull] FileUploadStatus status)
-        {
-            return new FileUploadStatus
-            {
-                FullPath = status.FullPath,
-                Name = status.Name,
-                Provider = status.Provider,
-                TotalBytes = status.TotalBytes,
-                UploadedBytes = status.UploadedBytes,
-                UploadPath = status.UploadPath,
-                AccessTokenData = status.AccessTokenData
-            };
-        }
-
-        /// <summary>
-        /// Stops the uploads of the key (every one for null) and drops the entries waiting for the
-        /// sign-in; a running upload removes its entry when it stops.
-        /// </summary>
-        private void Cancel([CanBeNull] string key, bool removeWaitingEntries)
-        {
-            List<string> dropped;
-            List<FileUploader> running;
-            lock (_lock)
-            {
-                dropped = _waitingForToken.Keys.Where(it => key == null || it == key).ToList();
-                dropped.ForEach(it => _waitingForToken.Remove(it));
-                if (_waitingForToken.Count == 0)
-                {
-                    _isAuthorizing = false;
-                }
-                running = _uploads.Where(it => key == null || it.Key == key).Select(it => it.Value).ToList();
-            }
-            running.ForEach(it => it.Cancel());
-            if (removeWaitingEntries)
-            {
-                dropped.ForEach(it => _storage.Remove<FileUploadStatus>(it));
-            }
-        }
-
-        /// <summary>
-        /// Ends every entry waiting for the sign-in with the error.
-        /// </summary>
-        private void FailWaiting([NotNull] VimeoErrorResponse error)
-        {
-            List<string> waiting;
-            lock (_lock)
-            {
-                waiting = _waitingForToken.Keys.ToList();
-                _waitingForToken.Clear();
-                _isAuthorizing = false;
-            }
-            waiting.ForEach(it => Fail(it, this, error));
-        }
-
-        private void Fail<TError>([NotNull] string key, [NotNull] object sender, [NotNull] TError error)
-        {
-            ReportError(key, sender, error);
-            _storage.Remove<FileUploadStatus>(key);
-        }
-
-        private void ReportError<TError>([NotNull] string key, [NotNull] object sender, [NotNull] TError error)
-        {
-            var exception = error as Exception;
-            Debug.LogWarning("Vimeo upload failed: " + (exception != null ? exception.Message : error.ToString()));
-            _storage.SubscriberManager.ObjectDidError(sender, key, error, typeof(FileUploadStatus));
+            ReportError(key, this, apiException.Response);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace FastVSL.Wistia
     /// block. Runs synchronously on the caller's (background) thread. HttpWebRequest, so that a
     /// refusal reaches the listener as a WebException holding Wistia's answer.
     /// </summary>
-    public class FileUploader
+    public class FileUploader : OAuth2.IFileUploader
     {
         private const int _BLOCK_SIZE = 256 * 1024;
 
