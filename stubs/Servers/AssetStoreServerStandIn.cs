@@ -8,7 +8,8 @@
 //   GET  api/animations?auth_token=<token>
 //        -> 200 {"data":[{"type":"animations","id","attributes":{"name","type","bundle_path"}}]}
 //        -> 401 errors for an unknown token
-//   GET  bundles/<file> -> the file <folder>/<file> (404 when absent)
+//   GET  bundles/<file> -> the file <folder>/<file> (404 when absent); bundle_path names it under this machine's
+//        host name (the server listens there too), as the program skips loopback bundle addresses
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -38,6 +39,7 @@ namespace UnityStandIn.Servers
         {
             Folder = folder;
             Directory.CreateDirectory(folder);
+            HostName = Dns.GetHostName();
         }
 
         public void AddAccount(string login, string password, string name)
@@ -52,7 +54,7 @@ namespace UnityStandIn.Servers
             lock (account.Templates)
                 account.Templates.Add(new { type = "animations", id, attributes = new Dictionary<string, object>
                 {
-                    ["name"] = name, ["type"] = type, ["bundle_path"] = bundleFile == null ? null : BaseUrl + "bundles/" + bundleFile,
+                    ["name"] = name, ["type"] = type, ["bundle_path"] = bundleFile == null ? null : $"http://{HostName}:{Port}/bundles/{bundleFile}",
                 } });
         }
 

@@ -26,6 +26,8 @@ namespace UnityStandIn.Servers
     public bool IsRunning => _listener != null && _listener.IsListening;
     /// <summary>"METHOD /path?query" of every request received, in arrival order.</summary>
     public ConcurrentQueue<string> Received { get; } = new ConcurrentQueue<string>();
+    /// <summary>A host name to listen on beside 127.0.0.1 (set before Start), e.g. this machine's own.</summary>
+    protected string HostName { get; set; }
 
     /// <summary>Answers one request; runs on a background thread. The response is closed afterwards;
     /// an exception answers 500.</summary>
@@ -39,6 +41,7 @@ namespace UnityStandIn.Servers
         var port = FreePort();
         var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        if (HostName != null) listener.Prefixes.Add($"http://{HostName}:{port}/");
         try { listener.Start(); }
         catch (HttpListenerException) when (attempt < 10) { listener.Close(); continue; }
         _listener = listener;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using FastVSL.AssetStore;
 using FastVSL.Audio;
+using FastVSL.Core.Data.Containers;
 using FastVSL.DesignTemplates;
 using FastVSL.Internationalization;
 using FastVSL.LorviVik.Models;
@@ -56,7 +57,6 @@ namespace FastVSL.Tests
             {
                 server.Start();
                 server.AddAccount("ann", "secret", "Ann Lee");
-                server.AddTemplate("ann", "tpl-waves", "Waves", "Kinetic");
                 Environment.SetEnvironmentVariable(Configuration.AssetStoreAddressSetting, server.BaseUrl);
                 try { body(server); }
                 finally { Environment.SetEnvironmentVariable(Configuration.AssetStoreAddressSetting, null); }
@@ -74,6 +74,18 @@ namespace FastVSL.Tests
             return With<KineticDesignPanel>(panel, "_cellContainer", Node("Cells", panel), "_kineticCellTemplate", prefab);
         }
 
+        /// <summary>A template bundle as LorviVikContainer imports it through ZipContainer: the zipped folder of a
+        /// FileSystemContainer holding a v2 template and its thumbnail, both under the template's key.</summary>
+        private static void WriteBundle(string zip, string key)
+        {
+            string folder = Path.Combine(Application.temporaryCachePath, "bundle");
+            var bundle = new FileSystemContainer(folder);
+            bundle.Put(new Texture2D(4, 3), key);
+            bundle.Put<string, DesignTemplates.v2.DesignTemplate>(new DesignTemplates.v2.KineticDesignTemplate
+                { Name = "Waves", Slides = { new Slide { Elements = { new TextSlideElement { Text = "Ride the wave" } } } } }, key);
+            System.IO.Compression.ZipFile.CreateFromDirectory(folder, zip);
+        }
+
         private static void SignIn(Store s, string password)
         {
             s.Button.Click();
@@ -89,6 +101,8 @@ namespace FastVSL.Tests
         {
             SceneHelper.OnMainThread(() => WithStore(server =>
             {
+                WriteBundle(Path.Combine(server.Folder, "waves.zip"), "tpl-waves");
+                server.AddTemplate("ann", "tpl-waves", "Waves", "Kinetic", "waves.zip");
                 Store s = BuildStore();
                 KineticDesignPanel panel = BuildKineticPanel();
                 panel.Open();
@@ -103,6 +117,14 @@ namespace FastVSL.Tests
                 Assert.Equal(PatternType.Kinetic, brief.Type);
                 Assert.Equal("Waves", brief.Name);
                 Assert.Equal("ann", BuildStore().Login.text); // the login is remembered
+
+                // The brief's bundle comes from the store under this machine's host name and is imported.
+                KineticDesignCell cell = panel.GetComponentsInChildren<KineticDesignCell>().Single(c => c.name == "Waves");
+                Wait(() => ((RawImage)cell.Get("Thumbnail")).texture != null && Configuration.MainStorage.Contains<DesignTemplates.v2.DesignTemplate>("tpl-waves"));
+                Assert.Equal(4, ((RawImage)cell.Get("Thumbnail")).texture.width);
+                var template = (DesignTemplates.v2.KineticDesignTemplate)Configuration.MainStorage.Get<DesignTemplates.v2.DesignTemplate>("tpl-waves");
+                Assert.Equal("Ride the wave", ((TextSlideElement)template.Slides.Single().Elements.Single()).Text);
+                Assert.Contains("GET /bundles/waves.zip", server.Received);
 
                 s.Button.Click();
                 Wait(() => s.Label.text == "Sign In");
@@ -135,10 +157,15 @@ namespace FastVSL.Tests
 
             string path = Path.Combine(Application.temporaryCachePath, "voice.ogg");
             using (Process p = Process.Start(new ProcessStartInfo(FfmpegMain.FfMpegPath, $"-y -v error -f lavfi -i anullsrc=d=9 \"{path}\"") { UseShellExecute = false }))
+            {
                 p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
             AudioFileDescription audio = null;
-            Presentation.Current.AudioManager.Import(new Uri(path), (description, error) => audio = description);
-            Wait(() => audio != null);
+            Exception failure = null;
+            Presentation.Current.AudioManager.Import(new Uri(path), (description, error) => (audio, failure) = (description, error));
+            Wait(() => audio != null || failure != null);
+            Assert.Null(failure);
             Presentation.Current.AudioTracks.Add(new AudioTrack(audio.UniqueIdentifier, 9));
             SpeechToTextHost.Reset();
             if (clip != null) SpeechToTextHost.SetPhrases(audio.UniqueIdentifier + ".ogg", ("hello world", 1.0, 2.5), (clip, 6.2, 8.0));
