@@ -63,7 +63,6 @@ namespace FastVSL.Tests
         internal static Editor BuildEditor()
         {
             var e = new Editor();
-            WindowManagerIdle();
             Transform prefabs = Node("Prefabs", null);
             prefabs.gameObject.SetActive(false);
 
@@ -139,8 +138,6 @@ namespace FastVSL.Tests
             Engine.RunFrames(2);
             return e;
         }
-
-        private static void WindowManagerIdle() => Utils.WindowManager.WindowManager.Singleton.gameObject.SetActive(false);
 
         internal static Presentation NewPresentation(string id)
         {
@@ -280,6 +277,19 @@ namespace FastVSL.Tests
                 Assert.Empty(e.Manager.SelectedSlide.ElementList);
                 Assert.Null(e.Manager.SelectedObject);
                 Assert.Empty(Engine.Log.Where(l => l.Contains("Exception")));
+            });
+        }
+
+        [Fact]
+        public void DeleteRemovesTheSelectedElementRightAfterTheEditorOpens()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                NewPresentation(Guid.NewGuid().ToString());
+                Editor e = BuildEditor();
+                AddSelectedText(e);
+                Key("Delete");
+                Assert.Empty(e.Manager.SelectedSlide.ElementList);
             });
         }
 

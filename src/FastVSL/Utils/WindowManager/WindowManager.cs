@@ -24,6 +24,7 @@ namespace FastVSL.Utils.WindowManager
 				}
 
 				GameObject singleton = new GameObject("SingletonWindowManager");
+				singleton.SetActive(false);
 				_singletonInstance = singleton.AddComponent<WindowManager>();
 				DontDestroyOnLoad(singleton);
 				return _singletonInstance;
