@@ -29,6 +29,7 @@ namespace FastVSL
 		{
 			_inputList.Clear();
 			_inputList.Add(_inputFieldComponent.InputField);
+			_inputFieldComponent.InputField.onValueChanged.AddListener(OnTextChanged);
 		}
 
 		public void SetData([NotNull] IEnumerable<SplittedTextEditor.SentenceData> sentenceList)

@@ -74,8 +74,6 @@ namespace FastVSL
 				return;
 			}
 
-			// Only DisplaySplittedText re-attaches OnTextEdit.
-			InputFieldComponent.InputField.onValueChanged.RemoveAllListeners();
 			_nextButton.interactable = InputFieldComponent.InputField.text.Trim().Length != 0;
 
 			if (_autoSplitToggle.isOn)
@@ -193,15 +191,15 @@ namespace FastVSL
 		}
 
 		/// <summary>
-		/// Manual mode splits only at marks, removes newlines without adding spaces, and drops
-		/// blank pieces. Example: "a¶\nb\nc" gives "a" and "bc".
+		/// Manual mode splits only at marks, trims each piece (so the newline after a mark goes and
+		/// typed line breaks stay), and drops blank pieces. Example: "a¶\nb\nc" gives "a" and "b\nc".
 		/// </summary>
 		private static IEnumerable<string> SplitStaticNonauto(string textToSplit)
 		{
 			var splittedText = textToSplit.Split('¶');
 
 			return splittedText.Where(str => str.Trim().Length > 0)
-				.Select(str => str.Replace('¶'.ToString(), string.Empty).Replace("\n", string.Empty));
+				.Select(str => str.Trim());
 		}
 
 		private void DisplaySplittedText(IEnumerable<string> splittedText)

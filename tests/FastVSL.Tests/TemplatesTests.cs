@@ -339,7 +339,35 @@ namespace FastVSL.Tests
 
                 s.StaticNext.onClick.Invoke();
 
-                Assert.Equal(new[] { "onetwo", "three" }, Phrases(s));
+                Assert.Equal(new[] { "one\ntwo", "three" }, Phrases(s));
+            });
+        }
+
+        [Fact]
+        public void ClearingTheFieldInManualModeDisablesNext()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                var s = Script(false, "");
+                s.AutoSplit.isOn = false;
+                s.StaticField.text = "one";
+                Assert.True(s.StaticNext.interactable);
+                s.StaticField.text = "";
+                Assert.False(s.StaticNext.interactable);
+            });
+        }
+
+        [Fact]
+        public void TextTypedIntoACellAddedOnTheStaticReviewPageIsStored()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                var s = Script(false, "a\nb");
+                s.StaticNext.onClick.Invoke();
+                Engine.RunFrames(3);
+                s.Editor.OnAddSlideHandler();
+                s.EditorCells.GetChild(2).GetComponentInChildren<InputField>().text = "c";
+                Assert.Equal(new[] { "a", "b", "c" }, Phrases(s));
             });
         }
 
