@@ -80,6 +80,12 @@ namespace FastVSL
             DontDestroyOnLoad(transform.gameObject);
         }
 
+        private void OnApplicationQuit()
+        {
+            if (SceneManager.GetActiveScene().name.Equals("WorkingRegion") && UndoController.Singleton.HasUnsavedChanges)
+                Presentation.Current.Save(true);
+        }
+
         public static void LoadDashboard()
         {
             Presentations.Presentation.Current.Container.ClearCache();

@@ -294,6 +294,38 @@ namespace FastVSL.Tests
         }
 
         [Fact]
+        public void QuitInTheEditorSavesTheChangesAndDropsTexturesNoSlideUses()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                string id = Guid.NewGuid().ToString();
+                new GameObject("SceneController").AddComponent<SceneController>();
+                Editor e = null;
+                Engine.RegisterScene("WorkingRegion", () => e = BuildEditor());
+                SceneController.LoadWorkingRegion(NewPresentation(id));
+                Engine.RunFrames(2);
+                TextElementController text = AddSelectedText(e);
+                Drag(e, 100, 0);
+                string png = System.IO.Path.Combine(Application.temporaryCachePath, "mark.png");
+                System.IO.File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
+                SFB.StandaloneFileBrowser.QueuePick(png);
+                e.Elements.AddWatermark();
+                Assert.True(Engine.RunUntil(() => e.Manager.SelectedSlide.Watermark != null, 300));
+                string texture = ((WatermarkElementData)e.Manager.SelectedSlide.Watermark.Data).TextureIdentifier;
+                e.Elements.UndoHandler(); // the watermark goes, its texture stays in the container
+                string[] slides = Order(e.Manager);
+                Application.Quit();
+
+                PresentationManager.Clear(); // opened again as after a restart
+                SceneController.LoadWorkingRegion(new Presentation(id));
+                Engine.RunFrames(2);
+                Assert.Equal(slides, Order(e.Manager));
+                Assert.Equal(text.TransformData.RectPosition, e.Manager.SelectedSlide.ElementList.Single().TransformData.RectPosition);
+                Assert.False(Presentation.Current.Container.Contains<Texture2D>(texture));
+            });
+        }
+
+        [Fact]
         public void UndoOfADragReturnsTheElementToWhereTheDragStarted()
         {
             SceneHelper.OnMainThread(() =>
