@@ -83,7 +83,9 @@ namespace FastVSL
         private void OnApplicationQuit()
         {
             if (SceneManager.GetActiveScene().name.Equals("WorkingRegion") && UndoController.Singleton.HasUnsavedChanges)
+            {
                 Presentation.Current.Save(true);
+            }
         }
 
         public static void LoadDashboard()
