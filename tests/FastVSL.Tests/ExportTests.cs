@@ -52,6 +52,7 @@ namespace FastVSL.Tests
             public readonly PublishSettingsController Settings;
             public readonly PublishSettingsWindow Window;
             public readonly InputField FileName, TitleField;
+            public readonly Toggle Meta;
             public readonly PublishPanel Panel;
 
             public Scene()
@@ -69,9 +70,11 @@ namespace FastVSL.Tests
                 FileName.onEndEdit.AddListener(Window.OnEndEditFileName);
                 TitleField = Field(Window);
                 TitleField.onEndEdit.AddListener(Window.OnEndEditTitle);
+                Meta = Add<Toggle>("Meta", Window);
+                Meta.onValueChanged.AddListener(Window.OnMetaEnableToggleChanged);
                 Window.Set("_descriptionText", Field(Window)).Set("_titleText", TitleField).Set("_keywordsText", Field(Window))
                     .Set("_fileNameText", FileName).Set("_folderPathText", Add<Text>("Folder", Window)).Set("_videoQualitySlider", Add<Slider>("Quality", Window))
-                    .Set("_enableMetadataToggle", Add<Toggle>("Meta", Window)).Set("_metadataToggle", Add<Toggle>("MetaTab", Window)).Set("_qualityToggle", Add<Toggle>("QualityTab", Window));
+                    .Set("_enableMetadataToggle", Meta).Set("_metadataToggle", Add<Toggle>("MetaTab", Window)).Set("_qualityToggle", Add<Toggle>("QualityTab", Window));
                 Settings = Add<PublishSettingsController>("PublishSettings").Set("modalImage", Add<Image>("Modal")).Set("publishSettingsWindow", Window);
                 Window.gameObject.SetActive(false);
 
@@ -156,8 +159,9 @@ namespace FastVSL.Tests
 
         private static string Frames => Path.Combine(PrivateTemp, "frames");
 
-        /// <summary>A project in the editor: two slides (the second enters with a transition) and one audio track.</summary>
-        private static Presentation TwoSlidesAndOneTrack()
+        /// <summary>A project in the editor: two slides (the second enters with a transition) and one audio track,
+        /// or, given a slide sound, no track and that sound on the second slide.</summary>
+        private static Presentation TwoSlidesAndOneTrack(string slideSound = null)
         {
             Environment.SetEnvironmentVariable("TMPDIR", PrivateTemp);
             var project = EditorTests.NewPresentation(Guid.NewGuid().ToString());
@@ -172,7 +176,7 @@ namespace FastVSL.Tests
             slides.Collection.PushBack(new[]
             {
                 new SlideData("first") {IsOnTimeline = true, Duration = 0.6f},
-                new SlideData("second") {IsOnTimeline = true, Duration = 0.6f, TransitionAnimationName = "Fade"}
+                new SlideData("second") {IsOnTimeline = true, Duration = 0.6f, TransitionAnimationName = "Fade", TransitionAudioId = slideSound}
             });
 
             var tone = new AudioFileDescription {UniqueIdentifier = "tone", Name = "tone"};
@@ -180,7 +184,7 @@ namespace FastVSL.Tests
             string tonePath = project.AudioManager.GetPath(tone);
             Directory.CreateDirectory(Path.GetDirectoryName(tonePath));
             Process.Start(new ProcessStartInfo(FfmpegMain.FfMpegPath, $"-y -v error -f lavfi -i sine=frequency=440:duration=1 \"{tonePath}\"")).WaitForExit();
-            project.AudioTracks.Add(new AudioTrack("tone", 1f) {BeginFrom = 0.2f});
+            if (slideSound == null) project.AudioTracks.Add(new AudioTrack("tone", 1f) {BeginFrom = 0.2f});
             return project;
         }
 
@@ -225,6 +229,54 @@ namespace FastVSL.Tests
                 Assert.False(Directory.Exists(Frames));
                 Assert.Empty(Alerts());
                 Assert.Equal(Path.GetDirectoryName(video), new PublishSettingsData().DestPath);
+            });
+        }
+
+        /// <summary>ffmpeg's mean volume in dB of the video's sound from start for length seconds.</summary>
+        private static double MeanVolume(string video, double start, double length)
+        {
+            var info = new ProcessStartInfo(FfmpegMain.FfMpegPath, FormattableString.Invariant($"-ss {start} -t {length} -i \"{video}\" -af volumedetect -f null -"))
+                {RedirectStandardError = true};
+            using (var ffmpeg = Process.Start(info))
+            {
+                string log = ffmpeg.StandardError.ReadToEnd();
+                ffmpeg.WaitForExit();
+                string mean = log.Split("mean_volume: ")[1].Split(" dB")[0];
+                return double.Parse(mean, System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
+
+        [Fact]
+        public void ASlidesSoundIsInTheVideoFromTheSlidesStart()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                TwoSlidesAndOneTrack("tone");
+                var scene = new Scene();
+                string video = scene.Prepare("Slide sound");
+                scene.Window.OnPublish();
+                WaitFor(() => !scene.Shown, 300);
+                Assert.Contains("codec_type=audio", Probe(video));
+                Assert.True(MeanVolume(video, 0.05, 0.5) < -80);
+                Assert.True(MeanVolume(video, 0.65, 0.5) > -30);
+            });
+        }
+
+        [Fact]
+        public void MetadataSwitchedOffLeavesTheTitleOut()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                TwoSlidesAndOneTrack();
+                var scene = new Scene();
+                string video = scene.Prepare("No metadata");
+                Scene.Type(scene.TitleField, "Launch video");
+                scene.Meta.isOn = false;
+                scene.Window.OnPublish();
+                WaitFor(() => !scene.Shown, 300);
+                Assert.DoesNotContain(Probe(video), l => l.StartsWith("TAG:title"));
+                // The settings outlive the scene; switched on again, as the title test above finds them.
+                scene.Meta.isOn = true;
             });
         }
 

@@ -160,9 +160,9 @@ namespace FastVSL.ExportVideo
 				OutputFileName = _publishSettings.FileName,
 				PresentationLenght = Presentation.Current.PresentationLength,
 				TargetFps = _fps,
-				Title = _publishSettings.MetaTitle,
-				Description = _publishSettings.MetaDescription,
-				Comment = _publishSettings.MetaKeywords
+				Title = _publishSettings.IsMetaEnabled ? _publishSettings.MetaTitle : null,
+				Description = _publishSettings.IsMetaEnabled ? _publishSettings.MetaDescription : null,
+				Comment = _publishSettings.IsMetaEnabled ? _publishSettings.MetaKeywords : null
 			};
 			IVideoSettingsModel videoSettings1 = videoSettings;
 			videoSettings1.SetVideoQuality(_publishSettings.VideoQuality);
