@@ -487,5 +487,49 @@ namespace FastVSL.Tests
                 Assert.Equal(2, e.Manager.Collection.Count);
             });
         }
+
+        [Fact]
+        public void TextEffectGoesToTheSlideOrToAllInOneUndoStepShowsPerSlideAndIsSaved()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                string id = Guid.NewGuid().ToString();
+                NewPresentation(id);
+                Editor e = BuildEditor();
+                TextElementController text = AddSelectedText(e);
+                RectTransform panel = Node("Effects", null, false);
+                var dropdown = Node("Dropdown", panel).gameObject.AddComponent<Dropdown>();
+                var view = Node("View", panel).gameObject.AddComponent<Button>();
+                With<EditSlidesPanel.EffectsManager>(panel, "effectsDropdown", dropdown, "effectsView", view);
+                Engine.RunFrames(2);
+                SlideData first = e.Manager.SelectedSlideData, second = e.Manager.Collection.OrderedData[1];
+
+                e.Manager.BulkAction = true;
+                dropdown.value = 2; // "Scramble", on every slide
+                e.Manager.BulkAction = false;
+                Assert.Equal("effect_scramble", second.TextAnimationName);
+                dropdown.value = 1; // "Slide", on the selected slide
+                Assert.Equal("effect_slide", first.TextAnimationName);
+                Assert.True(text.TextAnimationDuration > 0);
+                view.onClick.Invoke();
+                Assert.True(text.GetComponentInChildren<TextFxUGUI>().AnimationManager.Playing);
+
+                e.Cell(1).OnSelectionChanged(true);
+                Engine.RunFrames(2);
+                Assert.Equal(2, dropdown.value);
+                Key("^z"); // undoes "Slide": the selection recorded no step
+                Assert.Equal("effect_scramble", first.TextAnimationName);
+                Key("^z"); // undoes "Scramble" on every slide
+                Assert.Null(first.TextAnimationName);
+                Assert.Null(second.TextAnimationName);
+                Assert.Equal(0, dropdown.value);
+
+                Key("^#z");
+                Editor reloaded = SaveAndReload(id);
+                Assert.Equal("effect_scramble", reloaded.Manager.SelectedSlideData.TextAnimationName);
+                Assert.True(((TextElementController)reloaded.Manager.SelectedSlide.ElementList.Single()).TextAnimationDuration > 0);
+                Assert.Empty(Engine.Log.Where(l => l.Contains("Exception")));
+            });
+        }
     }
 }

@@ -47,9 +47,12 @@ namespace FastVSL.EditSlidesPanel
 			effectsDropdown.onValueChanged.AddListener(OnEffectChanged);
 			effectsView.onClick.AddListener(OnViewRequested);
 
-			// The static event holds this instance after it is destroyed, since no matching
-			// unsubscribe is shown.
-			SlidesManager.OnSlideChanged += OnSlideChanged;
+			SlidesManager.OnSlideEvent += OnSlideChanged;
+		}
+
+		private void OnDestroy()
+		{
+			SlidesManager.OnSlideEvent -= OnSlideChanged;
 		}
 
 		private void Start()
@@ -57,11 +60,11 @@ namespace FastVSL.EditSlidesPanel
 			OnSlideChanged(null);
 		}
 
-		private void OnSlideChanged(SlideController prevSlide)
+		private void OnSlideChanged(SlideEvent slideEvent)
 		{
-			if (prevSlide != null)
+			if (slideEvent != null && !slideEvent.IsSlideBecameSelected)
 			{
-				prevSlide.StopTextAnimation();	
+				return;
 			}
 
 			if (SlidesManager.Instance != null)

@@ -447,6 +447,10 @@ namespace FastVSL.UI.Slides
 			}
 		}
 
+		public void StartTextAnimation() { Play(); }
+
+		public void StopTextAnimation() { Stop(); }
+
 		public void SetAnimationOn(float second)
 		{
 			var textElements = _elementList.Where(item => item is TextElementController);

@@ -504,6 +504,9 @@ namespace FastVSL.UI.Slides {
         [NotNull]
         public ISlideCollection Collection => _collection;
 
+        public IEnumerable<SlideController> SlideList => Collection.OrderedData.Select(data => Collection.GetSlideController(data.Id));
+        public SlideController GetSlideById(string id) => Collection.GetSlideController(id);
+
         private class SlideCollectionImpl : ISlideCollection {
             private class Slide {
                 [NotNull]
