@@ -109,6 +109,17 @@ namespace FastVSL.Tests
             return project.AudioTracks[count];
         }
 
+        // A slide with a transition sound, as a saved project holds it.
+        private static SlideController WithSound(Presentation project, SlideData slide)
+        {
+            var sound = new AudioFileDescription { UniqueIdentifier = "sound-" + slide.Id, Name = "sound" };
+            project.AudioManager.Add(sound);
+            Directory.CreateDirectory(Path.GetDirectoryName(project.AudioManager.GetPath(sound)));
+            File.Copy(MakeAudio(slide.Id + ".wav", "sine=duration=2"), project.AudioManager.GetPath(sound));
+            slide.TransitionAudioId = sound.UniqueIdentifier;
+            return SlidesManager.Instance.Collection.GetSlideController(slide.Id);
+        }
+
         [Theory]
         [InlineData("tone.wav")]
         [InlineData("tone.mp3")]
@@ -231,7 +242,7 @@ namespace FastVSL.Tests
                 Engine.RunFrames(1);
 
                 var slider = Rect("Zoom", 100).gameObject.AddComponent<Slider>();
-                slider.maxValue = 4;
+                slider.maxValue = 16;
                 slider.value = 1;
                 TimelineZoomer zoomer = Make<TimelineZoomer>("Zoomer", out GameObject zoomerObject).Set("_slider", slider)
                     .Set("_zoomInButton", Rect("In", 10).gameObject.AddComponent<Button>())
@@ -253,6 +264,11 @@ namespace FastVSL.Tests
                 Assert.Contains("00:00: 2.00", Texts());
                 Assert.Contains("00:00: 4.00", Texts());
                 Assert.DoesNotContain("00:00: 8.00", Texts());
+                // 640 px/s: a major tick every 0.25 s.
+                slider.value = 16;
+                Engine.RunFrames(1);
+                Assert.Contains("00:00: 0.25", Texts());
+                Assert.Contains("00:00: 0.50", Texts());
             });
         }
 
@@ -386,6 +402,59 @@ namespace FastVSL.Tests
                 Engine.RunFrames(60);
                 Assert.False(player.IsPlayedAndNotPaused);
                 Assert.Equal(0f, player.CurrentTime);
+            });
+        }
+
+        [Fact]
+        public void PreviewFromTheStartPlaysTheNextSlidesSoundWhenTheTimeEntersIt()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Presentation project = EditorTests.NewPresentation(Guid.NewGuid().ToString());
+                EditorTests.BuildEditor();
+                SlidesManager.Instance.Collection.PushBack(new SlideData("s1") { Duration = 1 });
+                var second = new SlideData("s2") { Duration = 2, IsOnTimeline = true };
+                SlidesManager.Instance.Collection.PushBack(second);
+                SlideController slide = WithSound(project, second);
+                var player = new GameObject("Player").AddComponent<PreviewPlayer>();
+                player.Play();
+                Assert.True(Engine.RunUntil(() => slide.GetComponent<AudioSource>()?.isPlaying == true, 150));
+                Assert.InRange(player.CurrentTime, 1f, 1.5f);
+            });
+        }
+
+        [Fact]
+        public void SlideSoundPlaysAtTheSoundsVolume()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Presentation project = NewProject();
+                project.SoundsVolume = 0.35f;
+                SlideController slide = WithSound(project, SlidesManager.Instance.SelectedSlideData);
+                new GameObject("Player").AddComponent<PreviewPlayer>().Play();
+                Assert.True(Engine.RunUntil(() => slide.GetComponent<AudioSource>()?.isPlaying == true, 300));
+                Assert.Equal(0.35f, slide.GetComponent<AudioSource>().volume);
+            });
+        }
+
+        [Fact]
+        public void PreviewAfterATrackIsRemovedPlaysNoSourceForIt()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Presentation project = NewProject();
+                ImportTrack(project, MakeAudio("kept.wav", "sine=duration=3"));
+                ImportTrack(project, MakeAudio("removed.wav", "sine=duration=3"));
+                var player = new GameObject("Player").AddComponent<PreviewPlayer>();
+                int Playing() => player.GetComponents<AudioSource>().Count(s => s.isPlaying);
+                player.Play();
+                Engine.RunFrames(30);
+                Assert.Equal(2, Playing());
+                player.Pause();
+                UndoController.Singleton.Undo();
+                player.Play();
+                Engine.RunFrames(30);
+                Assert.Equal(1, Playing());
             });
         }
 

@@ -482,6 +482,7 @@ namespace FastVSL.UI.Slides
 			{
 				if (item.Clip == null) return;
 				_audioSource.clip = item.Clip;
+				_audioSource.volume = Presentation.Current.SoundsVolume;
 				// A start at or past the clip's end stops playback instead of seeking.
 				if (second >= _audioSource.clip.length)
 				{

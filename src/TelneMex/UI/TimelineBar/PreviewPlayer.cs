@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using FastVSL.Audio;
 using FastVSL.Presentations;
+using FastVSL.UI.Slides;
 using UnityEngine;
 
 namespace FastVSL.UI.TimelineBar
@@ -32,6 +34,11 @@ namespace FastVSL.UI.TimelineBar
             IsPlayedAndNotPaused = true;
             PreviewController.SetAnimationOn(_currentTime, true);
             var manager = Presentation.Current.AudioManager;
+            foreach (var removed in _trackSources.Keys.Except(Presentation.Current.AudioTracks.Items).ToList())
+            {
+                Destroy(_trackSources[removed]);
+                _trackSources.Remove(removed);
+            }
             foreach (var track in Presentation.Current.AudioTracks.Items)
             {
                 if (_trackSources.ContainsKey(track))
@@ -72,8 +79,9 @@ namespace FastVSL.UI.TimelineBar
                 _currentTime = 0;
                 return;
             }
+            var entered = SlidesManager.Instance.Collection.InstalledData.Any(slide => slide.StartTime > _currentTime && slide.StartTime <= _currentTime + Time.deltaTime);
             _currentTime += Time.deltaTime;
-            PreviewController.SetAnimationOn(_currentTime, false);
+            PreviewController.SetAnimationOn(_currentTime, entered);
             foreach (var pair in _trackSources)
             {
                 var offset = _currentTime - pair.Key.BeginFrom;

@@ -30,7 +30,7 @@ namespace FastVSL.UI.TimelineBar
             _seconds = seconds;
             var timeSpan = TimeSpan.FromSeconds(seconds);
             _text.text = string.Format("{0:D2}:{1:D2}:{2,5:F2}", Mathf.FloorToInt((float)timeSpan.TotalHours), 
-                timeSpan.Minutes, timeSpan.Seconds);
+                timeSpan.Minutes, timeSpan.TotalSeconds % 60);
         }
 
         public void SetFontSize(int size)
