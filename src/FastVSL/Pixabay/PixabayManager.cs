@@ -53,11 +53,11 @@ namespace FastVSL.Pixabay
 
         /// <summary>
         /// The setting (environment variable) that holds the address of the pixabay server, e.g.
-        /// "http://127.0.0.1:5000/"; without it every request fails.
+        /// "http://127.0.0.1:5000/"; unset, the program uses pixabay.com.
         /// </summary>
         public const string AddressSetting = "FASTVSL_PIXABAY_URL";
         //URL to pixabai api 
-        private static string _API_URL => (Environment.GetEnvironmentVariable(AddressSetting) ?? string.Empty).TrimEnd('/') + "/api/?";
+        private static string _API_URL => Environment.GetEnvironmentVariable(AddressSetting) is string address ? address.TrimEnd('/') + "/api/?" : "https://pixabay.com/api/?";
         private const string _CACHE_KEY = "FVSL_PIXABAY_CACHE";
         //1 day of valid period 
         private const int _VALID_PERIOD = 1 * 24 * 60 * 60;

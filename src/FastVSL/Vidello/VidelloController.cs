@@ -15,7 +15,7 @@ namespace FastVSL.Vidello
 	public class VidelloController : MonoBehaviour
 	{
 		/// <summary>
-		/// The environment variables holding the base addresses of Vidello's API and of the file host.
+		/// The environment variables that override the base addresses of Vidello's API and of the file host.
 		/// </summary>
 		public const string AddressSetting = "FASTVSL_VIDELLO_URL";
 		public const string FileHostAddressSetting = "FASTVSL_FILEIO_URL";
@@ -76,11 +76,8 @@ namespace FastVSL.Vidello
 			videlloWindow.ShowModalBackground();
 		}
 
-		private static string Address(string setting)
-		{
-			string value = Environment.GetEnvironmentVariable(setting) ?? string.Empty;
-			return value.EndsWith("/") ? value : value + "/";
-		}
+		private static string Address(string address, string setting) => Environment.GetEnvironmentVariable(setting) is string value
+			? value.TrimEnd('/') + new Uri(address).PathAndQuery : address;
 
 		private IEnumerator CheckVidelloResponce(string url, WWWForm form, UnityEngine.Events.UnityAction<string> callback)
 		{
@@ -138,7 +135,7 @@ namespace FastVSL.Vidello
 			// response handlers.
 			videlloWindow.HideVidelloPanel();
 
-			StartCoroutine(CheckVidelloResponce(Address(AddressSetting) + "v1/integrations/projects", form,
+			StartCoroutine(CheckVidelloResponce(Address("https://api.vidello.com/v1/integrations/projects", AddressSetting), form,
 			                                    ReadProjectListResponce));
 		}
 
@@ -177,7 +174,7 @@ namespace FastVSL.Vidello
 
 			WWWForm form = new WWWForm();
 			form.AddBinaryData("file", videoContent);
-			StartCoroutine(CheckVidelloResponce(Address(FileHostAddressSetting), form, ReadUploadFileResponce));
+			StartCoroutine(CheckVidelloResponce(Address("https://file.io", FileHostAddressSetting), form, ReadUploadFileResponce));
 		}
 
 		private void ReadUploadFileResponce(string json)
@@ -202,7 +199,7 @@ namespace FastVSL.Vidello
 			form.AddField("name", videloVideoName);
 			videlloWindow.HideVidelloPanel();
 
-			StartCoroutine(CheckVidelloResponce(Address(AddressSetting) + "v1/integrations/import-video", form,
+			StartCoroutine(CheckVidelloResponce(Address("https://api.vidello.com/v1/integrations/import-video", AddressSetting), form,
 			                                    ReadUploadToVidelloResponce));
 		}
 
