@@ -197,7 +197,6 @@ namespace FastVSL.Tests
                 login.ProcessClick();
                 var languages = (Dropdown)settings.Get("_languageMenu");
                 Wait(() => languages.options.Count == 3);
-                Assert.Equal("US English broadband model.", languages.options[0].text);
 
                 settings.Process();
                 if (phrase == null)

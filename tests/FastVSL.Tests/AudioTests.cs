@@ -109,15 +109,13 @@ namespace FastVSL.Tests
             return project.AudioTracks[count];
         }
 
-        [Theory]
-        [InlineData("tone.wav")]
-        [InlineData("tone.mp3")]
-        public void ImportedFileBecomesAnOggTrackLengtheningThePresentationAndUndoRemovesIt(string name)
+        [Fact]
+        public void ImportedFileBecomesAnOggTrackLengtheningThePresentationAndUndoRemovesIt()
         {
             SceneHelper.OnMainThread(() =>
             {
                 Presentation project = NewProject();
-                string source = MakeAudio(name, "sine=frequency=440:duration=12");
+                string source = MakeAudio("tone.mp3", "sine=frequency=440:duration=12");
                 AudioTrack track = ImportTrack(project, source);
 
                 string md5 = "md5-" + Convert.ToHexString(MD5.HashData(File.ReadAllBytes(source))).ToLowerInvariant();

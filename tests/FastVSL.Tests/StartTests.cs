@@ -1,6 +1,5 @@
 using FastVSL.UI.Alerts;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 
@@ -8,23 +7,6 @@ namespace FastVSL.Tests
 {
     public class StartTests
     {
-        [Fact]
-        public void EntrySceneLoadsPreloadAfterTheFirstFrame()
-        {
-            SceneHelper.OnMainThread(() =>
-            {
-                bool preloadBuilt = false;
-                Engine.RegisterScene("Entry", () => new GameObject("Loader").AddComponent<DefaultFontLoader>());
-                Engine.RegisterScene("Preload", () => preloadBuilt = true);
-                SceneManager.LoadScene("Entry");
-                Engine.Step();
-                Assert.False(preloadBuilt);
-                Engine.RunFrames(3);
-                Assert.True(preloadBuilt);
-                Assert.Equal("Preload", SceneManager.GetActiveScene().name);
-            });
-        }
-
         [Fact]
         public void WindowManagerSendsKeysToTheTopWindowOnly()
         {

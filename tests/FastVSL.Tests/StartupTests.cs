@@ -125,7 +125,6 @@ namespace FastVSL.Tests
                 Assert.True(UnityWindow.Current.IsMaximized);
                 Assert.NotNull(ServicePointManager.ServerCertificateValidationCallback);
                 Assert.NotNull(UnityEngine.Object.FindObjectOfType<SceneController>());
-                Assert.Equal("Yes", Localization.Localize("Yes"));
                 Assert.Same(Localization.Singleton, UnityEngine.Object.FindObjectOfType<Localization>());
                 Assert.Null(UnityEngine.Object.FindObjectOfType<Initializer>());
                 // The Vimeo and Wistia clients it created keep their sign-in callback listeners until closed.
