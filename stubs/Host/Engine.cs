@@ -25,7 +25,6 @@ namespace UnityStandIn
         public static bool EchoToConsole { get; set; } = true;
         public static string ProductName { get; set; } = "FastVSL";
         public static string Version { get; set; } = "1.0";
-        public static string CompanyName { get; set; } = "FastVSL";
 
         public static string DataFolder
         {

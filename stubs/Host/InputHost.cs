@@ -1,5 +1,5 @@
-// Stand-in for the Unity player's input devices (engine host; not rebuilt): what the host or a test sets as held keys,
-// mouse state and GUI events for the next frame.
+// Stand-in for the Unity player's input devices (engine host; not rebuilt): what the host or a test sets as held keys
+// and GUI events for the next frame.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,28 +13,11 @@ namespace UnityStandIn
         private static HashSet<KeyCode> s_ReleaseNext = new HashSet<KeyCode>();
         private static List<UnityEngine.Event> s_PendingEvents = new List<UnityEngine.Event>();
         private static readonly Queue<UnityEngine.Event> s_PopQueue = new Queue<UnityEngine.Event>();
-        private static Vector3 s_PendingMouse;
 
         internal static HashSet<KeyCode> Held = new HashSet<KeyCode>();
         internal static HashSet<KeyCode> Down = new HashSet<KeyCode>();
         internal static HashSet<KeyCode> Up = new HashSet<KeyCode>();
-        internal static Vector3 MousePosition;
         internal static List<UnityEngine.Event> FrameEvents = new List<UnityEngine.Event>();
-
-        public static void SetKey(KeyCode k, bool held)
-        {
-            lock (s_Lock)
-            {
-                if (held)
-                {
-                    s_Wanted.Add(k);
-                }
-                else
-                {
-                    s_Wanted.Remove(k);
-                }
-            }
-        }
 
         // Down in the next frame, up in the frame after.
         public static void Tap(KeyCode k)
@@ -44,19 +27,6 @@ namespace UnityStandIn
                 s_Wanted.Add(k);
                 s_TappedPending.Add(k);
             }
-        }
-
-        public static void SetMousePosition(Vector3 p)
-        {
-            lock (s_Lock)
-            {
-                s_PendingMouse = p;
-            }
-        }
-
-        public static void SetMouseButton(int b, bool held)
-        {
-            SetKey(KeyCode.Mouse0 + b, held);
         }
 
         // Delivered to OnGUI (as Event.current) and to Event.PopEvent in the next frame.
@@ -83,7 +53,6 @@ namespace UnityStandIn
                 Up = new HashSet<KeyCode>(Held);
                 Up.ExceptWith(s_Wanted);
                 Held = new HashSet<KeyCode>(s_Wanted);
-                MousePosition = s_PendingMouse;
                 FrameEvents = s_PendingEvents;
                 s_PendingEvents = new List<UnityEngine.Event>();
                 s_PopQueue.Clear();
@@ -102,17 +71,6 @@ namespace UnityStandIn
             }
         }
 
-        internal static int PopQueueCount
-        {
-            get
-            {
-                lock (s_Lock)
-                {
-                    return s_PopQueue.Count;
-                }
-            }
-        }
-
         internal static void ResetState()
         {
             lock (s_Lock)
@@ -122,11 +80,9 @@ namespace UnityStandIn
                 s_ReleaseNext.Clear();
                 s_PendingEvents.Clear();
                 s_PopQueue.Clear();
-                s_PendingMouse = Vector3.zero;
                 Held = new HashSet<KeyCode>();
                 Down = new HashSet<KeyCode>();
                 Up = new HashSet<KeyCode>();
-                MousePosition = Vector3.zero;
                 FrameEvents = new List<UnityEngine.Event>();
             }
         }

@@ -24,13 +24,12 @@ namespace UnityEngine.UI
         public abstract void ReturnObject(Transform trans);
     }
 
-    public abstract class LoopScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
+    public abstract class LoopScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType
         {
             Unrestricted,
-            Elastic,
-            Clamped
+            Elastic
         }
 
         [Serializable]
@@ -50,8 +49,6 @@ namespace UnityEngine.UI
 
         public int totalCount;
         public float threshold;
-        public bool reverseDirection;
-        public float rubberScale = 1f;
 
         protected int itemTypeStart;
         protected int itemTypeEnd;
@@ -72,7 +69,6 @@ namespace UnityEngine.UI
         private Bounds m_ViewBounds;
         private Bounds m_ContentBounds;
         private Vector2 m_PrevPosition;
-        private Vector2 m_Velocity;
         private bool m_Dragging;
 
         protected LoopScrollRect()
@@ -100,24 +96,7 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
-        public Scrollbar horizontalScrollbar { get; set; }
-        public Scrollbar verticalScrollbar { get; set; }
-
-        public ScrollRectEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public Vector2 velocity
-        {
-            get { return m_Velocity; }
-            set { m_Velocity = value; }
-        }
 
         public int ItemTypeStart
         {
@@ -534,7 +513,6 @@ namespace UnityEngine.UI
 
         public virtual void StopMovement()
         {
-            m_Velocity = Vector2.zero;
         }
 
         public virtual void OnScroll(PointerEventData data)
@@ -593,11 +571,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            m_Velocity = Vector2.zero;
-        }
-
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && IsActive())
@@ -625,7 +598,6 @@ namespace UnityEngine.UI
         protected override void OnDisable()
         {
             m_Dragging = false;
-            m_Velocity = Vector2.zero;
             base.OnDisable();
         }
 

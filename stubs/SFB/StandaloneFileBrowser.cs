@@ -6,13 +6,8 @@ namespace SFB
 {
     public struct ExtensionFilter
     {
-        public string Name;
-        public string[] Extensions;
-
         public ExtensionFilter(string filterName, params string[] filterExtensions)
         {
-            Name = filterName;
-            Extensions = filterExtensions;
         }
     }
 
@@ -29,46 +24,24 @@ namespace SFB
             }
         }
 
-        public static void ClearPicks()
-        {
-            lock (Picks)
-            {
-                Picks.Clear();
-            }
-        }
-
-        public static string LastTitle { get; private set; }
-        public static string LastDirectory { get; private set; }
-        public static ExtensionFilter[] LastFilters { get; private set; }
-
-        public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
-        {
-            var filters = string.IsNullOrEmpty(extension) ? null : new[] { new ExtensionFilter("", extension) };
-            return OpenFilePanel(title, directory, filters, multiselect);
-        }
-
         public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect)
         {
-            return NextPick(title, directory, extensions, multiselect);
+            return NextPick(multiselect);
         }
 
         public static string[] OpenFolderPanel(string title, string directory, bool multiselect)
         {
-            return NextPick(title, directory, null, multiselect);
+            return NextPick(multiselect);
         }
 
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
         {
-            var filters = string.IsNullOrEmpty(extension) ? null : new[] { new ExtensionFilter("", extension) };
-            var pick = NextPick(title, directory, filters, false);
+            var pick = NextPick(false);
             return pick.Length > 0 ? pick[0] : string.Empty;
         }
 
-        private static string[] NextPick(string title, string directory, ExtensionFilter[] filters, bool multiselect)
+        private static string[] NextPick(bool multiselect)
         {
-            LastTitle = title;
-            LastDirectory = directory;
-            LastFilters = filters;
             string[] pick;
             lock (Picks)
             {

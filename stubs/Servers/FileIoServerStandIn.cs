@@ -21,8 +21,7 @@ namespace UnityStandIn.Servers
         /// <summary>A file received; Downloaded once it was fetched (and deleted).</summary>
         public sealed class Upload
         {
-            public string Key, FileName;
-            public long Length;
+            public string Key;
             public bool Downloaded;
         }
 
@@ -49,7 +48,7 @@ namespace UnityStandIn.Servers
                     AnswerJson(context, new { success = false, status = 400, message = "Please specify a file to upload." }, 400);
                     return;
                 }
-                var upload = new Upload { Key = Guid.NewGuid().ToString("N").Substring(0, 12), FileName = file.FileName, Length = file.Data.Length };
+                var upload = new Upload { Key = Guid.NewGuid().ToString("N").Substring(0, 12) };
                 File.WriteAllBytes(Path.Combine(_folder, upload.Key), file.Data);
                 _uploads.Enqueue(upload);
                 AnswerJson(context, new { success = true, key = upload.Key, link = BaseUrl + upload.Key, expiry = "14 days" });

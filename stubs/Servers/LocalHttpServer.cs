@@ -122,7 +122,7 @@ namespace UnityStandIn.Servers
     /// <summary>One part of a multipart/form-data body.</summary>
     public sealed class FormPart
     {
-      public string Name, FileName, ContentType;
+      public string Name, FileName;
       public byte[] Data;
       public string Text => Encoding.UTF8.GetString(Data);
     }
@@ -152,7 +152,6 @@ namespace UnityStandIn.Servers
         {
           Name = Header("\\bname=\"?([^\";\r\n]*)"),
           FileName = Header("filename=\"?([^\";\r\n]*)"),
-          ContentType = Header("Content-Type:\\s*([^\r\n]+)"),
           Data = latin.GetBytes(content),
         });
       }

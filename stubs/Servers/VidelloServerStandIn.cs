@@ -24,7 +24,7 @@ namespace UnityStandIn.Servers
         /// <summary>A video imported into a project.</summary>
         public sealed class Import
         {
-            public string Id, Name, ProjectId, Url, FilePath;
+            public string Id, Name, ProjectId, FilePath;
             public byte[] ReadBytes() => File.ReadAllBytes(FilePath);
         }
 
@@ -98,7 +98,6 @@ namespace UnityStandIn.Servers
                 Id = "v-" + Interlocked.Increment(ref _nextId),
                 Name = form["name"],
                 ProjectId = form["project_id"],
-                Url = form["url"],
             };
             import.FilePath = Path.Combine(_folder, import.Id + ".mp4");
             File.WriteAllBytes(import.FilePath, data);

@@ -16,7 +16,6 @@ namespace UnityStandIn.Servers
         protected readonly ConcurrentDictionary<string, bool> _tokens = new ConcurrentDictionary<string, bool>();
         readonly ConcurrentDictionary<string, bool> _codes = new ConcurrentDictionary<string, bool>();
         volatile string _refusal;
-        int _aborted;
 
         protected VideoHostStandIn(string folder)
         {
@@ -24,8 +23,6 @@ namespace UnityStandIn.Servers
             Directory.CreateDirectory(folder);
         }
 
-        /// <summary>Upload requests whose body broke off (the client stopped sending).</summary>
-        public int AbortedUploads => _aborted;
         /// <summary>Pause after each 16 KiB of upload body read, so a test can cancel midway.</summary>
         public TimeSpan ChunkDelay { get; set; }
 
@@ -75,25 +72,21 @@ namespace UnityStandIn.Servers
             AnswerJson(context, answer(token));
         }
 
-        /// <summary>Copies the body, pausing after each block (onRead gets its size); counts a body that broke off.</summary>
+        /// <summary>Copies the body, pausing after each block (onRead gets its size); throws for a body that broke off.</summary>
         protected void ReadSlowly(HttpListenerRequest request, Stream destination, Action<int> onRead)
         {
-            try
+            var source = request.InputStream;
+            long total = 0;
+            var buffer = new byte[16 * 1024];
+            int read;
+            while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
             {
-                var source = request.InputStream;
-                long total = 0;
-                var buffer = new byte[16 * 1024];
-                int read;
-                while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
-                {
-                    destination.Write(buffer, 0, read);
-                    total += read;
-                    onRead(read);
-                    if (ChunkDelay > TimeSpan.Zero) Thread.Sleep(ChunkDelay);
-                }
-                if (request.ContentLength64 > 0 && total < request.ContentLength64) throw new IOException("The body broke off.");
+                destination.Write(buffer, 0, read);
+                total += read;
+                onRead(read);
+                if (ChunkDelay > TimeSpan.Zero) Thread.Sleep(ChunkDelay);
             }
-            catch (Exception) { Interlocked.Increment(ref _aborted); throw; }
+            if (request.ContentLength64 > 0 && total < request.ContentLength64) throw new IOException("The body broke off.");
         }
     }
 }

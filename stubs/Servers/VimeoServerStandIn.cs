@@ -45,8 +45,6 @@ namespace UnityStandIn.Servers
 
         /// <summary>Videos created so far, in creation order, with their stored bytes.</summary>
         public IReadOnlyList<Upload> Uploads => _uploads.Values.OrderBy(u => u.Id).ToList();
-        /// <summary>Authorization headers that carry a token are checked against the issued tokens.</summary>
-        public bool RequireIssuedToken { get; set; } = true;
 
         protected override void Handle(HttpListenerContext context)
         {
@@ -66,7 +64,7 @@ namespace UnityStandIn.Servers
         {
             var header = context.Request.Headers["Authorization"] ?? "";
             var ok = header.StartsWith("bearer ", StringComparison.OrdinalIgnoreCase) &&
-                     (!RequireIssuedToken || _tokens.ContainsKey(header.Substring(7).Trim()));
+                     _tokens.ContainsKey(header.Substring(7).Trim());
             if (!ok) Error(context, 401, "You must provide a valid authenticated access token.", 8003);
             return ok;
         }

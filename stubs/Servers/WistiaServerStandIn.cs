@@ -26,13 +26,12 @@ namespace UnityStandIn.Servers
         /// <summary>A media whose upload was received whole.</summary>
         public sealed class Upload
         {
-            public long Id;
-            public string HashedId, Name, FileName, FilePath;
+            public string HashedId, Name, FilePath;
             public byte[] ReadBytes() => File.ReadAllBytes(FilePath);
         }
 
         readonly ConcurrentQueue<Upload> _uploads = new ConcurrentQueue<Upload>();
-        long _nextId = 5000000, _received;
+        long _nextId = 5000000;
 
         public WistiaServerStandIn(string folder) : base(folder)
         {
@@ -40,10 +39,6 @@ namespace UnityStandIn.Servers
 
         /// <summary>Media received whole, in arrival order.</summary>
         public IReadOnlyList<Upload> Uploads => _uploads.ToList();
-        /// <summary>Upload body bytes read so far, over all requests (grows while an upload runs).</summary>
-        public long ReceivedBytes => Interlocked.Read(ref _received);
-        /// <summary>Tokens are checked against the issued ones.</summary>
-        public bool RequireIssuedToken { get; set; } = true;
 
         protected override void Handle(HttpListenerContext context)
         {
@@ -67,14 +62,14 @@ namespace UnityStandIn.Servers
         {
             var request = context.Request;
             var body = new MemoryStream();
-            ReadSlowly(request, body, read => Interlocked.Add(ref _received, read));
+            ReadSlowly(request, body, _ => { });
             var parts = ParseMultipart(request.ContentType, body.ToArray());
 
             var header = request.Headers["Authorization"] ?? "";
             var token = header.StartsWith("bearer ", StringComparison.OrdinalIgnoreCase)
                 ? header.Substring(7).Trim()
                 : parts.FirstOrDefault(p => p.Name == "access_token" && p.FileName == null)?.Text;
-            if (string.IsNullOrEmpty(token) || (RequireIssuedToken && !_tokens.ContainsKey(token)))
+            if (string.IsNullOrEmpty(token) || !_tokens.ContainsKey(token))
             {
                 AnswerJson(context, new { error = "Unauthorized: invalid or missing access token" }, 401);
                 return;
@@ -94,10 +89,8 @@ namespace UnityStandIn.Servers
             var id = Interlocked.Increment(ref _nextId);
             var upload = new Upload
             {
-                Id = id,
                 HashedId = Guid.NewGuid().ToString("N").Substring(0, 10),
                 Name = parts.FirstOrDefault(p => p.Name == "name" && p.FileName == null)?.Text ?? Path.GetFileNameWithoutExtension(file.FileName),
-                FileName = file.FileName,
             };
             upload.FilePath = Path.Combine(_folder, upload.HashedId + Path.GetExtension(file.FileName));
             File.WriteAllBytes(upload.FilePath, file.Data);

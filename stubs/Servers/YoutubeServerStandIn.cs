@@ -29,7 +29,6 @@ namespace UnityStandIn.Servers
         public sealed class Upload
         {
             public string Id, Title, Description, CategoryId, Privacy, FilePath;
-            public bool IsComplete => File.Exists(FilePath);
             public byte[] ReadBytes() => File.ReadAllBytes(FilePath);
         }
 

@@ -115,12 +115,9 @@ namespace Svelto.Tasks
 
         protected MonoRunnerBase(string name, int maxTasksPerFrame = int.MaxValue)
         {
-            this.name = name;
             _maxTasksPerFrame = maxTasksPerFrame;
             UnityStandIn.Engine.FrameStarted += Tick;
         }
-
-        public string name { get; private set; }
 
         public void StartCoroutineThreadSafe(IEnumerator task, ContinuationWrapper continuation)
         {

@@ -10,7 +10,6 @@ namespace Svelto.Tasks
 {
     public interface IRunner : IDisposable
     {
-        void StopAllCoroutines();
         // Plumbing: queue a task from any thread; the continuation completes when the task ends.
         void StartCoroutineThreadSafe(IEnumerator task, ContinuationWrapper continuation);
     }
@@ -97,37 +96,9 @@ namespace Svelto.Tasks
 
 namespace Svelto.Tasks.Enumerators
 {
-    // Waits the given real seconds (usable on any runner, including the background one).
-    public class WaitForSecondsEnumerator : IEnumerator
+    // The program's files name this namespace in a using line and call nothing in it; the class keeps it in the build.
+    public class WaitForSecondsEnumerator
     {
-        private readonly float _seconds;
-        private DateTime _end = DateTime.MinValue;
-
-        public WaitForSecondsEnumerator(float seconds)
-        {
-            _seconds = seconds;
-        }
-
-        public object Current => null;
-
-        public bool MoveNext()
-        {
-            if (_end == DateTime.MinValue)
-            {
-                _end = DateTime.UtcNow.AddSeconds(_seconds);
-            }
-            if (DateTime.UtcNow < _end)
-            {
-                return true;
-            }
-            _end = DateTime.MinValue;
-            return false;
-        }
-
-        public void Reset()
-        {
-            _end = DateTime.MinValue;
-        }
     }
 }
 

@@ -48,16 +48,6 @@ namespace TextFx
         {
             get { return m_values; }
         }
-
-        public float ValueFrom
-        {
-            get { return m_from; }
-        }
-
-        public float ValueTo
-        {
-            get { return m_to; }
-        }
     }
 
     [Serializable]
@@ -77,11 +67,6 @@ namespace TextFx
         public List<LetterAction> LetterActions
         {
             get { return m_letter_actions; }
-        }
-
-        public int NumActions
-        {
-            get { return m_letter_actions.Count; }
         }
     }
 
@@ -108,16 +93,6 @@ namespace TextFx
         }
 
         public bool Paused { get; set; }
-
-        public bool Playing
-        {
-            get { return m_playing; }
-        }
-
-        public float AnimationTimer
-        {
-            get { return m_time; }
-        }
 
         public void RemoveAnimation(int index)
         {

@@ -3,7 +3,6 @@ namespace UASoftware.Native
 {
     public interface IWindow
     {
-        string Title { get; set; }
         void Maximize();
     }
 }

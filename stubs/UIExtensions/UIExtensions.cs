@@ -23,7 +23,6 @@ namespace UnityEngine.UI.Extensions
         protected override void Awake()
         {
             base.Awake();
-            transition = Transition.None;
             toggleTransition = ToggleTransition.None;
             m_LayoutElement = GetComponent<LayoutElement>();
             onValueChanged.AddListener(OnValueChanged);
@@ -50,16 +49,9 @@ namespace UnityEngine.UI.Extensions
         {
             public GameObject DroppedObject;
             public int FromIndex;
-            public ReorderableList FromList;
             public bool IsAClone;
             public GameObject SourceObject;
             public int ToIndex;
-            public ReorderableList ToList;
-
-            public void Cancel()
-            {
-                SourceObject.GetComponent<RectTransform>().SetSiblingIndex(FromIndex);
-            }
         }
 
         [Serializable]
@@ -67,15 +59,10 @@ namespace UnityEngine.UI.Extensions
         {
         }
 
-        public LayoutGroup ContentLayout;
-        public RectTransform DraggableArea;
         public bool IsDraggable = true;
-        public bool CloneDraggedObject;
         public bool IsDropable = true;
 
         public ReorderableListHandler OnElementDropped = new ReorderableListHandler();
-        public ReorderableListHandler OnElementGrabbed = new ReorderableListHandler();
-        public ReorderableListHandler OnElementRemoved = new ReorderableListHandler();
     }
 
     public class UILineRenderer : MaskableGraphic
@@ -85,8 +72,6 @@ namespace UnityEngine.UI.Extensions
 
         [SerializeField]
         private float lineThickness = 2f;
-
-        public bool RelativeSize;
 
         public Vector2[] Points
         {

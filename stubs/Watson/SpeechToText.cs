@@ -21,7 +21,6 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
 
     public class TimeStamp
     {
-        public string Word { get; set; }
         public double Start { get; set; }
         public double End { get; set; }
     }
@@ -34,7 +33,6 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
 
     public class SpeechRecognitionResult
     {
-        public bool final { get; set; }
         public SpeechRecognitionAlternative[] alternatives { get; set; }
     }
 
@@ -104,12 +102,10 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
 
         public SpeechToText(Credentials credentials)
         {
-            Credentials = credentials;
             RecognizeModel = "en-US_BroadbandModel";
             MaxAlternatives = 1;
         }
 
-        public Credentials Credentials { get; set; }
         public ErrorEvent OnError { get; set; }
         public bool IsListening { get; private set; }
         public string RecognizeModel { get; set; }
@@ -156,7 +152,7 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
                 {
                     alternative.Timestamps = WordStamps(phrase.text, phrase.start, phrase.end);
                 }
-                results.Add(new SpeechRecognitionResult { final = true, alternatives = new[] { alternative } });
+                results.Add(new SpeechRecognitionResult { alternatives = new[] { alternative } });
             }
             var answer = new SpeechRecognitionEvent(results.ToArray());
             UnityStandIn.Engine.PostToMainThread(() => callback(answer));
@@ -170,7 +166,7 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
             var span = words.Length == 0 ? 0 : (end - start) / words.Length;
             for (var i = 0; i < words.Length; i++)
             {
-                stamps[i] = new TimeStamp { Word = words[i], Start = start + span * i, End = start + span * (i + 1) };
+                stamps[i] = new TimeStamp { Start = start + span * i, End = start + span * (i + 1) };
             }
             return stamps;
         }

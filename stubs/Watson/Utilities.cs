@@ -12,13 +12,9 @@ namespace IBM.Watson.DeveloperCloud.Utilities
     {
         public Credentials(string userName, string password, string url = null)
         {
-            Username = userName;
-            Password = password;
             Url = url;
         }
 
-        public string Username { get; set; }
-        public string Password { get; set; }
         public string Url { get; set; }
         public string AuthenticationToken { get; set; }
     }
@@ -99,16 +95,13 @@ namespace IBM.Watson.DeveloperCloud.Connection
 
     public class RESTConnector
     {
-        public string URL { get; set; }
-        public Credentials Authentication { get; set; }
-
         public static RESTConnector GetConnector(Credentials credentials, string function)
         {
             if (credentials == null || string.IsNullOrEmpty(credentials.Url))
             {
                 return null;
             }
-            return new RESTConnector { URL = credentials.Url + function, Authentication = credentials };
+            return new RESTConnector();
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's legacy UnityEngine.Animation, AnimationClip, AnimationState and Animator (engine host; not
-// rebuilt): components that remember their clip and states; nothing is animated, so isPlaying stays false.
+// rebuilt): components that remember their clip and states; nothing is animated.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -22,7 +22,6 @@ namespace UnityEngine
 
     public sealed class AnimationState
     {
-        public string name { get; set; }
         public AnimationClip clip { get; internal set; }
         public float time { get; set; }
 
@@ -45,11 +44,6 @@ namespace UnityEngine
             set { m_Animation = value; }
         }
 
-        public bool isPlaying
-        {
-            get { return false; }
-        }
-
         public AnimationState this[string name]
         {
             get
@@ -60,7 +54,7 @@ namespace UnityEngine
                 }
                 if (!m_States.TryGetValue(name, out AnimationState state))
                 {
-                    state = new AnimationState { name = name };
+                    state = new AnimationState();
                     m_States[name] = state;
                 }
                 if (state.clip == null && m_Animation != null && m_Animation.name == name)
@@ -82,10 +76,6 @@ namespace UnityEngine
         }
 
         public void Stop()
-        {
-        }
-
-        public void Stop(string name)
         {
         }
 

@@ -37,16 +37,6 @@ namespace UnityEngine
             get { return Engine.Version; }
         }
 
-        public static string companyName
-        {
-            get { return Engine.CompanyName; }
-        }
-
-        public static string dataPath
-        {
-            get { return Folder("Data"); }
-        }
-
         public static string streamingAssetsPath
         {
             get { return Folder("Data/StreamingAssets"); }
@@ -155,11 +145,6 @@ namespace UnityEngine
             Set(key, JsonSerializer.SerializeToElement(new[] { value }));
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, JsonSerializer.SerializeToElement(value));
-        }
-
         public static string GetString(string key)
         {
             return GetString(key, string.Empty);
@@ -170,52 +155,9 @@ namespace UnityEngine
             return TryGet(key, JsonValueKind.String, out JsonElement v) ? v.GetString() : defaultValue;
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue)
         {
             return TryGet(key, JsonValueKind.Array, out JsonElement v) ? v[0].GetInt32() : defaultValue;
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            return TryGet(key, JsonValueKind.Number, out JsonElement v) ? v.GetSingle() : defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            lock (s_Lock)
-            {
-                return Values.ContainsKey(key);
-            }
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (s_Lock)
-            {
-                if (Values.Remove(key))
-                {
-                    Write();
-                }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (s_Lock)
-            {
-                Values.Clear();
-                Write();
-            }
         }
 
         public static void Save()
@@ -265,8 +207,7 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto = 0,
-        ForceSoftware = 1
+        Auto = 0
     }
 
     public class Cursor

@@ -1,8 +1,6 @@
 // Stand-in for Unity's UnityEngine.Component, Behaviour and MonoBehaviour (engine host; not rebuilt): component
 // lookups, enabled state with OnEnable/OnDisable, coroutines and Invoke timers by method name.
-using System;
 using System.Collections;
-using System.Collections.Generic;
 using UnityStandIn;
 
 namespace UnityEngine
@@ -48,39 +46,14 @@ namespace UnityEngine
             return m_GameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return m_GameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return m_GameObject.GetComponents<T>();
         }
 
-        public void GetComponents<T>(List<T> results)
-        {
-            m_GameObject.GetComponents(results);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return m_GameObject.GetComponents(type);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return m_GameObject.GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return m_GameObject.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return m_GameObject.GetComponentInChildren(type, false);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -93,24 +66,9 @@ namespace UnityEngine
             return m_GameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            m_GameObject.GetComponentsInChildren(false, results);
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            m_GameObject.GetComponentsInChildren(includeInactive, results);
-        }
-
         public T GetComponentInParent<T>()
         {
             return m_GameObject.GetComponentInParent<T>();
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return m_GameObject.GetComponentInParent(type);
         }
     }
 
@@ -202,19 +160,9 @@ namespace UnityEngine
             Runtime.Invokes.Add(new InvokeTimer { Owner = this, Method = methodName, Due = Time.time + time, Repeat = repeatRate });
         }
 
-        public void CancelInvoke()
-        {
-            Runtime.Invokes.RemoveAll(t => t.Owner == this);
-        }
-
         public void CancelInvoke(string methodName)
         {
             Runtime.Invokes.RemoveAll(t => t.Owner == this && t.Method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Runtime.Invokes.Exists(t => t.Owner == this && t.Method == methodName);
         }
     }
 }

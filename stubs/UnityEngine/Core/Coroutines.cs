@@ -95,13 +95,6 @@ namespace UnityEngine
             get { return m_IsDone; }
         }
 
-        public virtual float progress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
-        public bool allowSceneActivation { get; set; } = true;
-
         public event Action<AsyncOperation> completed;
 
         // For stand-ins whose operations finish in the background (scene loads, web requests).

@@ -20,11 +20,6 @@ namespace UnityEngine
             UnityStandIn.Engine.Write("Log", Text(message), null);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
         public static void LogFormat(string format, params object[] args)
         {
             Log(string.Format(format, args));
@@ -33,11 +28,6 @@ namespace UnityEngine
         public static void LogWarning(object message)
         {
             UnityStandIn.Engine.Write("Warning", Text(message), null);
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
         }
 
         public static void LogWarningFormat(string format, params object[] args)
@@ -50,11 +40,6 @@ namespace UnityEngine
             UnityStandIn.Engine.Write("Error", Text(message), null);
         }
 
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
-        }
-
         public static void LogErrorFormat(string format, params object[] args)
         {
             LogError(string.Format(format, args));
@@ -63,11 +48,6 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             UnityStandIn.Engine.Write("Exception", exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
     }
 }

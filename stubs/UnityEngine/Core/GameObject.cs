@@ -107,7 +107,7 @@ namespace UnityEngine
             // Clones get exactly the original's components, so requirements are only added for new components.
             foreach (RequireComponent req in wake ? type.GetCustomAttributes(typeof(RequireComponent), true) : Array.Empty<object>())
             {
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (Type needed in new[] { req.m_Type0 })
                 {
                     if (needed != null && !needed.IsAbstract && GetComponent(needed) == null)
                     {
@@ -191,26 +191,9 @@ namespace UnityEngine
             Collect(this, typeof(T), results);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            Collect(this, type, list);
-            return list.ToArray();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -229,21 +212,11 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return GetComponentsInChildren<T>(false);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
             GetComponentsInChildren(includeInactive, list);
             return list.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
         }
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
@@ -256,19 +229,6 @@ namespace UnityEngine
                     Collect(go, typeof(T), results);
                 }
             }
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            foreach (GameObject go in Runtime.Tree(this, !includeInactive))
-            {
-                if (includeInactive || go.activeInHierarchy)
-                {
-                    Collect(go, type, list);
-                }
-            }
-            return list.ToArray();
         }
 
         public T GetComponentInParent<T>()

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Input, Event, EventType, EventModifiers and KeyCode (engine host; not rebuilt):
-// key and mouse state that UnityStandIn.InputHost sets for the next frame, GUI events for OnGUI and PopEvent.
+// key and mouse button state that UnityStandIn.InputHost sets for the next frame, GUI events for OnGUI and PopEvent.
 using System;
 using UnityStandIn;
 
@@ -22,24 +22,9 @@ namespace UnityEngine
             return InputHost.Up.Contains(key);
         }
 
-        public static bool GetMouseButton(int button)
-        {
-            return GetKey(KeyCode.Mouse0 + button);
-        }
-
         public static bool GetMouseButtonDown(int button)
         {
             return GetKeyDown(KeyCode.Mouse0 + button);
-        }
-
-        public static Vector3 mousePosition
-        {
-            get { return InputHost.MousePosition; }
-        }
-
-        public static bool anyKey
-        {
-            get { return InputHost.Held.Count > 0; }
         }
     }
 
@@ -51,32 +36,20 @@ namespace UnityEngine
         MouseDrag = 3,
         KeyDown = 4,
         KeyUp = 5,
-        ScrollWheel = 6,
-        Repaint = 7,
-        Layout = 8,
-        DragUpdated = 9,
-        DragPerform = 10,
-        Ignore = 11,
         Used = 12,
         ValidateCommand = 13,
         ExecuteCommand = 14,
-        DragExited = 15,
-        ContextClick = 16,
-        MouseEnterWindow = 20,
-        MouseLeaveWindow = 21
+        ContextClick = 16
     }
 
     [Flags]
     public enum EventModifiers
     {
-        None = 0,
         Shift = 1,
         Control = 2,
         Alt = 4,
         Command = 8,
-        Numeric = 16,
-        CapsLock = 32,
-        FunctionKey = 64
+        CapsLock = 32
     }
 
     public sealed class Event
@@ -121,30 +94,6 @@ namespace UnityEngine
         public int button { get; set; }
         public int clickCount { get; set; }
 
-        public bool shift
-        {
-            get { return (modifiers & EventModifiers.Shift) != 0; }
-            set { SetModifier(EventModifiers.Shift, value); }
-        }
-
-        public bool control
-        {
-            get { return (modifiers & EventModifiers.Control) != 0; }
-            set { SetModifier(EventModifiers.Control, value); }
-        }
-
-        public bool alt
-        {
-            get { return (modifiers & EventModifiers.Alt) != 0; }
-            set { SetModifier(EventModifiers.Alt, value); }
-        }
-
-        public bool command
-        {
-            get { return (modifiers & EventModifiers.Command) != 0; }
-            set { SetModifier(EventModifiers.Command, value); }
-        }
-
         public bool isKey
         {
             get { return type == EventType.KeyDown || type == EventType.KeyUp; }
@@ -153,16 +102,6 @@ namespace UnityEngine
         public bool isMouse
         {
             get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag || type == EventType.ContextClick; }
-        }
-
-        private void SetModifier(EventModifiers m, bool on)
-        {
-            modifiers = on ? modifiers | m : modifiers & ~m;
-        }
-
-        public void Use()
-        {
-            type = EventType.Used;
         }
 
         internal void CopyFrom(Event other)

@@ -90,17 +90,7 @@ namespace UnityEngine
             Runtime.QueueDestroy(obj, 0f);
         }
 
-        public static void Destroy(Object obj, float t)
-        {
-            Runtime.QueueDestroy(obj, t);
-        }
-
         public static void DestroyImmediate(Object obj)
-        {
-            Runtime.DestroyNow(obj);
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             Runtime.DestroyNow(obj);
         }
@@ -108,11 +98,6 @@ namespace UnityEngine
         public static void DestroyObject(Object obj)
         {
             Destroy(obj);
-        }
-
-        public static void DestroyObject(Object obj, float t)
-        {
-            Destroy(obj, t);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -209,11 +194,6 @@ namespace UnityEngine
             Runtime.Send(so, Msg.Awake);
             Runtime.Send(so, Msg.OnEnable);
             return so;
-        }
-
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)CreateInstance(typeof(T));
         }
     }
 }

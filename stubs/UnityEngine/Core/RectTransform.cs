@@ -229,11 +229,6 @@ namespace UnityEngine
             return new Vector2(worldPoint.x, worldPoint.y);
         }
 
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans)
-        {
-            return CalculateRelativeRectTransformBounds(trans, trans);
-        }
-
         public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
         {
             RectTransform[] rects = child.GetComponentsInChildren<RectTransform>(false);

@@ -10,7 +10,6 @@ namespace UnityEngine
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
 
@@ -20,12 +19,10 @@ namespace UnityEngine
             realtimeSinceStartup = 0f;
             frameCount = 0;
             deltaTime = UnityStandIn.Engine.DeltaTime;
-            unscaledDeltaTime = deltaTime;
         }
 
         internal static void Advance(float seconds)
         {
-            unscaledDeltaTime = seconds;
             deltaTime = seconds;
             time += seconds;
             realtimeSinceStartup += seconds;

@@ -3,43 +3,15 @@ namespace UnityEngine.EventSystems
 {
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-
-        public virtual void Reset()
-        {
-            m_Used = false;
-        }
-
         public virtual void Use()
         {
-            m_Used = true;
-        }
-
-        public virtual bool used
-        {
-            get { return m_Used; }
         }
     }
 
     public class BaseEventData : AbstractEventData
     {
-        private readonly EventSystem m_EventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            m_EventSystem = eventSystem;
-        }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set
-            {
-                if (m_EventSystem != null)
-                {
-                    m_EventSystem.SetSelectedGameObject(value, this);
-                }
-            }
         }
     }
 
@@ -47,9 +19,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
+            Left = 0
         }
 
         private GameObject m_PointerPress;
@@ -61,15 +31,9 @@ namespace UnityEngine.EventSystems
             pressPosition = Vector2.zero;
             clickCount = 0;
             scrollDelta = Vector2.zero;
-            useDragThreshold = true;
-            dragging = false;
             button = InputButton.Left;
         }
 
-        public GameObject pointerEnter { get; set; }
-        public GameObject lastPress { get; private set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public Vector2 position { get; set; }
@@ -77,27 +41,12 @@ namespace UnityEngine.EventSystems
         public Vector2 pressPosition { get; set; }
         public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public bool useDragThreshold { get; set; }
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
 
         public GameObject pointerPress
         {
             get { return m_PointerPress; }
-            set
-            {
-                if (m_PointerPress == value)
-                {
-                    return;
-                }
-                lastPress = m_PointerPress;
-                m_PointerPress = value;
-            }
-        }
-
-        public Camera enterEventCamera
-        {
-            get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; }
+            set { m_PointerPress = value; }
         }
 
         public Camera pressEventCamera
@@ -111,29 +60,13 @@ namespace UnityEngine.EventSystems
         private GameObject m_GameObject;
 
         public BaseRaycaster module;
-        public float distance;
         public float index;
         public int depth;
-        public int sortingLayer;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
 
         public GameObject gameObject
         {
             get { return m_GameObject; }
             set { m_GameObject = value; }
-        }
-
-        public bool isValid
-        {
-            get { return module != null && gameObject != null; }
-        }
-
-        public void Clear()
-        {
-            this = default(RaycastResult);
         }
 
         public override string ToString()

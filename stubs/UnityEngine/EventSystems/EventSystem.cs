@@ -28,12 +28,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
-        }
-
         public GameObject currentSelectedGameObject
         {
             get { return m_CurrentSelected; }
@@ -120,15 +114,5 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 
         public abstract Camera eventCamera { get; }
-
-        public virtual int sortOrderPriority
-        {
-            get { return int.MinValue; }
-        }
-
-        public virtual int renderOrderPriority
-        {
-            get { return int.MinValue; }
-        }
     }
 }

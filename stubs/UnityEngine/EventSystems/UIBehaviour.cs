@@ -23,10 +23,6 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        protected virtual void OnValidate()
-        {
-        }
-
         protected virtual void OnRectTransformDimensionsChange()
         {
         }
@@ -38,11 +34,6 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive()
         {
             return isActiveAndEnabled;
-        }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
         }
     }
 }

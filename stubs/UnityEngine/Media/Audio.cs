@@ -42,7 +42,6 @@ namespace UnityEngine
 {
     public enum FFTWindow
     {
-        Rectangular = 0,
         Triangle = 1,
         Hamming = 2,
         Hanning = 3,
@@ -52,8 +51,6 @@ namespace UnityEngine
 
     public enum AudioDataLoadState
     {
-        Unloaded = 0,
-        Loading = 1,
         Loaded = 2,
         Failed = 3
     }

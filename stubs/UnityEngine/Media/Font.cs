@@ -40,30 +40,18 @@ namespace UnityEngine
 
     public enum HorizontalWrapMode
     {
-        Wrap = 0,
-        Overflow = 1
+        Wrap = 0
     }
 
     public enum VerticalWrapMode
     {
-        Truncate = 0,
-        Overflow = 1
+        Truncate = 0
     }
 
     public struct CharacterInfo
     {
-        public int index;
-        public int size;
-        public FontStyle style;
-
-        public int advance { get; set; }
         public int glyphWidth { get; set; }
         public int glyphHeight { get; set; }
-        public int bearing { get; set; }
-        public int minX { get; set; }
-        public int maxX { get; set; }
-        public int minY { get; set; }
-        public int maxY { get; set; }
     }
 
     public class Font : Object
@@ -73,7 +61,6 @@ namespace UnityEngine
         public Font()
         {
             fontSize = 16;
-            dynamic = true;
         }
 
         public Font(string name) : this()
@@ -84,9 +71,6 @@ namespace UnityEngine
 
         public string[] fontNames { get; set; } = new string[0];
         public int fontSize { get; private set; }
-        public bool dynamic { get; private set; }
-        public int lineHeight { get { return fontSize; } }
-        public int ascent { get { return (int)Math.Round(fontSize * 0.8); } }
 
         // The fixed metric: every character advances half the size; glyph boxes are advance x size.
         internal static int Advance(int size) { return (int)Math.Round(size * 0.5); }
@@ -101,18 +85,6 @@ namespace UnityEngine
             return new Font(fontname) { fontSize = size };
         }
 
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
-        {
-            var font = new Font(fontnames.Length > 0 ? fontnames[0] : "") { fontSize = size };
-            font.fontNames = (string[])fontnames.Clone();
-            return font;
-        }
-
-        public bool HasCharacter(char c) { return true; }
-
-        public void RequestCharactersInTexture(string characters) { RequestCharactersInTexture(characters, 0, FontStyle.Normal); }
-        public void RequestCharactersInTexture(string characters, int size) { RequestCharactersInTexture(characters, size, FontStyle.Normal); }
-
         public void RequestCharactersInTexture(string characters, int size, FontStyle style)
         {
             foreach (char c in characters ?? "")
@@ -126,9 +98,6 @@ namespace UnityEngine
             return c + "|" + (size == 0 ? fontSize : size) + "|" + style;
         }
 
-        public bool GetCharacterInfo(char ch, out CharacterInfo info) { return GetCharacterInfo(ch, out info, 0, FontStyle.Normal); }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) { return GetCharacterInfo(ch, out info, size, FontStyle.Normal); }
-
         // Like a dynamic font, a character is only found after it was requested at that size and style.
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
         {
@@ -139,7 +108,7 @@ namespace UnityEngine
             }
             int s = size == 0 ? fontSize : size;
             int adv = Advance(s);
-            info = new CharacterInfo { index = ch, size = size, style = style, advance = adv, glyphWidth = adv, glyphHeight = s, bearing = 0, minX = 0, maxX = adv, minY = 0, maxY = s };
+            info = new CharacterInfo { glyphWidth = adv, glyphHeight = s };
             return true;
         }
     }
@@ -158,7 +127,6 @@ namespace UnityEngine
         public bool resizeTextForBestFit;
         public int resizeTextMinSize;
         public int resizeTextMaxSize;
-        public bool updateBounds;
         public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
@@ -180,32 +148,8 @@ namespace UnityEngine
         {
         }
 
-        public TextGenerator(int initialCapacity)
-        {
-        }
-
         public int characterCount { get; private set; }
         public int characterCountVisible { get; private set; }
-        public int lineCount { get { return m_Lines.Count; } }
-        public Rect rectExtents { get; private set; }
-
-        public void Invalidate()
-        {
-            m_Lines.Clear();
-            characterCount = 0;
-            characterCountVisible = 0;
-        }
-
-        public bool Populate(string str, TextGenerationSettings settings)
-        {
-            Layout(str, settings);
-            return true;
-        }
-
-        public bool PopulateWithErrors(string str, TextGenerationSettings settings, GameObject context)
-        {
-            return Populate(str, settings);
-        }
 
         public float GetPreferredWidth(string str, TextGenerationSettings settings)
         {
@@ -279,12 +223,6 @@ namespace UnityEngine
                 visible += consumed[i];
             }
             characterCountVisible = Math.Min(visible, characterCount);
-            rectExtents = new Rect(0f, 0f, m_Width, GetHeightNoLayout());
-        }
-
-        private float GetHeightNoLayout()
-        {
-            return m_Lines.Count == 0 ? 0f : m_Size + (m_Lines.Count - 1) * m_LineHeight;
         }
 
         private void WrapParagraph(string paragraph, int perLine)

@@ -1,7 +1,6 @@
 // Stand-in for Unity's RenderTexture, CustomRenderTexture, Camera, Canvas, Graphics and GL (engine host;
 // not rebuilt): a renderer stand-in that draws nothing. Targets only remember the colour they were last
 // cleared to, so Texture2D.ReadPixels returns that colour.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,20 +8,12 @@ namespace UnityEngine
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Shadowmap = 3,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
-        Default = 7,
-        DefaultHDR = 9
+        Default = 7
     }
 
     public enum RenderMode
     {
         ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
         WorldSpace = 2
     }
 
@@ -30,7 +21,6 @@ namespace UnityEngine
     {
         private static RenderTexture s_Active;
         private static readonly List<RenderTexture> s_TemporaryPool = new List<RenderTexture>();
-        private bool m_Created;
         private bool m_InTemporaryUse;
 
         // What the screen (no active target) was last cleared to.
@@ -57,22 +47,6 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
 
-        public bool Create()
-        {
-            m_Created = true;
-            return true;
-        }
-
-        public void Release()
-        {
-            m_Created = false;
-        }
-
-        public bool IsCreated() { return m_Created; }
-
-        public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             foreach (RenderTexture rt in s_TemporaryPool)
@@ -87,22 +61,10 @@ namespace UnityEngine
             s_TemporaryPool.Add(created);
             return created;
         }
-
-        public static void ReleaseTemporary(RenderTexture temp)
-        {
-            if (!ReferenceEquals(temp, null))
-            {
-                temp.m_InTemporaryUse = false;
-            }
-        }
     }
 
     public class CustomRenderTexture : RenderTexture
     {
-        public CustomRenderTexture(int width, int height) : base(width, height, 0, RenderTextureFormat.Default)
-        {
-        }
-
         public CustomRenderTexture(int width, int height, RenderTextureFormat format) : base(width, height, 0, format)
         {
         }
@@ -113,18 +75,6 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0.019607844f);
         public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public float depth { get; set; }
-
-        public int pixelWidth { get { return targetTexture != null ? targetTexture.width : 1920; } }
-        public int pixelHeight { get { return targetTexture != null ? targetTexture.height : 1080; } }
-
-        // The first live, enabled camera (Unity picks the one tagged MainCamera).
-        public static Camera main
-        {
-            get { return Array.Find(FindObjectsOfType<Camera>(), c => c.isActiveAndEnabled); }
-        }
 
         // Draws nothing: the target (or the screen) is cleared to the background colour.
         public void Render()
@@ -145,51 +95,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
-        public bool overrideSorting { get; set; }
-        public int sortingOrder { get; set; }
-
-        public bool isRootCanvas
-        {
-            get
-            {
-                Transform parent = transform != null ? transform.parent : null;
-                return parent == null || parent.GetComponentInParent<Canvas>() == null;
-            }
-        }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                Transform parent = transform != null ? transform.parent : null;
-                while (parent != null)
-                {
-                    Canvas c = parent.GetComponentInParent<Canvas>();
-                    if (c == null)
-                    {
-                        break;
-                    }
-                    root = c;
-                    parent = c.transform.parent;
-                }
-                return root;
-            }
-        }
-
-        public static event WillRenderCanvases willRenderCanvases;
-
-        public delegate void WillRenderCanvases();
-
-        public static void ForceUpdateCanvases()
-        {
-            if (willRenderCanvases != null)
-            {
-                willRenderCanvases();
-            }
-        }
     }
 
     public static class Graphics
@@ -204,7 +109,6 @@ namespace UnityEngine
 
     public static class GL
     {
-        public static void LoadPixelMatrix() { }
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
 
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)

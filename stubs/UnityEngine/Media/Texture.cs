@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum FilterMode
     {
-        Point = 0,
         Bilinear = 1,
         Trilinear = 2
     }
@@ -17,7 +16,6 @@ namespace UnityEngine
     {
         Repeat = 0,
         Clamp = 1,
-        Mirror = 2,
         MirrorOnce = 3
     }
 
@@ -40,7 +38,6 @@ namespace UnityEngine
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public virtual int mipmapCount { get { return 1; } }
 
         // The colour a renderer target holds after its last clear (used by ReadPixels); plain textures use their pixels.
         internal Color clearColor;
@@ -50,7 +47,6 @@ namespace UnityEngine
     {
         private Color32[] m_Pixels;
         private TextureFormat m_Format;
-        private bool m_MipChain;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
         {
@@ -59,16 +55,8 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             m_Format = textureFormat;
-            m_MipChain = mipChain;
             Allocate(width, height);
         }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain)
-        {
-        }
-
-        public TextureFormat format { get { return m_Format; } }
-        public override int mipmapCount { get { return m_MipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1; } }
 
         public override int width { get { return m_Width; } set { throw new NotImplementedException(); } }
         public override int height { get { return m_Height; } set { throw new NotImplementedException(); } }
@@ -130,7 +118,6 @@ namespace UnityEngine
         }
 
         public Color[] GetPixels() { return GetPixels(0, 0, m_Width, m_Height); }
-        public Color[] GetPixels(int miplevel) { return GetPixels(); }
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
@@ -145,11 +132,7 @@ namespace UnityEngine
             return result;
         }
 
-        public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
-        public Color32[] GetPixels32(int miplevel) { return GetPixels32(); }
-
         public void SetPixels(Color[] colors) { SetPixels(0, 0, m_Width, m_Height, colors); }
-        public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -182,19 +165,10 @@ namespace UnityEngine
 
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         // Unity leaves the content undefined after a resize; here it is cleared.
         public bool Resize(int width, int height)
         {
-            Allocate(width, height);
-            return true;
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            m_Format = format;
-            m_MipChain = hasMipMap;
             Allocate(width, height);
             return true;
         }
@@ -332,21 +306,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = rect.size / pixelsPerUnit;
-                Vector2 centre = (rect.size * 0.5f - pivot) / pixelsPerUnit;
-                return new Bounds(centre, size);
-            }
-        }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
@@ -355,7 +315,7 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit };
+            return new Sprite { rect = rect };
         }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class DownloadHandler : IDisposable
@@ -23,8 +22,6 @@ namespace UnityEngine.Networking
         {
             get { return m_Data == null ? null : Encoding.UTF8.GetString(m_Data); }
         }
-
-        public bool isDone { get; internal set; }
 
         public void Dispose()
         {
@@ -67,17 +64,6 @@ namespace UnityEngine.Networking
             method = kHttpVerbGET;
         }
 
-        public UnityWebRequest(string url) : this()
-        {
-            this.url = url;
-        }
-
-        public UnityWebRequest(string url, string method)
-        {
-            this.url = url;
-            this.method = method;
-        }
-
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url;
@@ -90,7 +76,6 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public bool isDone { get { return m_Result != null; } }
         public bool isNetworkError { get { return m_Result != null && m_Result.NetworkError; } }
         public bool isHttpError { get { return m_Result != null && !m_Result.NetworkError && m_Result.Code >= 400; } }
         public long responseCode { get { return m_Result != null ? m_Result.Code : -1; } }
@@ -101,29 +86,11 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         }
 
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
-                new UploadHandlerRaw(Encoding.UTF8.GetBytes(WWW.EscapeURL(postData ?? ""))));
-            request.uploadHandler.contentType = "application/x-www-form-urlencoded";
-            return request;
-        }
-
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data));
             request.uploadHandler.contentType = formData.headers["Content-Type"];
             return request;
-        }
-
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            var form = new WWWForm();
-            foreach (KeyValuePair<string, string> f in formFields)
-            {
-                form.AddField(f.Key, f.Value);
-            }
-            return Post(uri, form);
         }
 
         public void SetRequestHeader(string name, string value)
@@ -147,7 +114,7 @@ namespace UnityEngine.Networking
             {
                 throw new InvalidOperationException("UnityWebRequest has already been sent; its method cannot be called again");
             }
-            m_Operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            m_Operation = new UnityWebRequestAsyncOperation();
             if (WebTransport.IsFile(url))
             {
                 Complete(WebTransport.ReadFile(url));
@@ -165,7 +132,6 @@ namespace UnityEngine.Networking
             if (downloadHandler != null)
             {
                 downloadHandler.m_Data = result.Data;
-                downloadHandler.isDone = true;
             }
             m_Result = result;
             m_Operation.SetDone();

@@ -105,7 +105,6 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         private volatile WebTransport.Result m_Result;
-        private Task m_Task;
 
         public WWW(string url)
         {
@@ -117,7 +116,6 @@ namespace UnityEngine
         {
             this.url = url;
             Start("POST", form.data, form.headers["Content-Type"]);
-            uploadProgress = 1f;
         }
 
         private void Start(string method, byte[] body, string contentType)
@@ -127,14 +125,11 @@ namespace UnityEngine
                 m_Result = WebTransport.ReadFile(url);
                 return;
             }
-            m_Task = Task.Run(async () => m_Result = await WebTransport.Send(url, method, body, contentType, null).ConfigureAwait(false));
+            Task.Run(async () => m_Result = await WebTransport.Send(url, method, body, contentType, null).ConfigureAwait(false));
         }
 
         public string url { get; private set; }
-        public bool isDone { get { return m_Result != null; } }
         public override bool keepWaiting { get { return m_Result == null; } }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public float uploadProgress { get; private set; }
 
         private WebTransport.Result Done
         {
@@ -181,11 +176,6 @@ namespace UnityEngine
         {
             byte[] data = Done.Data;
             return AudioDecoder.Decode(data, AudioDecoder.Detect(data, url), ClipName());
-        }
-
-        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
-        {
-            return AudioDecoder.Decode(Done.Data, audioType, ClipName());
         }
 
         private string ClipName()
@@ -277,19 +267,9 @@ namespace UnityEngine
             m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
         }
 
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
         public void AddBinaryData(string fieldName, byte[] contents)
         {
             AddBinaryData(fieldName, contents, null, null);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-        {
-            AddBinaryData(fieldName, contents, fileName, null);
         }
 
         // Like Unity, a missing file name becomes the field name with ".dat".

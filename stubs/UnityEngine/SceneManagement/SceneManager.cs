@@ -10,34 +10,21 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single = 0,
-        Additive = 1
+        Single = 0
     }
 
     public struct Scene
     {
         private readonly string m_Name;
-        private readonly int m_BuildIndex;
 
-        internal Scene(string name, int buildIndex)
+        internal Scene(string name)
         {
             m_Name = name;
-            m_BuildIndex = buildIndex;
         }
 
         public string name
         {
             get { return m_Name ?? string.Empty; }
-        }
-
-        public int buildIndex
-        {
-            get { return m_BuildIndex; }
-        }
-
-        public string path
-        {
-            get { return m_Name == null ? string.Empty : SceneUtility.PathOf(m_Name); }
         }
     }
 
@@ -52,7 +39,7 @@ namespace UnityEngine.SceneManagement
 
         internal static readonly List<KeyValuePair<string, Action>> s_Scenes = new List<KeyValuePair<string, Action>>();
         private static readonly List<Pending> s_Pending = new List<Pending>();
-        private static Scene s_Active = new Scene("", -1);
+        private static Scene s_Active = new Scene("");
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -120,7 +107,7 @@ namespace UnityEngine.SceneManagement
         {
             s_Scenes.Clear();
             s_Pending.Clear();
-            s_Active = new Scene("", -1);
+            s_Active = new Scene("");
             sceneLoaded = null;
         }
 
@@ -137,7 +124,7 @@ namespace UnityEngine.SceneManagement
         private static void Load(Pending p)
         {
             int index = IndexOf(p.Name);
-            var scene = new Scene(p.Name, index);
+            var scene = new Scene(p.Name);
             if (p.Mode == LoadSceneMode.Single)
             {
                 foreach (GameObject go in Runtime.GameObjects.ToArray())

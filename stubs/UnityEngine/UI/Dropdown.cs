@@ -26,12 +26,6 @@ namespace UnityEngine.UI
                 this.text = text;
             }
 
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
-
             public string text
             {
                 get { return m_Text; }
@@ -69,26 +63,6 @@ namespace UnityEngine.UI
 
         protected Dropdown()
         {
-        }
-
-        public Text captionText
-        {
-            get { return m_CaptionText; }
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
-        public Image captionImage
-        {
-            get { return m_CaptionImage; }
-            set
-            {
-                m_CaptionImage = value;
-                RefreshShownValue();
-            }
         }
 
         public List<OptionData> options

@@ -42,16 +42,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Canvas canvas
-        {
-            get { return GetComponentInParent<Canvas>(); }
-        }
-
-        public virtual Texture mainTexture
-        {
-            get { return null; }
-        }
-
         public virtual void SetAllDirty()
         {
             SetLayoutDirty();
@@ -71,28 +61,8 @@ namespace UnityEngine.UI
         {
         }
 
-        public virtual void SetNativeSize()
-        {
-        }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-        }
-
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-        }
-
-        protected void SetRectSize(float width, float height)
-        {
-            RectTransform rt = rectTransform;
-            if (rt == null)
-            {
-                return;
-            }
-            Vector2 size = rt.sizeDelta;
-            Rect rect = rt.rect;
-            rt.sizeDelta = new Vector2(size.x + width - rect.width, size.y + height - rect.height);
         }
 
         protected override void OnEnable()
@@ -104,33 +74,14 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField]
-        private bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
     }
 
     public class Image : MaskableGraphic, ILayoutElement
     {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
         [SerializeField]
         private Sprite m_Sprite;
 
         private Sprite m_OverrideSprite;
-
-        [SerializeField]
-        private float m_FillAmount = 1f;
 
         public Sprite sprite
         {
@@ -150,20 +101,6 @@ namespace UnityEngine.UI
                 m_OverrideSprite = value;
                 SetAllDirty();
             }
-        }
-
-        public Type type { get; set; }
-        public bool preserveAspect { get; set; }
-
-        public float fillAmount
-        {
-            get { return m_FillAmount; }
-            set { m_FillAmount = Mathf.Clamp01(value); }
-        }
-
-        public override Texture mainTexture
-        {
-            get { return overrideSprite == null ? null : overrideSprite.texture; }
         }
 
         public virtual float preferredWidth
@@ -186,27 +123,9 @@ namespace UnityEngine.UI
             get { return 0f; }
         }
 
-        public virtual float flexibleWidth
-        {
-            get { return -1f; }
-        }
-
-        public virtual float flexibleHeight
-        {
-            get { return -1f; }
-        }
-
         public virtual int layoutPriority
         {
             get { return 0; }
-        }
-
-        public override void SetNativeSize()
-        {
-            if (overrideSprite != null)
-            {
-                SetRectSize(overrideSprite.rect.width, overrideSprite.rect.height);
-            }
         }
     }
 
@@ -214,9 +133,6 @@ namespace UnityEngine.UI
     {
         [SerializeField]
         private Texture m_Texture;
-
-        [SerializeField]
-        private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture
         {
@@ -230,29 +146,6 @@ namespace UnityEngine.UI
                 m_Texture = value;
                 SetVerticesDirty();
                 SetMaterialDirty();
-            }
-        }
-
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set
-            {
-                m_UVRect = value;
-                SetVerticesDirty();
-            }
-        }
-
-        public override Texture mainTexture
-        {
-            get { return m_Texture; }
-        }
-
-        public override void SetNativeSize()
-        {
-            if (m_Texture != null)
-            {
-                SetRectSize(Mathf.RoundToInt(m_Texture.width * uvRect.width), Mathf.RoundToInt(m_Texture.height * uvRect.height));
             }
         }
     }

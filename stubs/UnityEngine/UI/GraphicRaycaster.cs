@@ -7,17 +7,6 @@ namespace UnityEngine.UI
 {
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects
-        {
-            None,
-            TwoD,
-            ThreeD,
-            All
-        }
-
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; }
-
         public override Camera eventCamera
         {
             get
@@ -54,8 +43,6 @@ namespace UnityEngine.UI
                 {
                     gameObject = hits[i].gameObject,
                     module = this,
-                    distance = 0f,
-                    screenPosition = position,
                     index = resultAppendList.Count,
                     depth = i
                 };

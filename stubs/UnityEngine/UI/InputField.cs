@@ -6,20 +6,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler
+    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler
     {
         public enum ContentType
         {
             Standard,
-            Autocorrected,
-            IntegerNumber,
-            DecimalNumber,
-            Alphanumeric,
-            Name,
-            EmailAddress,
-            Password,
-            Pin,
-            Custom
+            Password
         }
 
         public enum LineType
@@ -109,7 +101,6 @@ namespace UnityEngine.UI
         public bool readOnly { get; set; }
         public char asteriskChar { get; set; } = '*';
         public bool shouldActivateOnSelect { get; set; } = true;
-        public int caretWidth { get; set; } = 1;
 
         public LineType lineType
         {
@@ -131,11 +122,6 @@ namespace UnityEngine.UI
         public bool isFocused
         {
             get { return m_AllowInput; }
-        }
-
-        public bool wasCanceled
-        {
-            get { return m_WasCanceled; }
         }
 
         public string text
@@ -393,18 +379,6 @@ namespace UnityEngine.UI
 
         public virtual void OnEndDrag(PointerEventData eventData)
         {
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            if (!isFocused)
-            {
-                m_ShouldActivateNextUpdate = true;
-            }
         }
 
         public virtual void OnUpdateSelected(BaseEventData eventData)

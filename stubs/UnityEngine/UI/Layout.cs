@@ -1,6 +1,6 @@
 // Stand-in for Unity's uGUI auto layout (LayoutElement, LayoutGroup and its kinds, ContentSizeFitter, AspectRatioFitter, RectOffset,
 // LayoutRebuilder, LayoutUtility; not rebuilt): components hold their settings; a forced rebuild sizes fitters and places the children
-// of layout groups plainly from the upper left (childAlignment and flexible sizes are not applied).
+// of layout groups plainly from the upper left.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -11,14 +11,6 @@ namespace UnityEngine
     {
         public RectOffset()
         {
-        }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
         }
 
         public int left { get; set; }
@@ -44,10 +36,8 @@ namespace UnityEngine.UI
     {
         float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
         int layoutPriority { get; }
     }
 
@@ -63,8 +53,6 @@ namespace UnityEngine.UI
         public virtual float minHeight { get; set; } = -1f;
         public virtual float preferredWidth { get; set; } = -1f;
         public virtual float preferredHeight { get; set; } = -1f;
-        public virtual float flexibleWidth { get; set; } = -1f;
-        public virtual float flexibleHeight { get; set; } = -1f;
         public virtual int layoutPriority { get; set; } = 1;
     }
 
@@ -73,19 +61,10 @@ namespace UnityEngine.UI
         [SerializeField]
         protected RectOffset m_Padding = new RectOffset();
 
-        [SerializeField]
-        protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
-
         public RectOffset padding
         {
             get { return m_Padding; }
             set { m_Padding = value; }
-        }
-
-        public TextAnchor childAlignment
-        {
-            get { return m_ChildAlignment; }
-            set { m_ChildAlignment = value; }
         }
 
         protected RectTransform rectTransform
@@ -127,16 +106,6 @@ namespace UnityEngine.UI
             get { return padding.vertical; }
         }
 
-        public virtual float flexibleWidth
-        {
-            get { return -1f; }
-        }
-
-        public virtual float flexibleHeight
-        {
-            get { return -1f; }
-        }
-
         public virtual int layoutPriority
         {
             get { return 0; }
@@ -155,10 +124,6 @@ namespace UnityEngine.UI
             child.sizeDelta = new Vector2(width, height);
             Vector2 pivot = child.pivot;
             child.anchoredPosition = new Vector2(x + width * pivot.x, -y - height * (1f - pivot.y));
-        }
-
-        protected void SetDirty()
-        {
         }
     }
 
@@ -267,20 +232,6 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner
-        {
-            UpperLeft,
-            UpperRight,
-            LowerLeft,
-            LowerRight
-        }
-
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
         public enum Constraint
         {
             Flexible,
@@ -290,9 +241,6 @@ namespace UnityEngine.UI
 
         [SerializeField]
         protected int m_ConstraintCount = 2;
-
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; }
         public Constraint constraint { get; set; }
@@ -356,8 +304,7 @@ namespace UnityEngine.UI
         public enum FitMode
         {
             Unconstrained,
-            MinSize,
-            PreferredSize
+            MinSize
         }
 
         public FitMode horizontalFit { get; set; }
@@ -393,16 +340,6 @@ namespace UnityEngine.UI
 
         [SerializeField]
         private float m_AspectRatio = 1f;
-
-        public AspectMode aspectMode
-        {
-            get { return m_AspectMode; }
-            set
-            {
-                m_AspectMode = value;
-                UpdateRect();
-            }
-        }
 
         public float aspectRatio
         {
@@ -569,19 +506,9 @@ namespace UnityEngine.UI
             return false;
         }
 
-        public static float GetMinSize(RectTransform rect, int axis)
-        {
-            return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect);
-        }
-
         public static float GetPreferredSize(RectTransform rect, int axis)
         {
             return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect);
-        }
-
-        public static float GetFlexibleSize(RectTransform rect, int axis)
-        {
-            return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect);
         }
 
         public static float GetMinWidth(RectTransform rect)
@@ -611,16 +538,6 @@ namespace UnityEngine.UI
                 return rect.rect.height;
             }
             return Mathf.Max(GetLayoutProperty(rect, e => e.minHeight, 0f), GetLayoutProperty(rect, e => e.preferredHeight, 0f));
-        }
-
-        public static float GetFlexibleWidth(RectTransform rect)
-        {
-            return GetLayoutProperty(rect, e => e.flexibleWidth, 0f);
-        }
-
-        public static float GetFlexibleHeight(RectTransform rect)
-        {
-            return GetLayoutProperty(rect, e => e.flexibleHeight, 0f);
         }
     }
 }

@@ -75,11 +75,6 @@ namespace UnityEngine.UI
             get { return 1f; }
         }
 
-        public override Texture mainTexture
-        {
-            get { return null; }
-        }
-
         public virtual float preferredWidth
         {
             get { return cachedTextGeneratorForLayout.GetPreferredWidth(m_Text, GetGenerationSettings(Vector2.zero)) / pixelsPerUnit; }
@@ -104,16 +99,6 @@ namespace UnityEngine.UI
             get { return 0f; }
         }
 
-        public virtual float flexibleWidth
-        {
-            get { return -1f; }
-        }
-
-        public virtual float flexibleHeight
-        {
-            get { return -1f; }
-        }
-
         public virtual int layoutPriority
         {
             get { return 0; }
@@ -136,15 +121,9 @@ namespace UnityEngine.UI
             settings.lineSpacing = lineSpacing;
             settings.fontStyle = fontStyle;
             settings.resizeTextForBestFit = resizeTextForBestFit;
-            settings.updateBounds = false;
             settings.horizontalOverflow = horizontalOverflow;
             settings.verticalOverflow = verticalOverflow;
             return settings;
-        }
-
-        public void FontTextureChanged()
-        {
-            SetAllDirty();
         }
     }
 }
