@@ -4,7 +4,6 @@
 // sized along the scroll axis from its cells, no inertia or elastic spring, normalized positions map onto item indices.
 using System;
 using System.Collections;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -26,17 +25,6 @@ namespace UnityEngine.UI
 
     public abstract class LoopScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
-        public enum MovementType
-        {
-            Unrestricted,
-            Elastic
-        }
-
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2>
-        {
-        }
-
         private const int MaxCells = 1000;
 
         [HideInInspector]
@@ -60,15 +48,11 @@ namespace UnityEngine.UI
         [SerializeField]
         private RectTransform m_Viewport;
 
-        [SerializeField]
-        private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-
         protected GridLayoutGroup m_GridLayout;
         private float m_ContentSpacing = -1f;
         private int m_ContentConstraintCount;
         private Bounds m_ViewBounds;
         private Bounds m_ContentBounds;
-        private Vector2 m_PrevPosition;
         private bool m_Dragging;
 
         protected LoopScrollRect()
@@ -95,7 +79,6 @@ namespace UnityEngine.UI
 
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public MovementType movementType { get; set; } = MovementType.Elastic;
         public float scrollSensitivity { get; set; } = 1f;
 
         public int ItemTypeStart
@@ -235,7 +218,6 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            StopMovement();
             itemTypeStart = offset;
             if (totalCount >= 0 && itemTypeStart >= totalCount)
             {
@@ -298,7 +280,6 @@ namespace UnityEngine.UI
             threshold = Mathf.Max(threshold, size * 1.5f);
             UpdateContentSize();
             content.anchoredPosition += GetVector(size);
-            m_PrevPosition += GetVector(size);
             return size;
         }
 
@@ -322,7 +303,6 @@ namespace UnityEngine.UI
             }
             UpdateContentSize();
             content.anchoredPosition -= GetVector(size);
-            m_PrevPosition -= GetVector(size);
             return size;
         }
 
@@ -420,19 +400,14 @@ namespace UnityEngine.UI
 
         protected void UpdateBounds(bool updateItems = false)
         {
-            if (!UIGeometryBounds(out m_ViewBounds, out m_ContentBounds))
+            if (!UIGeometry.GetBounds(viewRect, m_Content, out m_ViewBounds, out m_ContentBounds))
             {
                 return;
             }
             if (updateItems && prefabSource != null && dataSource != null && UpdateItems(m_ViewBounds, m_ContentBounds))
             {
-                UIGeometryBounds(out m_ViewBounds, out m_ContentBounds);
+                UIGeometry.GetBounds(viewRect, m_Content, out m_ViewBounds, out m_ContentBounds);
             }
-        }
-
-        private bool UIGeometryBounds(out Bounds view, out Bounds contentBounds)
-        {
-            return UIGeometry.GetBounds(viewRect, m_Content, out view, out contentBounds);
         }
 
         protected virtual bool UpdateItems(Bounds viewBounds, Bounds contentBounds)
@@ -492,11 +467,9 @@ namespace UnityEngine.UI
                 if (move != 0)
                 {
                     content.anchoredPosition += GetVector(move);
-                    m_PrevPosition += GetVector(move);
                 }
                 UpdateBounds(true);
             }
-            StopMovement();
         }
 
         // Distance to move forward so that the cell's leading edge meets the view's leading edge.
@@ -509,10 +482,6 @@ namespace UnityEngine.UI
                 return 0;
             }
             return directionSign == -1 ? view.max.y - itemBounds.max.y : itemBounds.min.x - view.min.x;
-        }
-
-        public virtual void StopMovement()
-        {
         }
 
         public virtual void OnScroll(PointerEventData data)
@@ -560,14 +529,11 @@ namespace UnityEngine.UI
             }
             content.anchoredPosition = position;
             UpdateBounds(true);
-            if (movementType != MovementType.Unrestricted)
+            Vector2 offset = UIGeometry.CalculateOffset(m_ViewBounds, m_ContentBounds, horizontal, vertical);
+            if (offset != Vector2.zero)
             {
-                Vector2 offset = UIGeometry.CalculateOffset(m_ViewBounds, m_ContentBounds, horizontal, vertical);
-                if (offset != Vector2.zero)
-                {
-                    content.anchoredPosition += offset;
-                    UpdateBounds(true);
-                }
+                content.anchoredPosition += offset;
+                UpdateBounds(true);
             }
         }
 
@@ -608,21 +574,6 @@ namespace UnityEngine.UI
                 return;
             }
             UpdateBounds(true);
-            if (content.anchoredPosition != m_PrevPosition)
-            {
-                m_OnValueChanged.Invoke(normalizedPosition);
-                m_PrevPosition = content.anchoredPosition;
-            }
-        }
-
-        public Vector2 normalizedPosition
-        {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-            set
-            {
-                SetNormalizedPosition(value.x, 0);
-                SetNormalizedPosition(value.y, 1);
-            }
         }
 
         public float horizontalNormalizedPosition

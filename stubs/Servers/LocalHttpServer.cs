@@ -192,12 +192,9 @@ namespace UnityStandIn.Servers
       string contentType = "text/plain; charset=utf-8", int status = 200) =>
       AnswerBytes(context, Encoding.UTF8.GetBytes(text ?? ""), contentType, status);
 
-    protected static void AnswerJson(HttpListenerContext context, string json, int status = 200) =>
-      AnswerText(context, json, "application/json; charset=utf-8", status);
-
     /// <summary>Serialises <paramref name="value"/> (e.g. an anonymous object) with System.Text.Json.</summary>
     protected static void AnswerJson(HttpListenerContext context, object value, int status = 200) =>
-      AnswerJson(context, System.Text.Json.JsonSerializer.Serialize(value), status);
+      AnswerText(context, System.Text.Json.JsonSerializer.Serialize(value), "application/json; charset=utf-8", status);
 
     protected static void AnswerStatus(HttpListenerContext context, int status)
     {

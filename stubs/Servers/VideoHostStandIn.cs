@@ -72,6 +72,15 @@ namespace UnityStandIn.Servers
             AnswerJson(context, answer(token));
         }
 
+        /// <summary>Whether the request carries an issued token: the one of its "Authorization: Bearer" header,
+        /// else <paramref name="fallback"/>.</summary>
+        protected bool HasToken(HttpListenerRequest request, string fallback = null)
+        {
+            var header = request.Headers["Authorization"] ?? "";
+            var token = header.StartsWith("bearer ", StringComparison.OrdinalIgnoreCase) ? header.Substring(7).Trim() : fallback;
+            return !string.IsNullOrEmpty(token) && _tokens.ContainsKey(token);
+        }
+
         /// <summary>Copies the body, pausing after each block (onRead gets its size); throws for a body that broke off.</summary>
         protected void ReadSlowly(HttpListenerRequest request, Stream destination, Action<int> onRead)
         {

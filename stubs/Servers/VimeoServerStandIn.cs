@@ -62,9 +62,7 @@ namespace UnityStandIn.Servers
 
         bool Authorized(HttpListenerContext context)
         {
-            var header = context.Request.Headers["Authorization"] ?? "";
-            var ok = header.StartsWith("bearer ", StringComparison.OrdinalIgnoreCase) &&
-                     _tokens.ContainsKey(header.Substring(7).Trim());
+            var ok = HasToken(context.Request);
             if (!ok) Error(context, 401, "You must provide a valid authenticated access token.", 8003);
             return ok;
         }

@@ -65,11 +65,7 @@ namespace UnityStandIn.Servers
             ReadSlowly(request, body, _ => { });
             var parts = ParseMultipart(request.ContentType, body.ToArray());
 
-            var header = request.Headers["Authorization"] ?? "";
-            var token = header.StartsWith("bearer ", StringComparison.OrdinalIgnoreCase)
-                ? header.Substring(7).Trim()
-                : parts.FirstOrDefault(p => p.Name == "access_token" && p.FileName == null)?.Text;
-            if (string.IsNullOrEmpty(token) || !_tokens.ContainsKey(token))
+            if (!HasToken(request, parts.FirstOrDefault(p => p.Name == "access_token" && p.FileName == null)?.Text))
             {
                 AnswerJson(context, new { error = "Unauthorized: invalid or missing access token" }, 401);
                 return;

@@ -9,7 +9,6 @@
 //   PUT  that Location with the file's bytes -> 200 video resource {"id","snippet","status"}
 // Errors answer Google's shape {"error":{"code","message","errors":[...]}} (401 "Invalid Credentials"
 // for a missing or unknown token). The bytes are stored for real in <folder>/<id>.mp4.
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -69,8 +68,7 @@ namespace UnityStandIn.Servers
 
         bool Authorized(HttpListenerContext context)
         {
-            var header = context.Request.Headers["Authorization"] ?? "";
-            var ok = header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && _tokens.ContainsKey(header.Substring(7).Trim());
+            var ok = HasToken(context.Request);
             if (!ok) Error(context, 401, "Invalid Credentials");
             return ok;
         }

@@ -79,21 +79,14 @@ namespace Svelto.Tasks
         {
             if (instruction is WaitForSeconds waitForSeconds)
             {
-                return WaitUntilTime(Time.time + waitForSeconds.m_Seconds);
+                var until = Time.time + waitForSeconds.m_Seconds;
+                return WaitWhile(() => Time.time < until);
             }
             if (instruction is AsyncOperation operation)
             {
                 return WaitWhile(() => !operation.isDone);
             }
             return null;
-        }
-
-        private static IEnumerator WaitUntilTime(float time)
-        {
-            while (Time.time < time)
-            {
-                yield return null;
-            }
         }
 
         private static IEnumerator WaitWhile(Func<bool> condition)
@@ -113,7 +106,7 @@ namespace Svelto.Tasks
         private readonly int _maxTasksPerFrame;
         private bool _disposed;
 
-        protected MonoRunnerBase(string name, int maxTasksPerFrame = int.MaxValue)
+        protected MonoRunnerBase(int maxTasksPerFrame = int.MaxValue)
         {
             _maxTasksPerFrame = maxTasksPerFrame;
             UnityStandIn.Engine.FrameStarted += Tick;
@@ -175,7 +168,7 @@ namespace Svelto.Tasks
     // Runs at most maxTasksPerFrame tasks each frame; the others wait their turn in order.
     public class StaggeredMonoRunner : MonoRunnerBase
     {
-        public StaggeredMonoRunner(string name, int maxTasksPerFrame) : base(name, maxTasksPerFrame)
+        public StaggeredMonoRunner(string name, int maxTasksPerFrame) : base(maxTasksPerFrame)
         {
         }
     }
@@ -274,21 +267,21 @@ namespace Svelto.Tasks.Unity
     // Steps its tasks each frame like Unity coroutines (Unity yield instructions are waited on).
     public class CoroutineMonoRunner : MonoRunnerBase
     {
-        public CoroutineMonoRunner(string name) : base(name)
+        public CoroutineMonoRunner(string name)
         {
         }
     }
 
     public class UpdateMonoRunner : MonoRunnerBase
     {
-        public UpdateMonoRunner(string name) : base(name)
+        public UpdateMonoRunner(string name)
         {
         }
     }
 
     public class LateMonoRunner : MonoRunnerBase
     {
-        public LateMonoRunner(string name) : base(name)
+        public LateMonoRunner(string name)
         {
         }
     }

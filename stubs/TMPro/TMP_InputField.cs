@@ -5,13 +5,6 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable
     {
-        [UnityEngine.SerializeField]
-        protected int m_CaretWidth = 1;
-
-        public int caretWidth
-        {
-            get { return m_CaretWidth; }
-            set { m_CaretWidth = value; }
-        }
+        public int caretWidth { get; set; } = 1;
     }
 }

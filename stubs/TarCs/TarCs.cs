@@ -1,4 +1,4 @@
-// Stand-in for tar_cs (tar-cs library): TarWriter/LegacyTarWriter and TarReader as a thin adapter over
+// Stand-in for tar_cs (tar-cs library): TarWriter and TarReader as a thin adapter over
 // System.Formats.Tar (ustar entries; pax for names longer than 100 bytes).
 using System;
 using System.IO;
@@ -24,11 +24,11 @@ namespace tar_cs
         public string FileName => Entry.Name;
     }
 
-    public class LegacyTarWriter : IDisposable
+    public class TarWriter : IDisposable
     {
         private readonly System.Formats.Tar.TarWriter _writer;
 
-        public LegacyTarWriter(Stream writeStream)
+        public TarWriter(Stream writeStream)
         {
             _writer = new System.Formats.Tar.TarWriter(writeStream, TarEntryFormat.Ustar, leaveOpen: true);
         }
@@ -87,13 +87,6 @@ namespace tar_cs
         public void Dispose()
         {
             _writer.Dispose();
-        }
-    }
-
-    public class TarWriter : LegacyTarWriter
-    {
-        public TarWriter(Stream writeStream) : base(writeStream)
-        {
         }
     }
 

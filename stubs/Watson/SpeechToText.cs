@@ -46,16 +46,11 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
         public SpeechRecognitionResult[] results { get; set; }
     }
 
-    // Host side of the stand-in: what the "service" hears in a clip, its model list and the logins it accepts.
+    // Host side of the stand-in: what the "service" hears in a clip.
     public static class SpeechToTextHost
     {
         private static readonly Dictionary<string, (string text, double start, double end)[]> Phrases =
             new Dictionary<string, (string text, double start, double end)[]>();
-
-        public static List<Model> Models = DefaultModels();
-
-        // Null accepts any non-empty user name and password.
-        public static Func<string, string, bool> AcceptLogin;
 
         public static void SetPhrases(string clipName, params (string text, double start, double end)[] phrases)
         {
@@ -71,8 +66,6 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
             {
                 Phrases.Clear();
             }
-            Models = DefaultModels();
-            AcceptLogin = null;
         }
 
         internal static (string text, double start, double end)[] PhrasesFor(string clipName)
@@ -81,16 +74,6 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
             {
                 return Phrases.TryGetValue(clipName ?? string.Empty, out var phrases) ? phrases : new (string, double, double)[0];
             }
-        }
-
-        private static List<Model> DefaultModels()
-        {
-            return new List<Model>
-            {
-                new Model { name = "en-US_BroadbandModel", language = "en-US", description = "US English broadband model." },
-                new Model { name = "en-GB_BroadbandModel", language = "en-GB", description = "GB English broadband model." },
-                new Model { name = "es-ES_BroadbandModel", language = "es-ES", description = "Spanish broadband model." }
-            };
         }
     }
 
@@ -107,7 +90,8 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
         }
 
         public ErrorEvent OnError { get; set; }
-        public bool IsListening { get; private set; }
+        // Only StartListening (not used here) listens.
+        public bool IsListening => false;
         public string RecognizeModel { get; set; }
         public bool EnableTimestamps { get; set; }
         public bool DetectSilence { get; set; }
@@ -115,7 +99,6 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
 
         public void StopListening()
         {
-            IsListening = false;
         }
 
         public bool GetModels(OnGetModels callback, string customData = "")
@@ -124,7 +107,15 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
             {
                 throw new ArgumentNullException("callback");
             }
-            var models = new ModelSet { models = SpeechToTextHost.Models.ToArray() };
+            var models = new ModelSet
+            {
+                models = new[]
+                {
+                    new Model { name = "en-US_BroadbandModel", language = "en-US", description = "US English broadband model." },
+                    new Model { name = "en-GB_BroadbandModel", language = "en-GB", description = "GB English broadband model." },
+                    new Model { name = "es-ES_BroadbandModel", language = "es-ES", description = "Spanish broadband model." }
+                }
+            };
             UnityStandIn.Engine.PostToMainThread(() => callback(models, customData));
             return true;
         }
@@ -139,10 +130,6 @@ namespace IBM.Watson.DeveloperCloud.Services.SpeechToText.v1
             if (callback == null)
             {
                 throw new ArgumentNullException("callback");
-            }
-            if (IsListening)
-            {
-                return false;
             }
             var results = new List<SpeechRecognitionResult>();
             foreach (var phrase in SpeechToTextHost.PhrasesFor(clip.name))

@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Text;
-using IBM.Watson.DeveloperCloud.Services.SpeechToText.v1;
 using UnityEngine;
 
 namespace IBM.Watson.DeveloperCloud.Utilities
@@ -45,8 +44,7 @@ namespace IBM.Watson.DeveloperCloud.Utilities
             {
                 throw new ArgumentNullException("callback");
             }
-            var accepted = !string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password)
-                           && (SpeechToTextHost.AcceptLogin == null || SpeechToTextHost.AcceptLogin(username, password));
+            var accepted = !string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password);
             var token = accepted ? new AuthenticationToken(Guid.NewGuid().ToString("N")) : null;
             UnityStandIn.Engine.PostToMainThread(() => callback(token, customData));
             return true;
