@@ -121,12 +121,6 @@ namespace FastVSL
         public static class Snapping
         {
             /// <summary>
-            /// Audio bars snap to the edges of the other tracks, to 0 and to the presentation end.
-            /// Follows the timeline's snapping toggle.
-            /// </summary>
-            public static bool IsAudioSnappingEnabled { get; set; } = true;
-
-            /// <summary>
             /// Dragged slide elements snap to the grid cells. No control turns it on.
             /// </summary>
             public static bool IsGridSnappingEnabled { get; set; }

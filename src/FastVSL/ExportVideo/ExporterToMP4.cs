@@ -72,7 +72,6 @@ namespace FastVSL.ExportVideo
 					errors.AppendLine(e.Data);
 				}
 			};
-			string startError = null;
 			try
 			{
 				_process.Start();
@@ -80,12 +79,8 @@ namespace FastVSL.ExportVideo
 			}
 			catch (Exception exception)
 			{
-				startError = exception.Message;
-			}
-			if (startError != null)
-			{
 				_process = null;
-				onFail("Video encoding could not start: " + startError);
+				onFail("Video encoding could not start: " + exception.Message);
 				yield break;
 			}
 

@@ -38,13 +38,15 @@ namespace FastVSL.Vimeo
             public ErrorResponse Response { get; private set; }
         }
 
-        private const string _ACCEPT = "application/vnd.vimeo.*+json";
-        private const string _API_VERSION = "version=3.4";
+        /// <summary>
+        /// The Accept header of every Vimeo API request (its media type and API version).
+        /// </summary>
+        internal static readonly string AcceptHeader = OAuth2.AuthorizationClient.BuildAcceptsHeader("application/vnd.vimeo.*+json", "version=3.4");
 
         /// <summary>
         /// The bytes sent per PATCH request.
         /// </summary>
-        public static int ChunkSize = 256 * 1024;
+        private const int _CHUNK_SIZE = 256 * 1024;
 
         private static readonly HttpClient _client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -112,7 +114,7 @@ namespace FastVSL.Vimeo
             onProgress(0, (ulong) total);
             using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                var buffer = new byte[ChunkSize];
+                var buffer = new byte[_CHUNK_SIZE];
                 long offset = 0;
                 while (offset < total)
                 {
@@ -144,7 +146,7 @@ namespace FastVSL.Vimeo
         private HttpResponseMessage Send([NotNull] HttpRequestMessage request)
         {
             request.Headers.TryAddWithoutValidation("Authorization", "bearer " + _accessToken);
-            request.Headers.TryAddWithoutValidation("Accept", OAuth2.AuthorizationClient.BuildAcceptsHeader(_ACCEPT, _API_VERSION));
+            request.Headers.TryAddWithoutValidation("Accept", AcceptHeader);
             HttpResponseMessage response = _client.SendAsync(request, _cancellation.Token).GetAwaiter().GetResult();
             if (response.IsSuccessStatusCode)
             {

@@ -22,8 +22,6 @@ namespace FastVSL.Vimeo
         /// </summary>
         public const string AddressSetting = "FASTVSL_VIMEO_URL";
 
-        private const string _ACCEPT = "application/vnd.vimeo.*+json";
-        private const string _API_VERSION = "version=3.4";
         private static readonly string[] _SCOPE = {"public", "private", "upload"};
         private static readonly string[] _CALLBACK_URLS =
         {
@@ -58,7 +56,7 @@ namespace FastVSL.Vimeo
             UnityWebRequest request = UnityWebRequest.Post(url, form);
             string credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(ClientId + ":" + ClientSecret));
             request.SetRequestHeader("Authorization", "basic " + credentials);
-            request.SetRequestHeader("Accept", BuildAcceptsHeader(_ACCEPT, _API_VERSION));
+            request.SetRequestHeader("Accept", FileUploader.AcceptHeader);
             return request;
         }
 
