@@ -20,7 +20,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using UnityStandIn.Servers;
 using Xunit;
-using static FastVSL.Tests.MediaLibraryTests;
+using static FastVSL.Tests.SceneHelper;
 
 namespace FastVSL.Tests
 {
@@ -150,7 +150,7 @@ namespace FastVSL.Tests
         /// <summary>The speech alignment window over the editor of EditorTests holding three slides with one line each.</summary>
         private static (AutoSpeechRecognitionWindow, LoginPanel, SettingsPanel, SlideData[]) BuildSpeech(string clip)
         {
-            SlidesManager slides = BuildEditor();
+            SlidesManager slides = MediaLibraryTests.BuildEditor();
             var data = new[] { "Hello, world!", "The second slide", "Last words here" }
                 .Select(text => new SlideData(Guid.NewGuid().ToString(), new[] { text }) { IsOnTimeline = true, Duration = 1 }).ToArray();
             slides.Collection.PushBack(data);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using FastVSL.Animations;
 using FastVSL.Audio;
 using FastVSL.Audio.Record;
@@ -26,6 +25,7 @@ using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using UnityStandIn;
 using Xunit;
+using static FastVSL.Tests.SceneHelper;
 
 namespace FastVSL.Tests
 {
@@ -62,13 +62,6 @@ namespace FastVSL.Tests
             snapshot.SetActive(true);
             SlidesManager.Instance.Collection.PushBack(new SlideData("s1") { Duration = 10, TemplateId = "plain" });
             return Presentation.Current;
-        }
-
-        // Background work (hashing, ffmpeg) runs on other threads: frames until done.
-        private static void Wait(Func<bool> done)
-        {
-            for (int i = 0; i < 3000 && !done(); i++) { Engine.Step(); Thread.Sleep(5); }
-            Assert.True(done());
         }
 
         // A component on an inactive object, so its fields are set before Awake, as a scene has them.

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using FastVSL.Core.Data;
 using FastVSL.Core.Data.Containers;
 using FastVSL.Internationalization;
 using FastVSL.Models.Presentations;
@@ -30,7 +29,7 @@ namespace FastVSL.Tests
         {
             public Transform Content;
             public InputField Search, NewName, RenameField, TagsField;
-            public Toggle Kinetic, Paste;
+            public Toggle Kinetic;
             public Button NewProject, Import, Create, Duplicate, Delete, Export, Rename, Tags, RenameOk, RenameCancel, TagsSave;
 
             public DashboardScene()
@@ -69,12 +68,12 @@ namespace FastVSL.Tests
                 var createWindow = Add<CreateProjectWindow>(root, "CreateWindow");
                 createWindow.gameObject.SetActive(false);
                 var scratch = Add<Toggle>(createWindow, "Scratch");
-                Paste = Add<Toggle>(createWindow, "Paste");
+                var paste = Add<Toggle>(createWindow, "Paste");
                 var classic = Add<Toggle>(createWindow, "Classic");
                 Kinetic = Add<Toggle>(createWindow, "Kinetic");
                 NewName = Add<InputField>(createWindow, "Name");
                 createWindow.Set("_classicStyleToggle", classic).Set("_createFromStratchToggle", scratch).Set("_kineticStyleToggle", Kinetic)
-                    .Set("_pasteTextToggle", Paste).Set("_projectNameInputField", NewName);
+                    .Set("_pasteTextToggle", paste).Set("_projectNameInputField", NewName);
                 Create = Button(createWindow, "Create", createWindow.OnCreate);
                 Add<CreateProjectController>(root, "Create").Set("_createProjectWindow", createWindow).Set("_modalImage", Add<Image>(root, "CreateModal"));
 

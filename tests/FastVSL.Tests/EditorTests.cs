@@ -18,6 +18,7 @@ using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using UnityStandIn;
 using Xunit;
+using static FastVSL.Tests.SceneHelper;
 
 namespace FastVSL.Tests
 {
@@ -32,7 +33,6 @@ namespace FastVSL.Tests
             public ElementsPanel Elements;
             public TextSettingsPanel TextSettings;
             public Component RenderCanvas;
-            public TransformFrameControls Controls;
             public MovableMarker Corner;
             public LayersControler Layers;
             public ReorderableList LayersList;
@@ -41,23 +41,12 @@ namespace FastVSL.Tests
                 Scroll.content.GetComponentsInChildren<AbstractEditSlideListViewCell>().First(c => c.Content.Order == order);
         }
 
+        /// <summary>A node; stretched, it fills its parent.</summary>
         private static RectTransform Node(string name, Transform parent, bool stretch = true)
         {
-            var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
-            if (parent != null) rect.SetParent(parent, false);
+            RectTransform rect = SceneHelper.Node(name, parent);
             if (stretch) { rect.anchorMin = Vector2.zero; rect.anchorMax = Vector2.one; rect.sizeDelta = Vector2.zero; }
             return rect;
-        }
-
-        /// <summary>Adds T to an inactive object, sets its fields, then activates it, so Awake sees the fields.</summary>
-        private static T With<T>(Transform at, params object[] fields) where T : Component
-        {
-            bool active = at.gameObject.activeSelf;
-            at.gameObject.SetActive(false);
-            T component = at.gameObject.AddComponent<T>();
-            for (int i = 0; i < fields.Length; i += 2) component.Set((string)fields[i], fields[i + 1]);
-            at.gameObject.SetActive(active);
-            return component;
         }
 
         internal static Editor BuildEditor()
@@ -104,15 +93,15 @@ namespace FastVSL.Tests
                 "layoutElementOfLayers", ui.gameObject.AddComponent<LayoutElement>(), "parent", e.LayersList.transform, "template", item.GetComponent<LayersItem>());
             RectTransform frame = Node("Frame", canvas);
             e.Corner = Node("Corner", frame, false).gameObject.AddComponent<MovableMarker>();
-            e.Controls = With<TransformFrameControls>(frame, "baseImageRect", canvas, "frameRect", frame, "edgeButtons", new RectTransform[0], "rotateButtons", new RectTransform[0]);
-            var frameController = With<TransformFrameController>(frame, "controls", e.Controls);
+            var controls = With<TransformFrameControls>(frame, "baseImageRect", canvas, "frameRect", frame, "edgeButtons", new RectTransform[0], "rotateButtons", new RectTransform[0]);
+            var frameController = With<TransformFrameController>(frame, "controls", controls);
             // The inspector wiring of the frame: handle events to the controls, controls events to the frame controller.
-            ((OnUpdateMask)e.Controls.Get("onUpdateMask")).AddListener(frameController.UpdateMask);
-            ((UnityEngine.Events.UnityEvent)e.Controls.Get("onBeginChangeSize")).AddListener(frameController.OnBeginChangeSize);
-            ((UnityEngine.Events.UnityEvent)e.Controls.Get("onEndChangeSize")).AddListener(frameController.OnEndChangeSize);
-            e.Corner.onBeginMove.AddListener(e.Controls.OnBeginChangeSize);
-            e.Corner.onMove.AddListener(e.Controls.MovBottomRightCorner);
-            e.Corner.onEndMove.AddListener(e.Controls.OnEndChangeSize);
+            ((OnUpdateMask)controls.Get("onUpdateMask")).AddListener(frameController.UpdateMask);
+            ((UnityEngine.Events.UnityEvent)controls.Get("onBeginChangeSize")).AddListener(frameController.OnBeginChangeSize);
+            ((UnityEngine.Events.UnityEvent)controls.Get("onEndChangeSize")).AddListener(frameController.OnEndChangeSize);
+            e.Corner.onBeginMove.AddListener(controls.OnBeginChangeSize);
+            e.Corner.onMove.AddListener(controls.MovBottomRightCorner);
+            e.Corner.onEndMove.AddListener(controls.OnEndChangeSize);
 
             RectTransform settings = Node("TextSettings", ui);
             var sizes = Node("Sizes", settings).gameObject.AddComponent<Dropdown>();
@@ -233,6 +222,17 @@ namespace FastVSL.Tests
             Pointer(e, "OnEndDrag", 640 + dx, 360 + dy);
         }
 
+        /// <summary>Picks a 64 x 32 image as the selected slide's watermark.</summary>
+        private static WatermarkElement AddWatermark(Editor e)
+        {
+            string png = System.IO.Path.Combine(Application.temporaryCachePath, "mark.png");
+            System.IO.File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
+            SFB.StandaloneFileBrowser.QueuePick(png);
+            e.Elements.AddWatermark();
+            Assert.True(Engine.RunUntil(() => e.Manager.SelectedSlide.Watermark != null, 300));
+            return e.Manager.SelectedSlide.Watermark;
+        }
+
         [Fact]
         public void TextElementIsMovedResizedFormattedOnAllSlidesUndoneRedoneAndDeleted()
         {
@@ -306,12 +306,7 @@ namespace FastVSL.Tests
                 Engine.RunFrames(2);
                 TextElementController text = AddSelectedText(e);
                 Drag(e, 100, 0);
-                string png = System.IO.Path.Combine(Application.temporaryCachePath, "mark.png");
-                System.IO.File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
-                SFB.StandaloneFileBrowser.QueuePick(png);
-                e.Elements.AddWatermark();
-                Assert.True(Engine.RunUntil(() => e.Manager.SelectedSlide.Watermark != null, 300));
-                string texture = ((WatermarkElementData)e.Manager.SelectedSlide.Watermark.Data).TextureIdentifier;
+                string texture = ((WatermarkElementData)AddWatermark(e).Data).TextureIdentifier;
                 e.Elements.UndoHandler(); // the watermark goes, its texture stays in the container
                 string[] slides = Order(e.Manager);
                 Application.Quit();
@@ -404,13 +399,7 @@ namespace FastVSL.Tests
                 UndoController.Singleton.Undo();
                 Assert.Equal("Double click to edit", ((TextElementData)text.Data).Text);
 
-                var image = new Texture2D(64, 32);
-                string png = System.IO.Path.Combine(Application.temporaryCachePath, "mark.png");
-                System.IO.File.WriteAllBytes(png, image.EncodeToPNG());
-                SFB.StandaloneFileBrowser.QueuePick(png);
-                e.Elements.AddWatermark();
-                Assert.True(Engine.RunUntil(() => e.Manager.SelectedSlide.Watermark != null, 300));
-                WatermarkElement mark = e.Manager.SelectedSlide.Watermark;
+                WatermarkElement mark = AddWatermark(e);
                 Assert.Equal(64, mark.GetComponent<RectTransform>().rect.width);
                 Vector3 at = mark.transform.position; // a watermark at its own size goes to the top right corner
                 Assert.Equal(new Vector3(1248, 704, 0), at);

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using FastVSL.Animations;
 using FastVSL.Audio;
-using FastVSL.Core.Data;
 using FastVSL.ExportVideo;
 using FastVSL.Internationalization;
 using FastVSL.Models;
@@ -39,7 +38,7 @@ namespace FastVSL.Tests
         {
             var go = new GameObject(name, typeof(RectTransform));
             if (parent != null) go.transform.SetParent(parent.transform, false);
-            return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : go.AddComponent<T>();
+            return go.AddComponent<T>();
         }
 
         private static InputField Field(Component parent) => Add<InputField>("Field", parent);
@@ -380,20 +379,20 @@ namespace FastVSL.Tests
 
         #region Vimeo and Wistia
 
-        /// <summary>The host stand-in and the program's upload client for a provider, and the panel's button for it.</summary>
-        private static (dynamic server, IDisposable client, Action press) Host(FileUploadStatus.ProviderType provider, Scene scene)
+        /// <summary>Runs the body with the publish scene, the provider's host stand-in and the panel's button for it, while
+        /// the program's upload client for the provider is open.</summary>
+        private static void WithHost(FileUploadStatus.ProviderType provider, Action<Scene, dynamic, Action> body)
         {
-            if (provider == FileUploadStatus.ProviderType.Vimeo)
+            var scene = new Scene();
+            bool vimeo = provider == FileUploadStatus.ProviderType.Vimeo;
+            using (VideoHostStandIn server = vimeo
+                ? Serve(new VimeoServerStandIn(ServerFolder), VimeoServerStandIn.AddressSetting)
+                : Serve(new WistiaServerStandIn(ServerFolder), WistiaServerStandIn.AddressSetting))
+            using (IDisposable client = vimeo ? new VimeoContainer() : new WistiaController())
             {
-                var vimeo = Serve(new VimeoServerStandIn(ServerFolder), VimeoServerStandIn.AddressSetting);
-                var client = new VimeoContainer();
-                WaitFor(() => Configuration.IsVimeoAvailable);
-                return (vimeo, client, scene.Panel.OnVimeo);
+                WaitFor(() => vimeo ? Configuration.IsVimeoAvailable : Configuration.IsWistiaAvailable);
+                body(scene, server, vimeo ? scene.Panel.OnVimeo : scene.Panel.OnWistia);
             }
-            var wistia = Serve(new WistiaServerStandIn(ServerFolder), WistiaServerStandIn.AddressSetting);
-            var wistiaClient = new WistiaController();
-            WaitFor(() => Configuration.IsWistiaAvailable);
-            return (wistia, wistiaClient, scene.Panel.OnWistia);
         }
 
         [Theory]
@@ -401,32 +400,26 @@ namespace FastVSL.Tests
         [InlineData(FileUploadStatus.ProviderType.Wistia)]
         public void PublishingToVimeoOrWistiaUploadsTheVideoWithProgress(FileUploadStatus.ProviderType provider)
         {
-            SceneHelper.OnMainThread(() =>
+            SceneHelper.OnMainThread(() => WithHost(provider, (scene, server, press) =>
             {
-                var scene = new Scene();
-                var (server, client, press) = Host(provider, scene);
-                using (server)
-                using (client)
-                {
-                    server.ChunkDelay = TimeSpan.FromMilliseconds(1);
-                    scene.Panel.PresentationVideoPath = MakeVideo(8 * 1024 * 1024);
-                    press();
-                    Engine.Step();
-                    Assert.True(scene.Shown);
-                    Assert.Equal("Authorization", scene.Title);
+                server.ChunkDelay = TimeSpan.FromMilliseconds(1);
+                scene.Panel.PresentationVideoPath = MakeVideo(8 * 1024 * 1024);
+                press();
+                Engine.Step();
+                Assert.True(scene.Shown);
+                Assert.Equal("Authorization", scene.Title);
 
-                    server.SignIn(OpenedUrl());
-                    var counters = new System.Collections.Generic.HashSet<string>();
-                    WaitFor(() =>
-                    {
-                        counters.Add(scene.Counter);
-                        return !scene.Shown;
-                    });
-                    Assert.True(counters.Count(c => c.Contains(" / ")) >= 2, string.Join("|", counters));
-                    Assert.Equal(File.ReadAllBytes(scene.Panel.PresentationVideoPath), (byte[])server.Uploads[0].ReadBytes());
-                    Assert.Empty(Alerts());
-                }
-            });
+                server.SignIn(OpenedUrl());
+                var counters = new HashSet<string>();
+                WaitFor(() =>
+                {
+                    counters.Add(scene.Counter);
+                    return !scene.Shown;
+                });
+                Assert.True(counters.Count(c => c.Contains(" / ")) >= 2, string.Join("|", counters));
+                Assert.Equal(File.ReadAllBytes(scene.Panel.PresentationVideoPath), (byte[])server.Uploads[0].ReadBytes());
+                Assert.Empty(Alerts());
+            }));
         }
 
         [Theory]
@@ -434,23 +427,17 @@ namespace FastVSL.Tests
         [InlineData(FileUploadStatus.ProviderType.Wistia)]
         public void ARefusedUploadShowsTheHostsError(FileUploadStatus.ProviderType provider)
         {
-            SceneHelper.OnMainThread(() =>
+            SceneHelper.OnMainThread(() => WithHost(provider, (scene, server, press) =>
             {
-                var scene = new Scene();
-                var (server, client, press) = Host(provider, scene);
-                using (server)
-                using (client)
-                {
-                    server.RefuseNextUpload("Your upload quota is used up.");
-                    scene.Panel.PresentationVideoPath = MakeVideo(4096);
-                    press();
-                    Engine.Step();
-                    server.SignIn(OpenedUrl());
-                    WaitFor(() => Alerts().Length > 0);
-                    Assert.Equal(new[] {"Uploading Error: Your upload quota is used up."}, Alerts());
-                    WaitFor(() => !scene.Shown);
-                }
-            });
+                server.RefuseNextUpload("Your upload quota is used up.");
+                scene.Panel.PresentationVideoPath = MakeVideo(4096);
+                press();
+                Engine.Step();
+                server.SignIn(OpenedUrl());
+                WaitFor(() => Alerts().Length > 0);
+                Assert.Equal(new[] {"Uploading Error: Your upload quota is used up."}, Alerts());
+                WaitFor(() => !scene.Shown);
+            }));
         }
 
         [Theory]
@@ -458,27 +445,21 @@ namespace FastVSL.Tests
         [InlineData(FileUploadStatus.ProviderType.Wistia)]
         public void CancellingAnUploadMidwayStopsIt(FileUploadStatus.ProviderType provider)
         {
-            SceneHelper.OnMainThread(() =>
+            SceneHelper.OnMainThread(() => WithHost(provider, (scene, server, press) =>
             {
-                var scene = new Scene();
-                var (server, client, press) = Host(provider, scene);
-                using (server)
-                using (client)
-                {
-                    server.ChunkDelay = TimeSpan.FromMilliseconds(2);
-                    scene.Panel.PresentationVideoPath = MakeVideo(24 * 1024 * 1024);
-                    press();
-                    Engine.Step();
-                    server.SignIn(OpenedUrl());
-                    WaitFor(() => scene.Counter.Contains(" / "));
-                    scene.Cancel();
-                    WaitFor(() => !scene.Shown);
-                    Thread.Sleep(200);
-                    Assert.Empty(Alerts());
-                    if (provider == FileUploadStatus.ProviderType.Vimeo) Assert.False(server.Uploads[0].IsComplete);
-                    else Assert.Empty(server.Uploads);
-                }
-            });
+                server.ChunkDelay = TimeSpan.FromMilliseconds(2);
+                scene.Panel.PresentationVideoPath = MakeVideo(24 * 1024 * 1024);
+                press();
+                Engine.Step();
+                server.SignIn(OpenedUrl());
+                WaitFor(() => scene.Counter.Contains(" / "));
+                scene.Cancel();
+                WaitFor(() => !scene.Shown);
+                Thread.Sleep(200);
+                Assert.Empty(Alerts());
+                if (provider == FileUploadStatus.ProviderType.Vimeo) Assert.False(server.Uploads[0].IsComplete);
+                else Assert.Empty(server.Uploads);
+            }));
         }
 
         [Fact]

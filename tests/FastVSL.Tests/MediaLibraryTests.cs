@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using FastVSL.Internationalization;
 using FastVSL.Pixabay;
 using FastVSL.Presentations;
@@ -11,7 +10,6 @@ using FastVSL.SlideElements.Datas;
 using FastVSL.UI.Alerts;
 using FastVSL.UI.MediaLibrary;
 using FastVSL.UI.Slides;
-using FastVSL.Utils;
 using SFB;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -19,6 +17,7 @@ using UnityEngine.UI;
 using UnityStandIn;
 using UnityStandIn.Servers;
 using Xunit;
+using static FastVSL.Tests.SceneHelper;
 
 namespace FastVSL.Tests
 {
@@ -35,33 +34,12 @@ namespace FastVSL.Tests
             public MediaLibraryWebImagesManager Web;
             public InputField ApiKey, Search;
             public Button Connect, SearchButton;
-            public Toggle WebTab, LocalTab;
+            public Toggle LocalTab;
             public GameObject WebLogin, WebList;
 
             public MediaLibraryElement[] Cells(MediaLibraryBaseManager manager) =>
                 ((Transform)manager.Get("ContentTransform")).GetComponentsInChildren<MediaLibraryElement>().Where(c => c != null).ToArray();
         }
-
-        internal static RectTransform Node(string name, Transform parent, bool active = true)
-        {
-            var node = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
-            node.SetParent(parent, false);
-            node.gameObject.SetActive(active);
-            return node;
-        }
-
-        /// <summary>Adds T to an inactive object, sets its fields, then restores it, so Awake sees the fields.</summary>
-        internal static T With<T>(Transform at, params object[] fields) where T : Component
-        {
-            bool active = at.gameObject.activeSelf;
-            at.gameObject.SetActive(false);
-            var component = at.gameObject.AddComponent<T>();
-            for (int i = 0; i < fields.Length; i += 2) component.Set((string)fields[i], fields[i + 1]);
-            at.gameObject.SetActive(active);
-            return component;
-        }
-
-        internal static T Control<T>(Transform parent) where T : Component => Node(typeof(T).Name, parent).gameObject.AddComponent<T>();
 
         /// <summary>A cell prefab: thumbnail, name, hover panel with the delete button, activity indicator.</summary>
         private static GameObject CellPrefab<T>(Transform prefabs) where T : MediaLibraryElement
@@ -95,10 +73,10 @@ namespace FastVSL.Tests
             l.Local = Manager<MediaLibraryLocalImagesManager>(localList, CellPrefab<MediaLibraryElement>(prefabs));
             l.Web = Manager<MediaLibraryWebImagesManager>(l.WebList, CellPrefab<MediaLibraryWebElement>(prefabs));
             var tabs = root.gameObject.AddComponent<ToggleGroup>();
-            l.WebTab = Control<Toggle>(root);
+            var webTab = Control<Toggle>(root);
             l.LocalTab = Control<Toggle>(root);
-            l.WebTab.group = l.LocalTab.group = tabs;
-            l.WebTab.isOn = true;
+            webTab.group = l.LocalTab.group = tabs;
+            webTab.isOn = true;
             var webSettings = Control<Button>(l.WebList.transform);
             var loginSettings = Control<Button>(l.WebLogin.transform);
             l.Window = With<MediaLibraryWindow>(window, "_webLoginGroup", l.WebLogin, "_webImageListGroup", l.WebList, "_localImageListGroup", localList,
@@ -106,8 +84,8 @@ namespace FastVSL.Tests
                 "_webSearhInputField", l.Search = Control<InputField>(l.WebList.transform), "_webSearchButton", l.SearchButton = Control<Button>(l.WebList.transform),
                 "_webSettingsButton", webSettings, "_localSearchInputField", Control<InputField>(localList.transform),
                 "_apiKeyInputField", l.ApiKey = Control<InputField>(l.WebLogin.transform), "_connectButton", l.Connect = Control<Button>(l.WebLogin.transform),
-                "_loginSettingButton", loginSettings, "_webLibraryToggle", l.WebTab, "_localLibraryToggle", l.LocalTab);
-            l.WebTab.onValueChanged.AddListener(l.Window.OnWebLibraryToggle);
+                "_loginSettingButton", loginSettings, "_webLibraryToggle", webTab, "_localLibraryToggle", l.LocalTab);
+            webTab.onValueChanged.AddListener(l.Window.OnWebLibraryToggle);
             l.LocalTab.onValueChanged.AddListener(l.Window.OnLocalLibraryToggle);
             webSettings.onClick.AddListener(l.Window.OnWebLibrarySettingsButtonClick);
             loginSettings.onClick.AddListener(l.Window.OnWebLibrarySettingsButtonClick);
@@ -149,16 +127,6 @@ namespace FastVSL.Tests
                 try { body(server); }
                 finally { Environment.SetEnvironmentVariable(PixabayManager.AddressSetting, null); }
             }
-        }
-
-        internal static void Wait(Func<bool> done)
-        {
-            for (int i = 0; i < 2000 && !done(); i++)
-            {
-                Engine.Step();
-                Thread.Sleep(5);
-            }
-            Assert.True(done());
         }
 
         /// <summary>A PNG file of the given size made for the test, in a folder of its own.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using FastVSL.Internationalization;
 using FastVSL.License;
 using FastVSL.UI.Alerts;
@@ -69,11 +68,7 @@ namespace FastVSL.Tests
 
         private static Alert WaitForAlert()
         {
-            for (int i = 0; i < 1000 && UnityEngine.Object.FindObjectOfType<Alert>() == null; i++)
-            {
-                Engine.Step();
-                Thread.Sleep(5);
-            }
+            SceneHelper.Wait(() => UnityEngine.Object.FindObjectOfType<Alert>() != null);
             return UnityEngine.Object.FindObjectOfType<Alert>();
         }
 

@@ -1,16 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using FastVSL.DesignTemplates;
 using FastVSL.DesignTemplates.v2;
 using FastVSL.Internationalization;
 using FastVSL.Presentations;
-using FastVSL.SlideElements;
 using FastVSL.UI;
 using FastVSL.UI.ColorPicker;
 using FastVSL.UI.DesignSettings;
-using FastVSL.UI.Layers;
 using FastVSL.UI.Slides;
 using FastVSL.UI.StageBar;
 using FastVSL.Utils;
@@ -18,9 +15,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using UnityStandIn;
 using Xunit;
+using static FastVSL.Tests.SceneHelper;
 using DesignTemplate = FastVSL.DesignTemplates.v2.DesignTemplate;
 
 namespace FastVSL.Tests
@@ -37,7 +34,6 @@ namespace FastVSL.Tests
             public SetupBackgroundWindow Setup;
             public SplitPanel Split;
             public StaticSplitTextPanel StaticSplit;
-            public KineticSplitTextPanel KineticSplit;
             public InputField StaticField, KineticField;
             public Toggle AutoSplit, EditStage;
             public Button StaticNext, KineticNext, AddMark, EditorNext, AlertSplit;
@@ -48,29 +44,12 @@ namespace FastVSL.Tests
             public ColorPickerController Popup;
         }
 
-        /// <summary>Adds a component to a node with its serialized fields set before it wakes.</summary>
-        private static T Add<T>(Transform node, params object[] fields) where T : Component
-        {
-            bool active = node.gameObject.activeSelf;
-            node.gameObject.SetActive(false);
-            var component = node.gameObject.AddComponent<T>();
-            for (int i = 0; i < fields.Length; i += 2) component.Set((string)fields[i], fields[i + 1]);
-            node.gameObject.SetActive(active);
-            return component;
-        }
-
         private static T Make<T>(Transform parent, params object[] fields) where T : Component
         {
-            return Add<T>(Node(parent), fields);
+            return With<T>(Node(parent), fields);
         }
 
-        private static Transform Node(Transform parent, bool active = true)
-        {
-            var node = new GameObject("node", typeof(RectTransform)).transform;
-            node.SetParent(parent, false);
-            node.gameObject.SetActive(active);
-            return node;
-        }
+        private static Transform Node(Transform parent, bool active = true) => SceneHelper.Node("node", parent, active);
 
         private static InputFieldMod Field<T>(Transform parent) where T : InputField
         {
@@ -80,13 +59,6 @@ namespace FastVSL.Tests
             return field.gameObject.AddComponent<InputFieldMod>();
         }
 
-        private static Button Button(Transform parent, UnityAction action)
-        {
-            var button = Make<Button>(parent);
-            button.onClick.AddListener(action);
-            return button;
-        }
-
         /// <summary>A design cell as its prefab holds it; a prefab (no parent) sits in an inactive holder.</summary>
         private static T Cell<T>(Transform parent, System.Func<Transform, object[]> fields = null) where T : BaseDesignCell
         {
@@ -94,7 +66,7 @@ namespace FastVSL.Tests
             var all = new List<object> { "_designNameText", Make<Text>(node), "Thumbnail", Make<RawImage>(node),
                 "OnClickCell", new BaseDesignCell.ClickCellEvent(), "OnClickToggle", new UnityEvent() };
             all.AddRange(fields == null ? new object[0] : fields(node));
-            return Add<T>(node, all.ToArray());
+            return With<T>(node, all.ToArray());
         }
 
         private static Scene Build(bool kinetic, string textType = "TextTypePaste")
@@ -110,8 +82,8 @@ namespace FastVSL.Tests
             var picker = Node(root);
             var popup = Node(Node(picker));
             s.Picker = Make<uCPf.ColorPicker>(popup);
-            s.Popup = Add<ColorPickerController>(popup, "_colorPicker", s.Picker, "HEXText", Field<InputField>(popup).InputField);
-            Add<ColorPickerHandler>(picker, "_controller", s.Popup, "_modalWindowMask", Node(picker).gameObject);
+            s.Popup = With<ColorPickerController>(popup, "_colorPicker", s.Picker, "HEXText", Field<InputField>(popup).InputField);
+            With<ColorPickerHandler>(picker, "_controller", s.Popup, "_modalWindowMask", Node(picker).gameObject);
 
             s.EditStage = Make<Toggle>(root);
             var bar = Make<StagebarController>(root, "_editSlideStage", s.EditStage);
@@ -120,24 +92,24 @@ namespace FastVSL.Tests
             var cellNode = Node(null, false);
             var scroll = Make<ScrollRect>(cellNode);
             scroll.content = (RectTransform)Node(scroll.transform);
-            var element = Add<SplittedTextElement>(cellNode, "_inputFieldComponent", Field<InputField>(scroll.content));
+            var element = With<SplittedTextElement>(cellNode, "_inputFieldComponent", Field<InputField>(scroll.content));
             var editorNode = Node(root, false);
             s.EditorCells = Node(editorNode);
             var editorPanel = Node(root, false);
             s.EditorNext = Make<Button>(editorPanel);
-            s.Editor = Add<SplittedTextEditor>(editorNode, "_barController", bar, "_elementToInstantiate", element,
+            s.Editor = With<SplittedTextEditor>(editorNode, "_barController", bar, "_elementToInstantiate", element,
                 "_panel", editorPanel.gameObject, "_parentForElement", s.EditorCells, "_nextButton", s.EditorNext);
             s.EditorNext.onClick.AddListener(s.Editor.OnNextHandler);
 
             var alertNode = Node(root, false);
-            s.Alert = Add<SplittTextAlertWindow>(alertNode, "_messageField", Make<Text>(alertNode), "_phrasesField", Field<InputField>(alertNode).InputField,
+            s.Alert = With<SplittTextAlertWindow>(alertNode, "_messageField", Make<Text>(alertNode), "_phrasesField", Field<InputField>(alertNode).InputField,
                 "_firstButtonLabel", Make<Text>(alertNode), "_firstButton", Make<Button>(alertNode),
                 "_secondButtonLabel", Make<Text>(alertNode), "_secondButton", s.AlertSplit = Make<Button>(alertNode));
 
             var staticNode = Node(root, false);
             var staticField = Field<SplitTextInputFieldMod>(staticNode);
             s.StaticField = staticField.InputField;
-            s.StaticSplit = Add<StaticSplitTextPanel>(staticNode, "InputFieldComponent", staticField, "_splitEditor", s.Editor,
+            s.StaticSplit = With<StaticSplitTextPanel>(staticNode, "InputFieldComponent", staticField, "_splitEditor", s.Editor,
                 "_autoSplitToggle", s.AutoSplit = Make<Toggle>(staticNode), "_hintLabel", Make<Text>(staticNode),
                 "_nextButton", s.StaticNext = Make<Button>(staticNode), "_addSplitMarkButton", s.AddMark = Make<Button>(staticNode));
             s.StaticNext.onClick.AddListener(s.StaticSplit.OnNextHandler);
@@ -147,12 +119,12 @@ namespace FastVSL.Tests
             var kineticNode = Node(root, false);
             var kineticField = Field<InputField>(kineticNode);
             s.KineticField = kineticField.InputField;
-            s.KineticSplit = Add<KineticSplitTextPanel>(kineticNode, "InputFieldComponent", kineticField, "_splitEditor", s.Editor,
+            var kineticSplit = With<KineticSplitTextPanel>(kineticNode, "InputFieldComponent", kineticField, "_splitEditor", s.Editor,
                 "_hintLabel", Make<Text>(kineticNode), "_alertWindow", s.Alert, "_nextButton", s.KineticNext = Make<Button>(kineticNode));
-            s.KineticNext.onClick.AddListener(s.KineticSplit.OnNextHandler);
-            s.KineticField.onValueChanged.AddListener(s.KineticSplit.OnTextEdit);
+            s.KineticNext.onClick.AddListener(kineticSplit.OnNextHandler);
+            s.KineticField.onValueChanged.AddListener(kineticSplit.OnTextEdit);
 
-            s.Split = Make<SplitPanel>(root, "_staticModePanel", s.StaticSplit, "_kineticModePanel", s.KineticSplit);
+            s.Split = Make<SplitPanel>(root, "_staticModePanel", s.StaticSplit, "_kineticModePanel", kineticSplit);
 
             var setupNode = Node(root, false);
             var frame = Node(setupNode);
@@ -160,16 +132,16 @@ namespace FastVSL.Tests
             var background = Make<RawImage>(frame);
             var dropdown = Make<Dropdown>(setupNode);
             dropdown.options.AddRange(new[] { "Fit", "Original", "Cover", "Stretch" }.Select(o => new Dropdown.OptionData(o)));
-            s.Setup = Add<SetupBackgroundWindow>(setupNode, "_backgroundImage", background, "_dropdown", dropdown,
+            s.Setup = With<SetupBackgroundWindow>(setupNode, "_backgroundImage", background, "_dropdown", dropdown,
                 "_parentRect", frame, "_rectBackground", background.rectTransform);
 
             var staticPanelNode = Node(root, false);
             s.Cells = Node(staticPanelNode);
-            s.Static = Add<StaticDesignPanel>(staticPanelNode, "_containerOfCells", s.Cells, "_setupBackgroundWindow", s.Setup,
+            s.Static = With<StaticDesignPanel>(staticPanelNode, "_containerOfCells", s.Cells, "_setupBackgroundWindow", s.Setup,
                 "_customPatternCellPrefab", Cell<CustomDesignCell>(null, n => new object[] { "_deleteButton", Make<Button>(n) }),
                 "_presetPatternCellPrefab", Cell<PresetDesignCell>(null));
             var kineticPanelNode = Node(root, false);
-            var kineticPanel = Add<KineticDesignPanel>(kineticPanelNode, "_cellContainer", Node(kineticPanelNode),
+            var kineticPanel = With<KineticDesignPanel>(kineticPanelNode, "_cellContainer", Node(kineticPanelNode),
                 "_kineticCellTemplate", Cell<KineticDesignCell>(null, n => new object[] { "_rootOfSlide", Node(n) }));
 
             s.Window = Make<DesignSettingsWindow>(root, "_kineticPanel", kineticPanel, "_staticPanel", s.Static,
@@ -188,16 +160,6 @@ namespace FastVSL.Tests
             swatch.OnOpenColorPickerClick();
             s.Picker.color = color;
             s.Popup.OnCloseClick();
-        }
-
-        private static void WaitFor(System.Func<bool> condition)
-        {
-            for (int i = 0; i < 400 && !condition(); i++)
-            {
-                Engine.Step();
-                Thread.Sleep(5);
-            }
-            Assert.True(condition());
         }
 
         /// <summary>The project's template as a fresh read of its storage gives it.</summary>
@@ -274,9 +236,9 @@ namespace FastVSL.Tests
                 s.Window.Open();
 
                 s.Static.SelectImageForNewCustomPattern();
-                WaitFor(() => s.Setup.gameObject.activeSelf);
+                Wait(() => s.Setup.gameObject.activeSelf);
                 s.Setup.OnConfirmClick();
-                WaitFor(() => s.Cells.GetComponentInChildren<CustomDesignCell>() != null);
+                Wait(() => s.Cells.GetComponentInChildren<CustomDesignCell>() != null);
                 Click(s.Cells.GetComponentInChildren<CustomDesignCell>());
                 s.Window.OnNextStepClick();
 
@@ -376,11 +338,7 @@ namespace FastVSL.Tests
         {
             SceneHelper.OnMainThread(() =>
             {
-                var template = new KineticDesignTemplate();
-                template.Slides.Add(new Slide { Elements = {
-                    new TextSlideElement { Text = "Subtitle text", Position = new Vector2(0, -100) },
-                    new TextSlideElement { Text = "Title text", Position = new Vector2(0, 100) } } });
-                var s = Script(true, "a fairly long line\nshort", template);
+                var s = Script(true, "a fairly long line\nshort", TwoRowTemplate("Subtitle text"));
 
                 s.KineticNext.onClick.Invoke();
                 Assert.True(s.Alert.gameObject.activeSelf);
@@ -405,21 +363,7 @@ namespace FastVSL.Tests
             {
                 Assert.NotNull(FontManager.Singleton); // the fonts load at the start, before the editor opens
                 var s = Script(false, "first\nsecond", new SolidDesignTemplate { Color = Color.white });
-                Transform prefabs = Node(null, false), slide = Node(prefabs), background = Node(slide), canvas = Node(null);
-                Add<SlideController>(slide, "_background", background.gameObject.AddComponent<RawImage>(), "_gradient",
-                    background.gameObject.AddComponent<UIGradient>(), "_elementsLayer", Node(slide), "_watermarkLayer", Node(slide));
-                var text = (RectTransform)Node(prefabs);
-                text.sizeDelta = new Vector2(400, 100);
-                Add<TextElementController>(text, "_inputField", text.gameObject.AddComponent<InputField>(), "_textField", Make<TextFx.TextFxUGUI>(text));
-                var manager = Make<SlidesManager>(null, "_templateOfSlideObject", slide.gameObject, "_canvasTransform", canvas,
-                    "PrefabOfTextElement", text.gameObject);
-                var item = Node(prefabs);
-                Add<LayersItem>(item, "fitter", Make<AspectRatioFitter>(item), "image", Make<RawImage>(item), "label", Make<Text>(item));
-                Make<LayersControler>(null, "accordionElement", Make<AccordionElement>(null), "layoutElementOfLayers", Make<LayoutElement>(null),
-                    "parent", Make<ReorderableList>(null).transform, "template", item.GetComponent<LayersItem>());
-                Camera camera = Make<Camera>(null);
-                camera.targetTexture = new RenderTexture(1280, 720, 24);
-                Add<RenderManager>(camera.transform, "renderCamera", camera);
+                SlidesManager manager = EditorTests.BuildEditor().Manager;
                 s.StaticNext.onClick.Invoke();
                 Engine.RunFrames(3);
 
@@ -473,11 +417,12 @@ namespace FastVSL.Tests
             });
         }
 
-        private static KineticDesignTemplate TwoRowTemplate()
+        /// <summary>A kinetic template of one slide: a title row above a subtitle row.</summary>
+        private static KineticDesignTemplate TwoRowTemplate(string subtitle = "Subtitle\ntext")
         {
             var template = new KineticDesignTemplate();
             template.Slides.Add(new Slide { Elements = {
-                new TextSlideElement { Text = "Subtitle\ntext", Position = new Vector2(0, -100) },
+                new TextSlideElement { Text = subtitle, Position = new Vector2(0, -100) },
                 new TextSlideElement { Text = "Title text", Position = new Vector2(0, 100) } } });
             return template;
         }
