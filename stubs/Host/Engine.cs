@@ -14,17 +14,14 @@ namespace UnityStandIn
         private static readonly object s_LogLock = new object();
         private static string s_DataFolder;
 
+        private const int LogCapacity = 5000;
+        internal const float DeltaTime = 1f / 60f;
+
         public static event Action FrameStarted;
-        public static event Action<string, string> LogMessage;
 
         public static readonly List<string> Log = new List<string>();
-        public static int LogCapacity = 5000;
 
         public static bool QuitRequested { get; internal set; }
-        public static float DeltaTime { get; set; } = 1f / 60f;
-        public static bool EchoToConsole { get; set; } = true;
-        public static string ProductName { get; set; } = "FastVSL";
-        public static string Version { get; set; } = "1.0";
 
         public static string DataFolder
         {
@@ -159,13 +156,9 @@ namespace UnityStandIn
                 {
                     Log.RemoveRange(0, Log.Count - LogCapacity);
                 }
-                if (EchoToConsole)
-                {
-                    string line = type == "Log" ? condition : "[" + type + "] " + condition;
-                    Console.WriteLine(details == null ? line : line + Environment.NewLine + details);
-                }
+                string line = type == "Log" ? condition : "[" + type + "] " + condition;
+                Console.WriteLine(details == null ? line : line + Environment.NewLine + details);
             }
-            LogMessage?.Invoke(condition, type);
         }
     }
 }

@@ -173,31 +173,34 @@ namespace UnityStandIn
 
         internal static void Activate(GameObject root)
         {
-            foreach (GameObject go in Tree(root, true))
+            foreach (Behaviour b in BehavioursIn(Tree(root, true)))
             {
-                foreach (Component c in go.m_Components.ToArray())
-                {
-                    if (c is Behaviour b)
-                    {
-                        Awaken(b);
-                    }
-                }
+                Awaken(b);
             }
         }
 
         internal static void Deactivate(GameObject root)
         {
-            foreach (GameObject go in Tree(root, true))
+            foreach (Behaviour b in BehavioursIn(Tree(root, true)))
+            {
+                Disable(b);
+                if (b is MonoBehaviour mb)
+                {
+                    StopCoroutines(mb, null);
+                }
+            }
+        }
+
+        // The behaviours of each GameObject, its component list read when the walk reaches it.
+        private static IEnumerable<Behaviour> BehavioursIn(List<GameObject> tree)
+        {
+            foreach (GameObject go in tree)
             {
                 foreach (Component c in go.m_Components.ToArray())
                 {
                     if (c is Behaviour b)
                     {
-                        Disable(b);
-                    }
-                    if (c is MonoBehaviour mb)
-                    {
-                        StopCoroutines(mb, null);
+                        yield return b;
                     }
                 }
             }
@@ -354,24 +357,15 @@ namespace UnityStandIn
         private static void DestroyGameObject(GameObject root)
         {
             List<GameObject> tree = Tree(root, false);
-            foreach (GameObject go in tree)
+            foreach (Behaviour b in BehavioursIn(tree))
             {
-                foreach (Component c in go.m_Components.ToArray())
-                {
-                    if (c is Behaviour b)
-                    {
-                        Disable(b);
-                    }
-                }
+                Disable(b);
             }
-            foreach (GameObject go in tree)
+            foreach (Behaviour b in BehavioursIn(tree))
             {
-                foreach (Component c in go.m_Components.ToArray())
+                if (b.m_Awoken && !b.m_Destroyed)
                 {
-                    if (c is Behaviour b && b.m_Awoken && !b.m_Destroyed)
-                    {
-                        Send(b, Msg.OnDestroy);
-                    }
+                    Send(b, Msg.OnDestroy);
                 }
             }
             Transform parent = root.transform.m_Parent;
@@ -464,9 +458,6 @@ namespace UnityStandIn
                 co.m_WaitObject = y;
                 switch (y)
                 {
-                    case null:
-                        co.m_Wait = Coroutine.WaitKind.NextFrame;
-                        return;
                     case WaitForEndOfFrame _:
                         co.m_Wait = Coroutine.WaitKind.EndOfFrame;
                         return;
@@ -484,14 +475,9 @@ namespace UnityStandIn
                     case AsyncOperation _:
                         co.m_Wait = Coroutine.WaitKind.Async;
                         return;
-                    case IEnumerator nested:
-                        if (!co.m_Stack.Contains(nested))
-                        {
-                            co.m_Stack.Push(nested);
-                            continue;
-                        }
-                        co.m_Wait = Coroutine.WaitKind.NextFrame;
-                        return;
+                    case IEnumerator nested when !co.m_Stack.Contains(nested):
+                        co.m_Stack.Push(nested);
+                        continue;
                     default:
                         co.m_Wait = Coroutine.WaitKind.NextFrame;
                         return;
@@ -512,36 +498,16 @@ namespace UnityStandIn
                     Finish(co);
                     continue;
                 }
-                bool resume;
-                if (endOfFrame)
-                {
-                    resume = co.m_Wait == Coroutine.WaitKind.EndOfFrame;
-                }
-                else if (co.m_Frame >= FrameIndex)
-                {
-                    resume = false;
-                }
-                else
-                {
-                    switch (co.m_Wait)
+                bool resume = endOfFrame
+                    ? co.m_Wait == Coroutine.WaitKind.EndOfFrame
+                    : co.m_Frame < FrameIndex && co.m_Wait switch
                     {
-                        case Coroutine.WaitKind.NextFrame:
-                            resume = true;
-                            break;
-                        case Coroutine.WaitKind.Seconds:
-                            resume = Time.time >= co.m_Until;
-                            break;
-                        case Coroutine.WaitKind.Coroutine:
-                            resume = ((Coroutine)co.m_WaitObject).m_Done;
-                            break;
-                        case Coroutine.WaitKind.Async:
-                            resume = ((AsyncOperation)co.m_WaitObject).isDone;
-                            break;
-                        default:
-                            resume = false;
-                            break;
-                    }
-                }
+                        Coroutine.WaitKind.NextFrame => true,
+                        Coroutine.WaitKind.Seconds => Time.time >= co.m_Until,
+                        Coroutine.WaitKind.Coroutine => ((Coroutine)co.m_WaitObject).m_Done,
+                        Coroutine.WaitKind.Async => ((AsyncOperation)co.m_WaitObject).isDone,
+                        _ => false
+                    };
                 if (resume)
                 {
                     RunCoroutine(co);

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Application, PlayerPrefs, SystemInfo and Cursor (engine host; not rebuilt):
 // paths under the data folder, quit request, a file-backed key/value store, OS family, no-op cursor.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -29,12 +28,12 @@ namespace UnityEngine
 
         public static string productName
         {
-            get { return Engine.ProductName; }
+            get { return "FastVSL"; }
         }
 
         public static string version
         {
-            get { return Engine.Version; }
+            get { return "1.0"; }
         }
 
         public static string streamingAssetsPath

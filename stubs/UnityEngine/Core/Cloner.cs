@@ -203,18 +203,20 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            object result;
-            if (t.IsValueType)
-            {
-                result = RuntimeHelpers.GetObjectValue(value);
-            }
-            else
-            {
-                ConstructorInfo ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                result = ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(t);
-            }
+            object result = t.IsValueType ? RuntimeHelpers.GetObjectValue(value) : CreateInstance(t);
             CopyFields(value, result, map, depth + 1);
             return result;
+        }
+
+        // A new instance as Unity's serializer makes one: through the parameterless constructor when there is one.
+        internal static object CreateInstance(Type t)
+        {
+            if (t.IsValueType)
+            {
+                return Activator.CreateInstance(t);
+            }
+            ConstructorInfo ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            return ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(t);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Debug (engine host; not rebuilt): writes to the console and to
-// UnityStandIn.Engine.Log / Engine.LogMessage.
+// UnityStandIn.Engine.Log.
 using System;
 
 namespace UnityEngine

@@ -107,12 +107,10 @@ namespace UnityEngine
             // Clones get exactly the original's components, so requirements are only added for new components.
             foreach (RequireComponent req in wake ? type.GetCustomAttributes(typeof(RequireComponent), true) : Array.Empty<object>())
             {
-                foreach (Type needed in new[] { req.m_Type0 })
+                Type needed = req.m_Type0;
+                if (needed != null && !needed.IsAbstract && GetComponent(needed) == null)
                 {
-                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null)
-                    {
-                        AddComponentCore(needed, wake);
-                    }
+                    AddComponentCore(needed, wake);
                 }
             }
             Component c = Create(type);

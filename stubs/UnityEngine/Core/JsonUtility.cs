@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -54,7 +53,7 @@ namespace UnityEngine
             {
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             }
-            object obj = CreateInstance(type);
+            object obj = Cloner.CreateInstance(type);
             Populate(obj, Parse(json));
             return obj;
         }
@@ -84,16 +83,6 @@ namespace UnityEngine
             {
                 throw new ArgumentException("JSON parse error: " + e.Message, e);
             }
-        }
-
-        private static object CreateInstance(Type t)
-        {
-            if (t.IsValueType)
-            {
-                return Activator.CreateInstance(t);
-            }
-            ConstructorInfo ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            return ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(t);
         }
 
         private static void WriteObject(Utf8JsonWriter w, object obj, int depth)
@@ -175,7 +164,7 @@ namespace UnityEngine
             }
             else
             {
-                WriteObject(w, v ?? CreateInstance(t), depth);
+                WriteObject(w, v ?? Cloner.CreateInstance(t), depth);
             }
         }
 
@@ -249,7 +238,7 @@ namespace UnityEngine
                 items.CopyTo(array, 0);
                 return array;
             }
-            object obj = CreateInstance(t);
+            object obj = Cloner.CreateInstance(t);
             if (kind == JsonValueKind.Object)
             {
                 Populate(obj, p);

@@ -157,11 +157,9 @@ namespace UnityEngine
 
         internal override void CopyLocalFrom(Transform source)
         {
+            base.CopyLocalFrom(source);
             if (source is RectTransform r)
             {
-                m_LocalRotation = r.m_LocalRotation;
-                m_LocalScale = r.m_LocalScale;
-                m_LocalPosition = r.m_LocalPosition;
                 m_AnchorMin = r.m_AnchorMin;
                 m_AnchorMax = r.m_AnchorMax;
                 m_AnchoredPosition = r.m_AnchoredPosition;
@@ -171,7 +169,6 @@ namespace UnityEngine
             }
             else
             {
-                base.CopyLocalFrom(source);
                 m_LastSize = Size();
             }
         }

@@ -89,7 +89,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_Parent; }
-            set { SetParent(value, true); }
         }
 
         public int childCount
@@ -182,7 +181,7 @@ namespace UnityEngine
         {
             m_LocalRotation = source.m_LocalRotation;
             m_LocalScale = source.m_LocalScale;
-            m_LocalPosition = source.localPosition;
+            m_LocalPosition = source.m_LocalPosition;
         }
 
         private List<Transform> Siblings()

@@ -22,16 +22,8 @@ namespace UnityEngine.EventSystems
             Left = 0
         }
 
-        private GameObject m_PointerPress;
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
-            position = Vector2.zero;
-            delta = Vector2.zero;
-            pressPosition = Vector2.zero;
-            clickCount = 0;
-            scrollDelta = Vector2.zero;
-            button = InputButton.Left;
         }
 
         public RaycastResult pointerCurrentRaycast { get; set; }
@@ -42,12 +34,7 @@ namespace UnityEngine.EventSystems
         public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-
-        public GameObject pointerPress
-        {
-            get { return m_PointerPress; }
-            set { m_PointerPress = value; }
-        }
+        public GameObject pointerPress { get; }
 
         public Camera pressEventCamera
         {
@@ -57,17 +44,11 @@ namespace UnityEngine.EventSystems
 
     public struct RaycastResult
     {
-        private GameObject m_GameObject;
-
         public BaseRaycaster module;
         public float index;
         public int depth;
 
-        public GameObject gameObject
-        {
-            get { return m_GameObject; }
-            set { m_GameObject = value; }
-        }
+        public GameObject gameObject { get; set; }
 
         public override string ToString()
         {

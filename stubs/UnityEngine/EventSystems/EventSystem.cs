@@ -8,24 +8,12 @@ namespace UnityEngine.EventSystems
     {
         private static readonly List<EventSystem> m_EventSystems = new List<EventSystem>();
 
-        [SerializeField]
-        private GameObject m_FirstSelected;
-
         private GameObject m_CurrentSelected;
         private bool m_SelectionGuard;
 
         public static EventSystem current
         {
             get { return m_EventSystems.Count > 0 ? m_EventSystems[0] : null; }
-            set
-            {
-                int index = m_EventSystems.IndexOf(value);
-                if (index >= 0)
-                {
-                    m_EventSystems.RemoveAt(index);
-                    m_EventSystems.Insert(0, value);
-                }
-            }
         }
 
         public GameObject currentSelectedGameObject
@@ -71,15 +59,6 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            if (m_CurrentSelected == null && m_FirstSelected != null)
-            {
-                SetSelectedGameObject(m_FirstSelected);
-            }
         }
 
         protected override void OnEnable()

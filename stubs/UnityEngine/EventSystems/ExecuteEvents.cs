@@ -35,16 +35,10 @@ namespace UnityEngine.EventSystems
             }
             foreach (Component component in go.GetComponents<Component>())
             {
-                if (!(component is T))
+                if (component is T handler && (!(component is Behaviour behaviour) || behaviour.isActiveAndEnabled))
                 {
-                    continue;
+                    result.Add(handler);
                 }
-                var behaviour = component as Behaviour;
-                if (behaviour != null && !behaviour.isActiveAndEnabled)
-                {
-                    continue;
-                }
-                result.Add((T)(object)component);
             }
             return result;
         }

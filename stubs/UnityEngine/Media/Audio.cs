@@ -160,7 +160,6 @@ namespace UnityEngine
         }
 
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool isPlaying { get { return m_Playing && this != null; } }
 
@@ -173,7 +172,6 @@ namespace UnityEngine
         public int timeSamples
         {
             get { return m_Clip != null ? (int)(m_Time * m_Clip.frequency) : 0; }
-            set { m_Time = m_Clip != null && m_Clip.frequency > 0 ? (double)value / m_Clip.frequency : 0.0; }
         }
 
         // Plays from the current time (kept by Pause and by setting time; Stop rewinds).
@@ -212,7 +210,7 @@ namespace UnityEngine
             {
                 return;
             }
-            m_Time += deltaTime * pitch;
+            m_Time += deltaTime;
             double length = m_Clip.length;
             if (m_Time >= length)
             {

@@ -6,15 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace UnityStandIn
-{
-    public static class FontHost
-    {
-        // What Font.GetOSInstalledFontNames reports (the OS font list is a device; settable by the host).
-        public static string[] InstalledFontNames = { "Arial", "Arial Rounded MT Bold", "Courier New", "Georgia", "Times New Roman", "Verdana" };
-    }
-}
-
 namespace UnityEngine
 {
     public enum FontStyle
@@ -56,6 +47,9 @@ namespace UnityEngine
 
     public class Font : Object
     {
+        // What GetOSInstalledFontNames reports (the OS font list is a device).
+        private static readonly string[] s_InstalledFontNames = { "Arial", "Arial Rounded MT Bold", "Courier New", "Georgia", "Times New Roman", "Verdana" };
+
         private readonly HashSet<string> m_Requested = new HashSet<string>();
 
         public Font()
@@ -77,7 +71,7 @@ namespace UnityEngine
 
         public static string[] GetOSInstalledFontNames()
         {
-            return (string[])UnityStandIn.FontHost.InstalledFontNames.Clone();
+            return (string[])s_InstalledFontNames.Clone();
         }
 
         public static Font CreateDynamicFontFromOSFont(string fontname, int size)
@@ -143,10 +137,6 @@ namespace UnityEngine
         private int m_Size;
         private float m_LineHeight;
         private float m_Width;
-
-        public TextGenerator()
-        {
-        }
 
         public int characterCount { get; private set; }
         public int characterCountVisible { get; private set; }

@@ -19,7 +19,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private static RenderTexture s_Active;
         private static readonly List<RenderTexture> s_TemporaryPool = new List<RenderTexture>();
         private bool m_InTemporaryUse;
 
@@ -38,11 +37,7 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public static RenderTexture active
-        {
-            get { return s_Active; }
-            set { s_Active = value; }
-        }
+        public static RenderTexture active { get; set; }
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
@@ -61,6 +56,19 @@ namespace UnityEngine
             s_TemporaryPool.Add(created);
             return created;
         }
+
+        // The renderer stand-in's only drawing: the target (or, without one, the screen) takes the colour.
+        internal static void Clear(RenderTexture target, Color colour)
+        {
+            if (target != null)
+            {
+                target.clearColor = colour;
+            }
+            else
+            {
+                screenColor = colour;
+            }
+        }
     }
 
     public class CustomRenderTexture : RenderTexture
@@ -73,20 +81,13 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public RenderTexture targetTexture { get; set; }
-        public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0.019607844f);
+        public Color backgroundColor { get; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0.019607844f);
         public bool orthographic { get; set; }
 
         // Draws nothing: the target (or the screen) is cleared to the background colour.
         public void Render()
         {
-            if (targetTexture != null)
-            {
-                targetTexture.clearColor = backgroundColor;
-            }
-            else
-            {
-                RenderTexture.screenColor = backgroundColor;
-            }
+            RenderTexture.Clear(targetTexture, backgroundColor);
         }
     }
 
@@ -94,7 +95,7 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
+        public float scaleFactor { get; } = 1f;
     }
 
     public static class Graphics
@@ -118,17 +119,9 @@ namespace UnityEngine
 
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth)
         {
-            if (!clearColor)
+            if (clearColor)
             {
-                return;
-            }
-            if (RenderTexture.active != null)
-            {
-                RenderTexture.active.clearColor = backgroundColor;
-            }
-            else
-            {
-                RenderTexture.screenColor = backgroundColor;
+                RenderTexture.Clear(RenderTexture.active, backgroundColor);
             }
         }
     }

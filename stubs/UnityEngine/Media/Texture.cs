@@ -12,13 +12,6 @@ namespace UnityEngine
         Trilinear = 2
     }
 
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1,
-        MirrorOnce = 3
-    }
-
     public enum TextureFormat
     {
         Alpha8 = 1,
@@ -34,10 +27,9 @@ namespace UnityEngine
         protected int m_Width;
         protected int m_Height;
 
-        public virtual int width { get { return m_Width; } set { m_Width = value; } }
-        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public int width { get { return m_Width; } }
+        public int height { get { return m_Height; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
         // The colour a renderer target holds after its last clear (used by ReadPixels); plain textures use their pixels.
         internal Color clearColor;
@@ -57,9 +49,6 @@ namespace UnityEngine
             m_Format = textureFormat;
             Allocate(width, height);
         }
-
-        public override int width { get { return m_Width; } set { throw new NotImplementedException(); } }
-        public override int height { get { return m_Height; } set { throw new NotImplementedException(); } }
 
         private void Allocate(int w, int h)
         {
@@ -89,24 +78,16 @@ namespace UnityEngine
             return c;
         }
 
-        private int Index(int x, int y)
-        {
-            if (wrapMode == TextureWrapMode.Clamp || wrapMode == TextureWrapMode.MirrorOnce)
-            {
-                x = Mathf.Clamp(x, 0, m_Width - 1);
-                y = Mathf.Clamp(y, 0, m_Height - 1);
-            }
-            else
-            {
-                x = ((x % m_Width) + m_Width) % m_Width;
-                y = ((y % m_Height) + m_Height) % m_Height;
-            }
-            return y * m_Width + x;
-        }
-
+        // Coordinates wrap round (Unity's default Repeat mode).
         public Color GetPixel(int x, int y)
         {
-            return m_Pixels.Length == 0 ? new Color(0f, 0f, 0f, 0f) : (Color)m_Pixels[Index(x, y)];
+            if (m_Pixels.Length == 0)
+            {
+                return new Color(0f, 0f, 0f, 0f);
+            }
+            x = ((x % m_Width) + m_Width) % m_Width;
+            y = ((y % m_Height) + m_Height) % m_Height;
+            return m_Pixels[y * m_Width + x];
         }
 
         public void SetPixel(int x, int y, Color color)
@@ -180,7 +161,7 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
             RenderTexture target = RenderTexture.active;
-            Color32 colour = target != null ? target.clearColor : RenderTexture.screenColor;
+            Color colour = target != null ? target.clearColor : RenderTexture.screenColor;
             int w = (int)source.width;
             int h = (int)source.height;
             if (target != null)
@@ -192,12 +173,7 @@ namespace UnityEngine
             {
                 for (int i = 0; i < w; i++)
                 {
-                    int x = destX + i;
-                    int y = destY + j;
-                    if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
-                    {
-                        m_Pixels[y * m_Width + x] = Store(colour);
-                    }
+                    SetPixel(destX + i, destY + j, colour);
                 }
             }
         }

@@ -73,7 +73,7 @@ namespace UnityEngine.SceneManagement
             return Queue(sceneName, mode);
         }
 
-        internal static int IndexOf(string name)
+        private static int IndexOf(string name)
         {
             return s_Scenes.FindIndex(s => s.Key == name);
         }
@@ -158,14 +158,9 @@ namespace UnityEngine.SceneManagement
 
     public class SceneUtility
     {
-        internal static string PathOf(string name)
-        {
-            return "Assets/Scenes/" + name + ".unity";
-        }
-
         public static string GetScenePathByBuildIndex(int buildIndex)
         {
-            return buildIndex >= 0 && buildIndex < SceneManager.s_Scenes.Count ? PathOf(SceneManager.s_Scenes[buildIndex].Key) : string.Empty;
+            return buildIndex >= 0 && buildIndex < SceneManager.s_Scenes.Count ? "Assets/Scenes/" + SceneManager.s_Scenes[buildIndex].Key + ".unity" : string.Empty;
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI.Dropdown (uGUI; not rebuilt): options list, value raising onValueChanged, caption refresh; the
-// pop-up list is not built (a stand-in has no renderer).
+// Stand-in for Unity's UnityEngine.UI.Dropdown (uGUI; not rebuilt): options list and value raising onValueChanged; no caption is
+// shown (no scene gives the dropdown one) and the pop-up list is not built (a stand-in has no renderer).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -13,9 +13,6 @@ namespace UnityEngine.UI
         {
             [SerializeField]
             private string m_Text;
-
-            [SerializeField]
-            private Sprite m_Image;
 
             public OptionData()
             {
@@ -31,26 +28,12 @@ namespace UnityEngine.UI
                 get { return m_Text; }
                 set { m_Text = value; }
             }
-
-            public Sprite image
-            {
-                get { return m_Image; }
-                set { m_Image = value; }
-            }
         }
 
         [Serializable]
         public class DropdownEvent : UnityEvent<int>
         {
         }
-
-        private static readonly OptionData s_NoOptionData = new OptionData();
-
-        [SerializeField]
-        private Text m_CaptionText;
-
-        [SerializeField]
-        private Image m_CaptionImage;
 
         [SerializeField]
         private int m_Value;
@@ -68,17 +51,11 @@ namespace UnityEngine.UI
         public List<OptionData> options
         {
             get { return m_Options; }
-            set
-            {
-                m_Options = value;
-                RefreshShownValue();
-            }
         }
 
         public DropdownEvent onValueChanged
         {
             get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         public int value
@@ -91,33 +68,17 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_Value = Mathf.Clamp(value, 0, options.Count - 1);
-                RefreshShownValue();
                 m_OnValueChanged.Invoke(m_Value);
             }
         }
 
         public void RefreshShownValue()
         {
-            OptionData data = s_NoOptionData;
-            if (options.Count > 0)
-            {
-                data = options[Mathf.Clamp(m_Value, 0, options.Count - 1)];
-            }
-            if (m_CaptionText != null)
-            {
-                m_CaptionText.text = data != null && data.text != null ? data.text : string.Empty;
-            }
-            if (m_CaptionImage != null)
-            {
-                m_CaptionImage.sprite = data != null ? data.image : null;
-                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
-            }
         }
 
         public void AddOptions(List<OptionData> options)
         {
             this.options.AddRange(options);
-            RefreshShownValue();
         }
 
         public void AddOptions(List<string> options)
@@ -126,13 +87,11 @@ namespace UnityEngine.UI
             {
                 this.options.Add(new OptionData(options[i]));
             }
-            RefreshShownValue();
         }
 
         public void ClearOptions()
         {
             options.Clear();
-            RefreshShownValue();
         }
     }
 }

@@ -61,10 +61,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -86,11 +82,6 @@ namespace UnityEngine.UI
         public Sprite sprite
         {
             get { return m_Sprite; }
-            set
-            {
-                m_Sprite = value;
-                SetAllDirty();
-            }
         }
 
         public Sprite overrideSprite

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.InputField (uGUI; not rebuilt): text with onValueChanged/onEndEdit/onValidateInput, caret and
+// Stand-in for Unity's UnityEngine.UI.InputField (uGUI; not rebuilt): text with onValueChanged/onEndEdit, caret and
 // selection, focus through selection (activated on the next LateUpdate), and plain typing from queued key events.
 using System;
 using UnityEngine.Events;
@@ -8,12 +8,6 @@ namespace UnityEngine.UI
 {
     public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler
     {
-        public enum ContentType
-        {
-            Standard,
-            Password
-        }
-
         public enum LineType
         {
             SingleLine,
@@ -26,8 +20,6 @@ namespace UnityEngine.UI
             Continue,
             Finish
         }
-
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
         [Serializable]
         public class SubmitEvent : UnityEvent<string>
@@ -81,13 +73,11 @@ namespace UnityEngine.UI
         public Graphic placeholder
         {
             get { return m_Placeholder; }
-            set { m_Placeholder = value; }
         }
 
         public SubmitEvent onEndEdit
         {
             get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
         }
 
         public OnChangeEvent onValueChanged
@@ -95,12 +85,6 @@ namespace UnityEngine.UI
             get { return m_OnValueChanged; }
             set { m_OnValueChanged = value; }
         }
-
-        public OnValidateInput onValidateInput { get; set; }
-        public ContentType contentType { get; set; }
-        public bool readOnly { get; set; }
-        public char asteriskChar { get; set; } = '*';
-        public bool shouldActivateOnSelect { get; set; } = true;
 
         public LineType lineType
         {
@@ -142,26 +126,7 @@ namespace UnityEngine.UI
                 {
                     value = value.Replace("\n", string.Empty).Replace("\t", string.Empty);
                 }
-                if (onValidateInput != null)
-                {
-                    m_Text = string.Empty;
-                    for (int i = 0; i < value.Length; i++)
-                    {
-                        char c = onValidateInput(m_Text, m_Text.Length, value[i]);
-                        if (c != 0)
-                        {
-                            m_Text += c;
-                        }
-                        if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit)
-                        {
-                            break;
-                        }
-                    }
-                }
-                else
-                {
-                    m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
-                }
+                m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
                 if (m_CaretPosition > m_Text.Length)
                 {
                     m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
@@ -275,10 +240,6 @@ namespace UnityEngine.UI
                 return;
             }
             m_AllowInput = false;
-            if (m_Placeholder != null)
-            {
-                m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
-            }
             if (m_TextComponent != null && IsInteractable())
             {
                 if (m_WasCanceled)
@@ -333,10 +294,7 @@ namespace UnityEngine.UI
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
-            if (shouldActivateOnSelect)
-            {
-                ActivateInputField();
-            }
+            ActivateInputField();
         }
 
         public override void OnDeselect(BaseEventData eventData)
@@ -502,7 +460,7 @@ namespace UnityEngine.UI
 
         private void Delete()
         {
-            if (readOnly || m_CaretPosition == m_CaretSelectPosition)
+            if (m_CaretPosition == m_CaretSelectPosition)
             {
                 return;
             }
@@ -514,10 +472,6 @@ namespace UnityEngine.UI
 
         private void ForwardSpace()
         {
-            if (readOnly)
-            {
-                return;
-            }
             if (hasTextSelection)
             {
                 Delete();
@@ -532,10 +486,6 @@ namespace UnityEngine.UI
 
         private void Backspace()
         {
-            if (readOnly)
-            {
-                return;
-            }
             if (hasTextSelection)
             {
                 Delete();
@@ -551,10 +501,6 @@ namespace UnityEngine.UI
 
         private void Insert(char c)
         {
-            if (readOnly)
-            {
-                return;
-            }
             Delete();
             if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit)
             {
@@ -567,10 +513,6 @@ namespace UnityEngine.UI
 
         protected virtual void Append(string input)
         {
-            if (readOnly)
-            {
-                return;
-            }
             for (int i = 0; i < input.Length; i++)
             {
                 char c = input[i];
@@ -583,20 +525,10 @@ namespace UnityEngine.UI
 
         protected virtual void Append(char input)
         {
-            if (readOnly)
+            if (input != 0)
             {
-                return;
+                Insert(input);
             }
-            int insertionPoint = Math.Min(m_CaretPosition, m_CaretSelectPosition);
-            if (onValidateInput != null)
-            {
-                input = onValidateInput(m_Text, insertionPoint, input);
-            }
-            if (input == 0)
-            {
-                return;
-            }
-            Insert(input);
         }
 
         private void SendOnValueChanged()
@@ -609,10 +541,7 @@ namespace UnityEngine.UI
 
         protected void SendOnSubmit()
         {
-            if (onEndEdit != null)
-            {
-                onEndEdit.Invoke(m_Text);
-            }
+            m_OnEndEdit.Invoke(m_Text);
         }
 
         protected void SendOnValueChangedAndUpdateLabel()
@@ -628,15 +557,10 @@ namespace UnityEngine.UI
 
         protected void UpdateLabel()
         {
-            if (m_TextComponent == null)
+            if (m_TextComponent != null)
             {
-                return;
+                m_TextComponent.text = m_Text;
             }
-            if (m_Placeholder != null)
-            {
-                m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
-            }
-            m_TextComponent.text = contentType == ContentType.Password ? new string(asteriskChar, m_Text.Length) : m_Text;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's uGUI auto layout (LayoutElement, LayoutGroup and its kinds, ContentSizeFitter, AspectRatioFitter, RectOffset,
-// LayoutRebuilder, LayoutUtility; not rebuilt): components hold their settings; a forced rebuild sizes fitters and places the children
-// of layout groups plainly from the upper left.
+// LayoutRebuilder, LayoutUtility; not rebuilt): components hold their settings; a forced rebuild places the children of layout groups
+// plainly from the upper left.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -9,14 +9,10 @@ namespace UnityEngine
     [System.Serializable]
     public class RectOffset
     {
-        public RectOffset()
-        {
-        }
-
-        public int left { get; set; }
+        public int left { get; }
         public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
+        public int top { get; }
+        public int bottom { get; }
 
         public int horizontal
         {
@@ -41,14 +37,8 @@ namespace UnityEngine.UI
         int layoutPriority { get; }
     }
 
-    public interface ILayoutIgnorer
+    public class LayoutElement : UIBehaviour, ILayoutElement
     {
-        bool ignoreLayout { get; }
-    }
-
-    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
-    {
-        public virtual bool ignoreLayout { get; set; }
         public virtual float minWidth { get; set; } = -1f;
         public virtual float minHeight { get; set; } = -1f;
         public virtual float preferredWidth { get; set; } = -1f;
@@ -64,7 +54,6 @@ namespace UnityEngine.UI
         public RectOffset padding
         {
             get { return m_Padding; }
-            set { m_Padding = value; }
         }
 
         protected RectTransform rectTransform
@@ -81,16 +70,10 @@ namespace UnityEngine.UI
                 for (int i = 0; i < t.childCount; i++)
                 {
                     var child = t.GetChild(i) as RectTransform;
-                    if (child == null || !child.gameObject.activeInHierarchy)
+                    if (child != null && child.gameObject.activeInHierarchy)
                     {
-                        continue;
+                        list.Add(child);
                     }
-                    var ignorer = child.GetComponent<ILayoutIgnorer>();
-                    if (ignorer != null && ignorer.ignoreLayout && (!(ignorer is Behaviour) || ((Behaviour)ignorer).isActiveAndEnabled))
-                    {
-                        continue;
-                    }
-                    list.Add(child);
                 }
                 return list;
             }
@@ -135,25 +118,9 @@ namespace UnityEngine.UI
         public float spacing
         {
             get { return m_Spacing; }
-            set { m_Spacing = value; }
         }
-
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
 
         protected abstract bool isVertical { get; }
-
-        private float ChildSize(RectTransform child, int axis)
-        {
-            bool controlled = axis == 0 ? childControlWidth : childControlHeight;
-            if (!controlled)
-            {
-                return axis == 0 ? child.rect.width : child.rect.height;
-            }
-            return LayoutUtility.GetPreferredSize(child, axis);
-        }
 
         private float TotalPreferred(int axis)
         {
@@ -162,7 +129,7 @@ namespace UnityEngine.UI
             float total = 0f;
             for (int i = 0; i < children.Count; i++)
             {
-                float size = ChildSize(children[i], axis);
+                float size = LayoutUtility.GetPreferredSize(children[i], axis);
                 total = along ? total + size : Mathf.Max(total, size);
             }
             if (along && children.Count > 1)
@@ -188,26 +155,20 @@ namespace UnityEngine.UI
             float innerWidth = rect.width - padding.horizontal;
             float innerHeight = rect.height - padding.vertical;
             float position = isVertical ? padding.top : padding.left;
+            // Children take their preferred size and fill the group across its direction (Unity's defaults:
+            // child size controlled and force-expanded).
             foreach (RectTransform child in rectChildren)
             {
-                float width = ChildSize(child, 0);
-                float height = ChildSize(child, 1);
-                if (isVertical && childControlWidth && childForceExpandWidth)
-                {
-                    width = innerWidth;
-                }
-                if (!isVertical && childControlHeight && childForceExpandHeight)
-                {
-                    height = innerHeight;
-                }
+                float width = LayoutUtility.GetPreferredSize(child, 0);
+                float height = LayoutUtility.GetPreferredSize(child, 1);
                 if (isVertical)
                 {
-                    PlaceChild(child, padding.left, position, width, height);
+                    PlaceChild(child, padding.left, position, innerWidth, height);
                     position += height + spacing;
                 }
                 else
                 {
-                    PlaceChild(child, position, padding.top, width, height);
+                    PlaceChild(child, position, padding.top, width, innerHeight);
                     position += width + spacing;
                 }
             }
@@ -241,7 +202,7 @@ namespace UnityEngine.UI
 
         [SerializeField]
         protected int m_ConstraintCount = 2;
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        public Vector2 cellSize { get; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; }
         public Constraint constraint { get; set; }
 
@@ -299,99 +260,21 @@ namespace UnityEngine.UI
         }
     }
 
+    // Fit modes and aspect modes are never set, so both keep Unity's defaults (Unconstrained, None) and
+    // leave the rect as it is.
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode
-        {
-            Unconstrained,
-            MinSize
-        }
-
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-
-        internal void Fit()
-        {
-            var rt = transform as RectTransform;
-            if (horizontalFit != FitMode.Unconstrained)
-            {
-                rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, horizontalFit == FitMode.MinSize ? LayoutUtility.GetMinWidth(rt) : LayoutUtility.GetPreferredWidth(rt));
-            }
-            if (verticalFit != FitMode.Unconstrained)
-            {
-                rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, verticalFit == FitMode.MinSize ? LayoutUtility.GetMinHeight(rt) : LayoutUtility.GetPreferredHeight(rt));
-            }
-        }
     }
 
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode
-        {
-            None,
-            WidthControlsHeight,
-            HeightControlsWidth,
-            FitInParent,
-            EnvelopeParent
-        }
-
-        [SerializeField]
-        private AspectMode m_AspectMode = AspectMode.None;
-
         [SerializeField]
         private float m_AspectRatio = 1f;
 
         public float aspectRatio
         {
             get { return m_AspectRatio; }
-            set
-            {
-                m_AspectRatio = value;
-                UpdateRect();
-            }
-        }
-
-        protected override void OnEnable()
-        {
-            base.OnEnable();
-            UpdateRect();
-        }
-
-        internal void UpdateRect()
-        {
-            var rt = transform as RectTransform;
-            if (!IsActive() || rt == null || float.IsNaN(m_AspectRatio) || float.IsInfinity(m_AspectRatio) || m_AspectRatio <= 0f)
-            {
-                return;
-            }
-            switch (m_AspectMode)
-            {
-                case AspectMode.WidthControlsHeight:
-                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rt.rect.width / m_AspectRatio);
-                    break;
-                case AspectMode.HeightControlsWidth:
-                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rt.rect.height * m_AspectRatio);
-                    break;
-                case AspectMode.FitInParent:
-                case AspectMode.EnvelopeParent:
-                    var parent = rt.parent as RectTransform;
-                    if (parent == null)
-                    {
-                        break;
-                    }
-                    Vector2 parentSize = parent.rect.size;
-                    Vector2 size = new Vector2(parentSize.x, parentSize.x / m_AspectRatio);
-                    bool tooTall = size.y > parentSize.y;
-                    if (tooTall == (m_AspectMode == AspectMode.FitInParent))
-                    {
-                        size = new Vector2(parentSize.y * m_AspectRatio, parentSize.y);
-                    }
-                    rt.anchorMin = Vector2.zero;
-                    rt.anchorMax = Vector2.one;
-                    rt.anchoredPosition = Vector2.zero;
-                    rt.sizeDelta = new Vector2(size.x - parentSize.x, size.y - parentSize.y);
-                    break;
-            }
+            set { m_AspectRatio = value; }
         }
     }
 
@@ -402,17 +285,6 @@ namespace UnityEngine.UI
             if (layoutRoot == null || !layoutRoot.gameObject.activeInHierarchy)
             {
                 return;
-            }
-            foreach (ContentSizeFitter fitter in layoutRoot.GetComponents<ContentSizeFitter>())
-            {
-                if (fitter.isActiveAndEnabled)
-                {
-                    fitter.Fit();
-                }
-            }
-            foreach (AspectRatioFitter fitter in layoutRoot.GetComponents<AspectRatioFitter>())
-            {
-                fitter.UpdateRect();
             }
             foreach (LayoutGroup group in layoutRoot.GetComponents<LayoutGroup>())
             {
@@ -450,13 +322,6 @@ namespace UnityEngine.UI
     {
         public static float GetLayoutProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue)
         {
-            ILayoutElement source;
-            return GetLayoutProperty(rect, property, defaultValue, out source);
-        }
-
-        public static float GetLayoutProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue, out ILayoutElement source)
-        {
-            source = null;
             if (rect == null)
             {
                 return 0f;
@@ -483,12 +348,10 @@ namespace UnityEngine.UI
                 {
                     min = prop;
                     maxPriority = priority;
-                    source = layoutComp;
                 }
                 else if (prop > min)
                 {
                     min = prop;
-                    source = layoutComp;
                 }
             }
             return min;
@@ -509,16 +372,6 @@ namespace UnityEngine.UI
         public static float GetPreferredSize(RectTransform rect, int axis)
         {
             return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect);
-        }
-
-        public static float GetMinWidth(RectTransform rect)
-        {
-            return GetLayoutProperty(rect, e => e.minWidth, 0f);
-        }
-
-        public static float GetMinHeight(RectTransform rect)
-        {
-            return GetLayoutProperty(rect, e => e.minHeight, 0f);
         }
 
         // A rect with no layout element at all measures as its own size (the stand-in's fallback).

@@ -48,26 +48,12 @@ namespace UnityEngine.UI
 
         public TextGenerator cachedTextGenerator
         {
-            get
-            {
-                if (m_TextCache == null)
-                {
-                    m_TextCache = new TextGenerator();
-                }
-                return m_TextCache;
-            }
+            get { return m_TextCache ?? (m_TextCache = new TextGenerator()); }
         }
 
         public TextGenerator cachedTextGeneratorForLayout
         {
-            get
-            {
-                if (m_TextCacheForLayout == null)
-                {
-                    m_TextCacheForLayout = new TextGenerator();
-                }
-                return m_TextCacheForLayout;
-            }
+            get { return m_TextCacheForLayout ?? (m_TextCacheForLayout = new TextGenerator()); }
         }
 
         public float pixelsPerUnit

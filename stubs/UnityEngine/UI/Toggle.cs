@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI.Toggle and ToggleGroup (uGUI; not rebuilt): isOn raises onValueChanged on change; a group keeps
-// at most one toggle on (and one always on unless allowSwitchOff).
+// at most one toggle on, and one always on.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -41,21 +41,35 @@ namespace UnityEngine.UI
             {
                 m_Group = value;
                 SetToggleGroup(m_Group, true);
-                PlayEffect(true);
             }
         }
 
         public bool isOn
         {
             get { return m_IsOn; }
-            set { Set(value); }
+            set
+            {
+                if (m_IsOn == value)
+                {
+                    return;
+                }
+                m_IsOn = value;
+                if (m_Group != null && IsActive() && (m_IsOn || !m_Group.AnyTogglesOn()))
+                {
+                    m_IsOn = true;
+                    m_Group.NotifyToggleOn(this);
+                }
+                if (onValueChanged != null)
+                {
+                    onValueChanged.Invoke(m_IsOn);
+                }
+            }
         }
 
         protected override void OnEnable()
         {
             base.OnEnable();
             SetToggleGroup(m_Group, false);
-            PlayEffect(true);
         }
 
         protected override void OnDisable()
@@ -85,71 +99,21 @@ namespace UnityEngine.UI
             }
         }
 
-        private void Set(bool value, bool sendCallback = true)
-        {
-            if (m_IsOn == value)
-            {
-                return;
-            }
-            m_IsOn = value;
-            if (m_Group != null && IsActive())
-            {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
-                {
-                    m_IsOn = true;
-                    m_Group.NotifyToggleOn(this);
-                }
-            }
-            PlayEffect(toggleTransition == ToggleTransition.None);
-            if (sendCallback && onValueChanged != null)
-            {
-                onValueChanged.Invoke(m_IsOn);
-            }
-        }
-
-        private void PlayEffect(bool instant)
-        {
-            if (graphic == null)
-            {
-                return;
-            }
-            graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, instant ? 0f : 0.1f, true);
-        }
-
-        private void InternalToggle()
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            isOn = !isOn;
-        }
-
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left)
+            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
             {
-                return;
+                isOn = !isOn;
             }
-            InternalToggle();
         }
     }
 
     public class ToggleGroup : UIBehaviour
     {
-        [SerializeField]
-        private bool m_AllowSwitchOff;
-
         private readonly List<Toggle> m_Toggles = new List<Toggle>();
 
         protected ToggleGroup()
         {
-        }
-
-        public bool allowSwitchOff
-        {
-            get { return m_AllowSwitchOff; }
-            set { m_AllowSwitchOff = value; }
         }
 
         private void ValidateToggleIsInGroup(Toggle toggle)
