@@ -69,6 +69,7 @@ namespace FastVSL
 			gameObject.SetActive(true);
 			_panel.SetActive(true);
 			_cellList.Clear();
+			_isInitialized = false;
 			AddElements().ThreadSafeRunOnSchedule(StandardSchedulers.coroutineScheduler);
 		}
 
@@ -224,6 +225,10 @@ namespace FastVSL
 
 		private void FinishPresentationCreation()
 		{
+			foreach (var cell in _cellList)
+			{
+				Destroy(cell.gameObject);
+			}
 			_cellList.Clear();
 
 			var container = Presentation.Current.Container;

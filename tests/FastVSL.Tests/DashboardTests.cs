@@ -332,6 +332,38 @@ namespace FastVSL.Tests
         }
 
         [Fact]
+        public void FlexibleGridSpreadsTheLeftoverRoomWithinTheViewport()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                RectTransform viewport = SceneHelper.Node("Viewport", null);
+                RectTransform content = SceneHelper.Node("Content", viewport);
+                content.anchorMin = Vector2.zero;
+                content.anchorMax = Vector2.one;
+                content.sizeDelta = Vector2.zero;
+                var grid = content.gameObject.AddComponent<GridLayoutGroup>();
+                grid.padding.top = 10;
+                for (int i = 0; i < 3; i++) SceneHelper.Node("Cell", content);
+                SceneHelper.With<GridContentManager>(content, "flexibleSpacing", true, "gridLayout", grid, "viewportTransform", viewport);
+                Engine.Step();
+
+                // only one column fits
+                grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+                viewport.sizeDelta = new Vector2(150, 300);
+                Engine.RunFrames(10);
+                Assert.Equal(1, grid.constraintCount);
+                Assert.Equal(100f, grid.preferredWidth);
+
+                // three rows fit under the top padding and fill the viewport's height exactly
+                grid.constraint = GridLayoutGroup.Constraint.FixedRowCount;
+                viewport.sizeDelta = new Vector2(150, 330);
+                Engine.RunFrames(10);
+                Assert.Equal(3, grid.constraintCount);
+                Assert.Equal(330f, grid.preferredHeight, 3);
+            });
+        }
+
+        [Fact]
         public void UrlButtonOpensTheConfiguredLink()
         {
             SceneHelper.OnMainThread(() =>

@@ -369,6 +369,7 @@ namespace FastVSL.Tests
 
                 s.EditorNext.onClick.Invoke();
                 Engine.RunFrames(2);
+                Assert.Equal(0, s.EditorCells.childCount);
 
                 var slides = manager.Collection.OrderedData.ToArray();
                 Assert.Equal(new[] { "first", "second" }, slides.Select(d => d.TextPattern.Single()));

@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         public int left { get; }
         public int right { get; set; }
-        public int top { get; }
+        public int top { get; set; }
         public int bottom { get; }
 
         public int horizontal

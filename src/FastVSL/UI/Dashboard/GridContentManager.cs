@@ -74,8 +74,8 @@ namespace FastVSL.UI.Dashboard
 
                     float deltaWidth = viewportTransform.rect.width - gridElementWidth * count - horizontalPadding;
 
-                    // With a count of 1 this divides by zero, giving an infinite or NaN spacing.
-                    var singleSpacing = deltaWidth / (count - 1);
+                    // With one column there is no gap to spread, so the minimum spacing is kept.
+                    var singleSpacing = count > 1 ? deltaWidth / (count - 1) : minSpacing;
                     gridLayout.spacing = new Vector2(singleSpacing, gridLayout.spacing.y);
                 }
                 else
@@ -95,10 +95,9 @@ namespace FastVSL.UI.Dashboard
 
                     gridLayout.constraintCount = count;
 
-                    // Unlike the column branch, vertical padding is not subtracted here.
-                    float deltaHeight = viewportTransform.rect.height - gridElementHeight * count;
+                    float deltaHeight = viewportTransform.rect.height - gridElementHeight * count - verticalPadding;
 
-                    var singleSpacing = deltaHeight / (count - 1);
+                    var singleSpacing = count > 1 ? deltaHeight / (count - 1) : minSpacing;
 
                     gridLayout.spacing = new Vector2(gridLayout.spacing.x, singleSpacing);
                 }

@@ -53,7 +53,10 @@ namespace FastVSL.UI.DesignSettings
 		{
 			var container = Presentation.Current.Container;
 			if (container.Contains<DesignSettingsData>())
+			{
 				_currentPanel.Open();
+				_isOpen = true;
+			}
 			else if (container.Contains<TextToSplittingData>() ||
 					 container.Contains<SplittedTextData>())
 				_splitPanel.OpenPanel();

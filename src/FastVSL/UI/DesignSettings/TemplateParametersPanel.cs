@@ -65,11 +65,11 @@ namespace FastVSL.UI.DesignSettings
             }
 
             var idx = GetFontIndex(data.FontName);
-            // An unknown saved font falls back to Arial; if Arial is also absent the index stays
-            // -1.
+            // An unknown saved font falls back to Arial; if Arial is also absent the first font is
+            // used.
             if (idx == -1)
             {
-                idx = GetFontIndex("Arial");
+                idx = Math.Max(GetFontIndex("Arial"), 0);
             }
             _dropdownFontFamily.value = idx;
             _dropdownFontFamily.RefreshShownValue();

@@ -210,9 +210,10 @@ namespace FastVSL.UI.MediaLibrary
         (succeed, width, height, oid) =>
         {
           // A cell destroyed or hidden during the import skips the slide insert and keeps its
-          // indicator on.
-          if (!succeed || gameObject == null || !gameObject.activeSelf) return;
+          // indicator on; a failed import turns it off and adds nothing.
+          if (gameObject == null || !gameObject.activeSelf) return;
           ActivityIndicatorActive = false;
+          if (!succeed) return;
           slidesManager.AddImage(width, height, oid, transformType);
         });
     }

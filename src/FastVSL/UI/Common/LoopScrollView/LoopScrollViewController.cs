@@ -324,12 +324,16 @@ namespace FastVSL.UI.Common.LoopScrollView
 
             ~LoopScrollViewCellPrefabSource()
             {
-                if (_poolView != null)
+                var poolView = _poolView;
+
+                // Finalizers run off the main thread, so the pool object is destroyed on it.
+                TaskUtil.RunSafeInMainThread(() =>
                 {
-                    // Finalizers run off the main thread; this Destroy call is only reached when
-                    // _poolView is not null.
-                    Destroy(_poolView.gameObject);
-                }
+                    if (poolView != null)
+                    {
+                        Destroy(poolView.gameObject);
+                    }
+                });
             }
 
             public override GameObject GetObject(int index)
