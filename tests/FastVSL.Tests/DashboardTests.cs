@@ -189,6 +189,29 @@ namespace FastVSL.Tests
         }
 
         [Fact]
+        public void ALibraryEntryThatFailsToLoadLeavesTheProjectsAfterItListed()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Start("First", "Second");
+                var library = Configuration.MainStorage.Get<PresentationLibrary>();
+                string[] ids = library.IdentifierList.ToArray();
+                library.IdentifierList.Clear();
+                foreach (string id in new[] { ids[0], null, ids[1] }) library.IdentifierList.Add(id);
+                Configuration.MainStorage.Put(library);
+
+                Configuration.Reset();
+                PresentationManager.Clear();
+                SceneManager.LoadScene("Dashboard");
+                Engine.Step();
+                Func<string[]> listed = () => _scene.Content.GetComponentsInChildren<PresentationElement>(true)
+                    .Where(c => c.CurrentPresentationBrief != null).Select(c => c.CurrentPresentationBrief.Name).OrderBy(n => n).ToArray();
+                SceneHelper.Wait(() => listed().Length == 2);
+                Assert.Equal(new[] { "First", "Second" }, listed());
+            });
+        }
+
+        [Fact]
         public void ClickingAProjectOpensItInTheEditor()
         {
             SceneHelper.OnMainThread(() =>

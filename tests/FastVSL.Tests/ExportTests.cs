@@ -131,6 +131,14 @@ namespace FastVSL.Tests
         /// <summary>The address the program last opened in the browser.</summary>
         private static string OpenedUrl() => Engine.Log.Last(l => l.Contains("Application.OpenURL: ")).Split("Application.OpenURL: ")[1];
 
+        /// <summary>Plays a browser that calls the program's sign-in callback (the redirect_uri of the opened address) with the query.</summary>
+        private static void CallBack(string query)
+        {
+            string redirect = System.Web.HttpUtility.ParseQueryString(new Uri(OpenedUrl()).Query)["redirect_uri"];
+            using (var client = new System.Net.Http.HttpClient())
+                client.GetStringAsync(redirect + "?" + query).GetAwaiter().GetResult();
+        }
+
         private static string MakeVideo(int size)
         {
             var bytes = new byte[size];
@@ -409,6 +417,13 @@ namespace FastVSL.Tests
                 Assert.True(scene.Shown);
                 Assert.Equal("Authorization", scene.Title);
 
+                // A code without the state of the sign-in is not taken.
+                CallBack("code=forged");
+                CallBack("code=forged&state=other");
+                for (int i = 0; i < 120; i++, Thread.Sleep(5)) Engine.Step();
+                Assert.Empty(Alerts());
+                Assert.Equal("Authorization", scene.Title);
+
                 server.SignIn(OpenedUrl());
                 var counters = new HashSet<string>();
                 WaitFor(() =>
@@ -566,6 +581,32 @@ namespace FastVSL.Tests
                     Assert.Equal(new[] {"Success: Upload success. Do you want to open video?"}, Alerts());
                     Assert.Equal(2, Engine.Log.Count(l => l.Contains("Application.OpenURL: ") && l.Contains("oauth2/auth")));
                     Assert.Equal("Second", youtube.Server.Uploads.Last().Title);
+                }
+            });
+        }
+
+        [Fact]
+        public void ADeniedYoutubeSignInClosesTheWindowAndPublishingAgainUploads()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                var youtube = new YoutubeScene();
+                using (youtube.Server)
+                {
+                    string video = MakeVideo(1000);
+                    youtube.Controller.TryUploadVideo(video);
+                    youtube.Controller.RequestPublish();
+                    WaitFor(() => Engine.Log.Any(l => l.Contains("Application.OpenURL: ")));
+                    CallBack("error=access_denied");
+                    WaitFor(() => Alerts().Length > 0);
+                    Assert.Equal(new[] {"Error: access_denied"}, Alerts());
+                    PressAlert(0);
+                    Engine.Step();
+                    Assert.False(youtube.Window.wndOpen);
+
+                    youtube.Controller.TryUploadVideo(video);
+                    youtube.Publish("Again");
+                    Assert.Equal(new[] {"Success: Upload success. Do you want to open video?"}, Alerts());
                 }
             });
         }

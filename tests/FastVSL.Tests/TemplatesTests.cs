@@ -238,6 +238,7 @@ namespace FastVSL.Tests
                 s.Static.SelectImageForNewCustomPattern();
                 Wait(() => s.Setup.gameObject.activeSelf);
                 s.Setup.OnConfirmClick();
+                Assert.Equal(72f, UnityEngine.Object.FindObjectOfType<Camera>().orthographicSize); // the thumbnail camera sees the 144-unit frame
                 Wait(() => s.Cells.GetComponentInChildren<CustomDesignCell>() != null);
                 Click(s.Cells.GetComponentInChildren<CustomDesignCell>());
                 s.Window.OnNextStepClick();

@@ -310,8 +310,8 @@ namespace FastVSL.LorviVik {
         if (string.IsNullOrEmpty(templateBrief.BundlePath) || Parent.Contains<TKey, DesignTemplate>(withKey, false)) {
           return;
         }
-        var url = new Uri(templateBrief.BundlePath);
-        if(url.IsFile || !url.IsAbsoluteUri || url.IsLoopback) {
+        Uri url;
+        if(!Uri.TryCreate(templateBrief.BundlePath, UriKind.Absolute, out url) || url.IsFile || !url.IsAbsoluteUri || url.IsLoopback) {
           return;
         }
         if (string.Equals(url.Scheme, "http") || string.Equals(url.Scheme, "https")) {
@@ -333,17 +333,18 @@ namespace FastVSL.LorviVik {
       /// Continues or starts downloading from queue.
       private void ProcessNextItem() {
         Uri url;
+        // The busy check and the start are under one lock, so two threads cannot both start.
         lock (_queue) {
           if (_queue.Count == 0 || _webClient.IsBusy) {
             return;
           }
           url = _queue.Dequeue();
+          var token = new Token {
+            FilePath = Path.GetTempFileName(),
+            Address = url
+          };
+          _webClient.DownloadFileAsync(token.Address, token.FilePath, token);
         }
-        var token = new Token {
-          FilePath = Path.GetTempFileName(),
-          Address = url
-        };
-        _webClient.DownloadFileAsync(token.Address, token.FilePath, token);
       }
       
       /// Encapsulates callbask function to be passed to asynchronous request function.

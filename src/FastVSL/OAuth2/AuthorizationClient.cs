@@ -158,14 +158,14 @@ namespace FastVSL.OAuth2
                 message = string.Format("<html><head><title>Authentication was failed</title></head><body>{0}. You may now close this window...</body></HTML>", System.Security.SecurityElement.Escape(request.QueryString["error"]));
                 OnGetAccessCodeFailed(request.QueryString["error"]);
             }
-            else if (request.QueryString["code"] != null)
+            else if (request.QueryString["code"] != null && _stateValue != null && request.QueryString["state"] == _stateValue)
             {
                 message = "<html><head><title>Authentication Token Received</title></head><body>Received verification code. You may now close this window...</body></HTML>";
                 OnAccessCodeResived(request.QueryString["code"]);
             }
             else
             {
-                // Answered too, so the browser does not wait for ever.
+                // Answered too (a code without the state of the request included), so the browser does not wait for ever.
                 Debug.LogWarning(Constants.AUTHENTICATION_UNDEFINED_ERROR);
                 message = Constants.HTML_AUTHENTICATION_UNDEFINED_ERROR;
             }

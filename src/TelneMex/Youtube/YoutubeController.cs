@@ -185,8 +185,9 @@ namespace FastVSL.Youtube
 		void OnFailLogin( string msg )
 		{
 			// A failed login drops the pending request, so OnSuccessLogin later has nothing to
-			// publish.
+			// publish, and closes the window that would publish it.
 			_Request = null;
+			HideWindow();
 			
 			Alert.ShowErrorMessage(Localization.Localize(msg));
 		}

@@ -83,6 +83,7 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public Color backgroundColor { get; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0.019607844f);
         public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
 
         // Draws nothing: the target (or the screen) is cleared to the background colour.
         public void Render()

@@ -64,8 +64,15 @@ namespace FastVSL.UI.Dashboard
                 var identifiers = presentationLibrary.IdentifierList.ToArray();
                 foreach (var identifier in identifiers)
                 {
-                    // Any failure stops loading the rest of the list and is only logged.
-                    AddPresentation(identifier);
+                    // A failure is logged and the rest of the list still loads.
+                    try
+                    {
+                        AddPresentation(identifier);
+                    }
+                    catch (Exception exception)
+                    {
+                        Debug.LogException(exception);
+                    }
                 }
             }
             catch (Exception exception)

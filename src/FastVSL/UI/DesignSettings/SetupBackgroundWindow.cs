@@ -188,6 +188,8 @@ namespace FastVSL.UI.DesignSettings {
 
       var camera = new GameObject().AddComponent<Camera>();
       camera.orthographic = true;
+      // Half the frame's 144 units high, so the camera sees the whole frame.
+      camera.orthographicSize = 72f;
       camera.transform.position = new Vector3( 0, 0, -100 );
       camera.targetTexture = thumbnailTexture;
 

@@ -70,9 +70,9 @@ namespace FastVSL.UI.MediaLibrary
                         catch (Exception ex)
                         {
                             Debug.LogException(ex);
-                            // On failure the callback runs on the background thread, unlike the
+                            // On failure the callback runs on the main thread too, like the
                             // success path.
-                            callback(false, 0, 0, null);
+                            TaskUtil.RunSafeInMainThread(() => callback(false, 0, 0, null));
                         }
                     });
                 },

@@ -127,6 +127,11 @@ namespace FastVSL.UI.Publish
                     var exception = error as Exception;
                     errorMessage = exception != null ? exception.Message : error.ToString();
                 }
+                else
+                {
+                    // A cancel the user asked for is no error.
+                    return;
+                }
                 ShowAlert(errorMessage);
             }
         }

@@ -8,7 +8,7 @@ namespace FastVSL.Utils.JsonApi.Exceptions
         private const string _UNKNOWN = "Unknown error.";
 
         /// <summary>
-        /// The message is the error's title, or a fixed text when there is no error or no detail.
+        /// The message is the error's title, or a fixed text when there is no error or no title.
         /// </summary>
         public JsonApiErrorException([CanBeNull] JsonApiError error, [CanBeNull] Exception innerException) :
             base(JsonApiErrorException.GetErrorMessage(error), innerException)
@@ -22,8 +22,7 @@ namespace FastVSL.Utils.JsonApi.Exceptions
         [NotNull]
         private static string GetErrorMessage([CanBeNull] JsonApiError error)
         {
-            // The check is on Detail while Title is returned, so a null title is possible.
-            return error == null || error.Detail == null ? _UNKNOWN : error.Title;
+            return error == null || error.Title == null ? _UNKNOWN : error.Title;
         }
     }
 }
