@@ -21,6 +21,7 @@ using FastVSL.WorkingRegion;
 using SFB;
 using Svelto.Tasks;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using UnityStandIn;
@@ -41,8 +42,8 @@ namespace FastVSL.Tests
             return path;
         }
 
-        // A project with one 10 s slide, as the editor holds it.
-        private static Presentation NewProject()
+        // A project with one 10 s slide (or none yet), as the editor holds it.
+        private static Presentation NewProject(bool withSlide = true)
         {
             UndoController.Singleton.ClearActions();
             Presentation.SetCurrentPresentation(new Presentation(Guid.NewGuid().ToString()));
@@ -60,7 +61,7 @@ namespace FastVSL.Tests
             slides.SetActive(true);
             Make<SnapshotView>("Snapshot", out GameObject snapshot).Set("_snapshotAnimation", snapshot.AddComponent<Animation>());
             snapshot.SetActive(true);
-            SlidesManager.Instance.Collection.PushBack(new SlideData("s1") { Duration = 10, TemplateId = "plain" });
+            if (withSlide) SlidesManager.Instance.Collection.PushBack(new SlideData("s1") { Duration = 10, TemplateId = "plain" });
             return Presentation.Current;
         }
 
@@ -356,10 +357,18 @@ namespace FastVSL.Tests
                 handlerObject.SetActive(true);
                 Assert.Equal(0f, handler.transform.localPosition.x);
 
-                // 10 s at 80 px/s is 800 px; half scrolled, the view starts at 2.5 s.
+                // 10 s at 80 px/s is 800 px; half scrolled, the view starts at 2.5 s at the row's left edge,
+                // 200 px left of its centred pivot, and 0 s lies 200 px further left.
                 handler.SetScale(new TimelineZoomer.TimelineZoomData { Scale = 80, BaseWidth = 400 });
                 handler.OnHorizontalScrollValueChanged(0.5f);
-                Assert.Equal(-200f, handler.transform.localPosition.x, 3);
+                Assert.Equal(-400f, handler.transform.localPosition.x, 3);
+
+                // Dragged to the row's centre, the playhead seeks 5 s and is drawn where it was dropped.
+                handler.OnBeginDrag(new PointerEventData(EventSystem.current) { position = new Vector2(-400, 0) });
+                handler.OnDrag(new PointerEventData(EventSystem.current) { position = Vector2.zero });
+                Engine.RunFrames(1);
+                Assert.Equal(5f, player.CurrentTime, 3);
+                Assert.Equal(0f, handler.transform.localPosition.x, 3);
             });
         }
 
@@ -484,6 +493,26 @@ namespace FastVSL.Tests
                 Assert.Equal("1", ((Text)slideBar.Get("_slideNumberText")).text);
                 // One 52 px row a track.
                 Assert.Equal(92f, timelineObject.GetComponent<LayoutElement>().preferredHeight);
+            });
+        }
+
+        [Fact]
+        public void ASlideInstalledAfterTheSlidesRowOpenedEmptyGetsItsCell()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                NewProject(withSlide: false);
+                Make<SlideBarViewCell>("SlideCell", out GameObject slideCellObject).Set("_slideNumberText", Rect("No", 10).gameObject.AddComponent<Text>());
+                SlideTimelineViewController row = Make<SlideTimelineViewController>("SlidesRow", out GameObject rowObject)
+                    .Set("_managedScrollRect", Scroll("SlidesScroll")).Set("_slideItemTemplate", slideCellObject);
+                rowObject.SetActive(true);
+                row.SetScale(40);
+                Engine.RunFrames(1);
+
+                SlidesManager.Instance.Collection.PushBack(new SlideData("s1") { Duration = 10, TemplateId = "plain" });
+                Engine.RunFrames(2);
+                SlideBarViewCell cell = UnityEngine.Object.FindObjectsOfType<SlideBarViewCell>().Single(c => c.Data != null);
+                Assert.Equal("s1", cell.Data.Id);
             });
         }
 

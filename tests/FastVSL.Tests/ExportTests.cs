@@ -228,6 +228,26 @@ namespace FastVSL.Tests
                 Assert.False(Directory.Exists(Frames));
                 Assert.Empty(Alerts());
                 Assert.Equal(Path.GetDirectoryName(video), new PublishSettingsData().DestPath);
+                // The slide frames captured for the transition are released with the export.
+                var snapshot = Object.FindObjectOfType<SnapshotView>();
+                Assert.True(((RawImage)snapshot.Get("_backgrounSnapshot")).texture == null);
+                Assert.True(((RawImage)snapshot.Get("_foregrounSnapshot")).texture == null);
+            });
+        }
+
+        [Fact]
+        public void ATransitionMissingFromTheSettingsIsExportedAsNone()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                TwoSlidesAndOneTrack();
+                SlidesManager.Instance.Collection.GetSlideData("second").TransitionAnimationName = "Wipe";
+                var scene = new Scene();
+                string video = scene.Prepare("Unknown transition");
+                scene.Window.OnPublish();
+                WaitFor(() => !scene.Shown, 120);
+                Assert.Contains("codec_type=video", Probe(video));
+                Assert.Empty(Alerts());
             });
         }
 

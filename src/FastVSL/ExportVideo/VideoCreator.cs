@@ -127,9 +127,14 @@ namespace FastVSL.ExportVideo
 			yield return GenerateFrameSequence();
 
 			// Cleared so the next export starts with no previous slide, which SetAnimationOn
-			// compares against.
+			// compares against; the captured textures are released, as nothing reads them now.
 			_previousSlideData = null;
 			_slideDatas = null;
+			foreach (var preparedFrame in _preparedFrames)
+			{
+				Destroy(preparedFrame.firstFrame);
+				Destroy(preparedFrame.lastFrame);
+			}
 			_preparedFrames = null;
 
 			if (_isHasError)
@@ -182,7 +187,8 @@ namespace FastVSL.ExportVideo
 		private IEnumerator GenerateFrameSequence()
 		{
 			var frameTexture = new Texture2D(_SLIDE_WIDTH, _SLIDE_HEIGHT, TextureFormat.ARGB32, false);
-			// The frame rate is restored on every exit: completion, cancel and write failure.
+			// The frame rate is restored and the texture released on every exit: completion,
+			// cancel and write failure.
 			int targetFrameRateBackUp = Application.targetFrameRate;
 
 			Application.targetFrameRate = 0;
@@ -230,6 +236,7 @@ namespace FastVSL.ExportVideo
 					Console.WriteLine(exception);
 					_isHasError = true;
 					Application.targetFrameRate = targetFrameRateBackUp;
+					Destroy(frameTexture);
 					yield break;
 				}
 
@@ -238,11 +245,13 @@ namespace FastVSL.ExportVideo
 				{
 					PreviewController.Stop();
 					Application.targetFrameRate = targetFrameRateBackUp;
+					Destroy(frameTexture);
 					yield break;
 				}
 			}
 
 			Application.targetFrameRate = targetFrameRateBackUp;
+			Destroy(frameTexture);
 		}
 
 		private void ClearFarmes()
@@ -324,9 +333,10 @@ namespace FastVSL.ExportVideo
 			// Включение/выключение анимации перехода между слайдами
 			//
 			string animationName = currentSlideData.TransitionAnimationName;
-			// Only slides after the first, with an animation name other than "None", get a
-			// transition.
-			bool isUseCrossFade = currentSlideData.Order > 0 && !string.IsNullOrEmpty(animationName) && !animationName.Equals("None");
+			// Only slides after the first, with an animation name other than "None" that the
+			// animation settings list holds, get a transition.
+			bool isUseCrossFade = currentSlideData.Order > 0 && !string.IsNullOrEmpty(animationName) && !animationName.Equals("None") &&
+				SnapshotController.Instance.AnimationSettingsList.Any(item => item.Name.Equals(animationName));
 			var snapController = SnapshotController.Instance;
 
 			// The transition is started only on the first frame of a new slide; later frames just

@@ -94,6 +94,8 @@ namespace FastVSL.UI.TimelineBar
 
 		private ResizeTextureStates _resizeState;
 
+		private Coroutine _initCoroutine;
+
 		/// <summary>
 		///     Абсолютная позиция ручки
 		/// </summary>
@@ -140,10 +142,10 @@ namespace FastVSL.UI.TimelineBar
 		/// </summary>
 		private void UpdateTexture ()
 		{
-			// StopCoroutine with a fresh enumerator does not match the running one, so a previous
-			// Init may still complete alongside the new one.
-			StopCoroutine (Init ());
-			StartCoroutine (Init ());
+			// A previous Init still pending is stopped, so only the new one sizes the bar.
+			if (_initCoroutine != null)
+				StopCoroutine (_initCoroutine);
+			_initCoroutine = StartCoroutine (Init ());
 		}
 
 		/// <summary>
@@ -502,14 +504,15 @@ namespace FastVSL.UI.TimelineBar
 			_isMouseDown = false;
 			Cursor.SetCursor (null, Vector2.zero, CursorMode.Auto);
 			var pos = transform.localPosition.x;
+			var backupPositionX = _backupPositionX;
 
 			// A press without movement adds no undo step.
 			if (Math.Abs (_backupPositionX - transform.localPosition.x) <= Mathf.Epsilon)
 				return;
-			// The final position is captured now; the backup field is read when undo runs, but
-			// only a later press changes it.
+			// Both positions are captured now, so a later press does not change where undo
+			// returns this move to.
 			UnityAction redoAction = () => SetPosition (pos);
-			UnityAction undoAction = () => SetPosition (_backupPositionX);
+			UnityAction undoAction = () => SetPosition (backupPositionX);
 			UndoController.Singleton.Add (undoAction, redoAction);
 		}
 

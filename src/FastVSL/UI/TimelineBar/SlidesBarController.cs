@@ -154,7 +154,7 @@ namespace FastVSL.UI.TimelineBar
 
             for (var i = 0; i < _slideCellList.Count; i++)
             {
-                var percentage = Presentation.GetSlidePercentageByOrder(i);
+                var percentage = Presentation.GetSlidePercentageByOrder(_slideCellList[i].SlideController.Data.Order);
                 SetRelativeSize(percentage, i);
             }
 
@@ -190,11 +190,14 @@ namespace FastVSL.UI.TimelineBar
 
         }
 
+		private Coroutine _reloadCoroutine;
+
 		public void FullReloadSlidesInformation()
 		{
 			// A reload already pending is stopped before a new one starts.
-			this.StopCoroutine(this.ReloadSlidesInformationCoroutine());
-			this.StartCoroutine(this.ReloadSlidesInformationCoroutine());
+			if (_reloadCoroutine != null)
+				this.StopCoroutine(_reloadCoroutine);
+			_reloadCoroutine = this.StartCoroutine(this.ReloadSlidesInformationCoroutine());
 		}
 
 		private IEnumerator ReloadSlidesInformationCoroutine()

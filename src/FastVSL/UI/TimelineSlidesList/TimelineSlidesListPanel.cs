@@ -240,7 +240,7 @@ namespace FastVSL.UI.TimelineSlidesList
                 {
                     var controller = SlidesManager.Instance.GetSlideById(slideId);
                     // The position is taken before unpinning, because Reset clears the start time.
-                    var position = controller.StartSlideTime / Presentation.Current.PresentationLength;
+                    var position = controller.StartSlideTime;
                     
                     UndoController.Singleton.ExecuteAction(() =>
                     {
@@ -297,7 +297,7 @@ namespace FastVSL.UI.TimelineSlidesList
                 .Where(item => item.Data.Order < slide.Data.Order)
                 .Last();
 
-            // Half a second must stay on each side of the split point, or no time is moved.
+            // Half a second must stay on each side of the split point, or the pin fails.
             if (timestamp >= lastSlideInTimeline.Data.StartTime + 0.5f &&
                 timestamp <= lastSlideInTimeline.Data.StartTime + lastSlideInTimeline.Data.Duration - 0.5f)
             {
@@ -308,6 +308,10 @@ namespace FastVSL.UI.TimelineSlidesList
                 slide.Data.IsOnTimeline = true;
                 lastSlideInTimeline.Data.Duration -= slide.Data.Duration;
                 lastSlideInTimeline.Data.PercentageDuration -= slide.Data.PercentageDuration;
+            }
+            else
+            {
+                throw new SlidesBarController.PositionOutOfRange(timestamp, slide.Data.Order);
             }
             SlideBarController.InstantiateSlide(slide);
             UpdateCells();

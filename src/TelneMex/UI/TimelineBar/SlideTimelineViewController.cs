@@ -52,9 +52,10 @@ namespace FastVSL.UI.TimelineBar
         private void DidSlideChanged([NotNull] SlideEvent slideEvent)
         {
             // LeftSlideData and RightSlideData read content children, so with no cells there is
-            // nothing to compare against and GetChild would fail.
+            // nothing to compare against and GetChild would fail; only the cell count is updated.
             if (ScrollRect.content.childCount == 0)
             {
+                SetCellCount(SlidesManager.Instance.Collection.InstalledData.Length);
                 return;
             }
 

@@ -76,12 +76,12 @@ namespace FastVSL.UI.TimelineBar
                             _horizontalScrollValue;
 
             var time = _currentTime - startTime;
-            // Offset from the visible start converted to pixels; the x value is set directly in
-            // the parent's local space.
+            // Offset from the visible start converted to pixels; the x value is set in the
+            // parent's local space, measured from its pivot as in OnDrag.
             var position = time * _scale;
 
             var handlerPosition = transform.localPosition;
-            handlerPosition.x = position;
+            handlerPosition.x = position - ParentTransform.rect.width * ParentTransform.pivot.x;
 
             transform.localPosition = handlerPosition;
         }

@@ -160,10 +160,10 @@ namespace FastVSL.UI.TimelineBar
                 }
             }
 
-            if (presentationWidth >= scrollValue && presentationWidth <= rectWidth)
+            if (presentationWidth >= scrollValue && presentationWidth - scrollValue <= rectWidth)
             {
-                pointsList.Add(new Vector2(presentationWidth, 0));
-                pointsList.Add(new Vector2(presentationWidth, _MAIN_SEGMENT_HEIGHT));
+                pointsList.Add(new Vector2(presentationWidth - scrollValue, 0));
+                pointsList.Add(new Vector2(presentationWidth - scrollValue, _MAIN_SEGMENT_HEIGHT));
             }
 
             _lineRenderer.Points = pointsList.ToArray();
