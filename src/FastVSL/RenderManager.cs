@@ -24,9 +24,9 @@ namespace FastVSL
             renderTexture = renderCamera.targetTexture;
             var w = renderTexture.width;
             var h = renderTexture.height;
-            // The scale target is 20% of the camera texture; for example 1920x1080 gives 384x216,
-            // big enough for a 256x144 thumbnail.
-            scaleRenderTexture = new RenderTexture(Mathf.RoundToInt(w * 0.2f), Mathf.RoundToInt(h * 0.2f), 0,
+            // The scale target has the thumbnail's 256x144 size, so the whole camera image is drawn
+            // into it and read back whole.
+            scaleRenderTexture = new RenderTexture(256, 144, 0,
                 RenderTextureFormat.Default);
             screenShot = new Texture2D(w, h, TextureFormat.RGB24, true);
         }
@@ -73,8 +73,8 @@ namespace FastVSL
 
             //Get rendered data back to a new texture
             result.Resize(width, height);
-            // Reads the top left width x height pixels from whatever render target is active,
-            // which Gpu_scale left as scaleRenderTexture.
+            // Reads the width x height pixels of whatever render target is active, which Gpu_scale
+            // left as scaleRenderTexture of that size.
             result.ReadPixels(texR, 0, 0, true);
             result.Apply();
         }

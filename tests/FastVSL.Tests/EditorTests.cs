@@ -273,9 +273,12 @@ namespace FastVSL.Tests
                 Assert.Equal(width + 50, text.TransformData.Width, 2);
                 Assert.Equal(size, data.FontSize);
 
+                e.TextSettings.MarkerListStyle.isOn = true;
                 Key("Delete");
                 Assert.Empty(e.Manager.SelectedSlide.ElementList);
                 Assert.Null(e.Manager.SelectedObject);
+                Key("^z"); // the element comes back with its list markers
+                Assert.Equal(ListMarkerType.Point, ((TextElementData)e.Manager.SelectedSlide.ElementList.Single().Data).MarkerType);
                 Assert.Empty(Engine.Log.Where(l => l.Contains("Exception")));
             });
         }
@@ -388,9 +391,14 @@ namespace FastVSL.Tests
                 Assert.True(text.IsEditTextMode);
                 var field = text.GetComponent<InputField>();
                 field.onEndEdit.AddListener(text.OnEndEditTextEvent);
+                field.onValueChanged.AddListener(text.OnTextValueChanged);
+                var rect = (RectTransform)text.transform;
+                float top = rect.localPosition.y + rect.rect.height / 2, height = rect.rect.height;
                 field.text = "One\nTwo";
                 field.onEndEdit.Invoke(field.text);
                 Assert.Equal("One\nTwo", ((TextElementData)text.Data).Text);
+                Assert.NotEqual(height, rect.rect.height, 0); // the height follows the text, the top edge stays
+                Assert.Equal(top, rect.localPosition.y + rect.rect.height / 2, 2);
 
                 e.TextSettings.MarkerListStyle.isOn = true;
                 Assert.Equal("• One\n• Two", ((TextElementData)text.Data).Text);
@@ -440,6 +448,10 @@ namespace FastVSL.Tests
                 Assert.Equal(0, second.Data.Order);
                 Assert.Equal(1, first.Data.Order);
                 Assert.Equal(0, second.transform.GetSiblingIndex());
+
+                e.Manager.SelectedObject = null; // a click on a layer item selects its element
+                e.LayersList.GetComponentsInChildren<LayersItem>()[0].OnPointerDown(new BaseEventData(EventSystem.current));
+                Assert.Same(second, e.Manager.SelectedObject);
             });
         }
 
@@ -493,6 +505,63 @@ namespace FastVSL.Tests
         }
 
         [Fact]
+        public void TheFrameKeepsItsSizeWhenMovedAfterTheCanvasIsResizedAndStaysCentredOnceTheSelectionIsCleared()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                NewPresentation(Guid.NewGuid().ToString());
+                Editor e = BuildEditor();
+                AddSelectedText(e);
+                var frame = (RectTransform)e.Corner.transform.parent;
+                var controls = frame.GetComponent<TransformFrameControls>();
+                var body = Node("Body", frame).gameObject.AddComponent<MovableMarker>(); // the frame body, wired as the scene wires it
+                body.onMove.AddListener(controls.MoveMaskImage);
+                Vector2 size = frame.rect.size;
+                ((RectTransform)e.RenderCanvas.transform).sizeDelta = new Vector2(640, 360);
+                Engine.RunFrames(2);
+                Vector2 at = RectTransformUtility.WorldToScreenPoint(null, body.transform.position);
+                body.OnBeginDrag(new PointerEventData(EventSystem.current) { position = at });
+                body.OnDrag(new PointerEventData(EventSystem.current) { position = at + new Vector2(10, 0) });
+                Assert.Equal(size.x / 2, frame.rect.width, 2);
+                Assert.Equal(size.y / 2, frame.rect.height, 2);
+
+                e.Manager.SelectedObject = null;
+                ((RectTransform)e.RenderCanvas.transform).sizeDelta = new Vector2(1280, 720);
+                Engine.RunFrames(2);
+                Assert.Equal(Vector3.zero, frame.localPosition);
+                Assert.Equal(new Vector2(1280, 720), frame.rect.size);
+            });
+        }
+
+        [Fact]
+        public void AColourValueTypedDigitByDigitReachesItsSliderWhole()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                RectTransform red = Node("Red", null);
+                var slider = Control<Slider>(red);
+                slider.maxValue = 255;
+                slider.value = 10;
+                var field = red.gameObject.AddComponent<InputField>();
+                field.textComponent = Control<Text>(red);
+                With<UI.ColorPicker.SliderInputFieldController>(red, "Slider", slider);
+                Engine.RunFrames(2);
+                Assert.Equal("10.00", field.text);
+
+                field.ActivateInputField();
+                Engine.RunFrames(2);
+                foreach (string key in new[] { "1", "2", ".", "5", "enter" })
+                {
+                    InputHost.QueueGuiEvent(Event.KeyboardEvent(key));
+                    Engine.RunFrames(1);
+                }
+                Assert.Equal(12.5f, slider.value);
+                Assert.Equal("12.50", field.text);
+            });
+        }
+
+        [Fact]
         public void TheFirstSlideHasNoDeleteButtonAndCannotBeRemoved()
         {
             SceneHelper.OnMainThread(() =>
@@ -506,6 +575,21 @@ namespace FastVSL.Tests
                 Assert.True(((GameObject)e.Cell(1).Get("DeleteCellButton")).activeSelf);
                 Assert.Throws<IndexOutOfRangeException>(() => e.Manager.Collection.Remove(e.Manager.Collection.OrderedData[0].Id));
                 Assert.Equal(2, e.Manager.Collection.Count);
+            });
+        }
+
+        [Fact]
+        public void ABatchWhoseFirstSlideIsNotMarkedInstalledPutsItOnTheTimelineBeforeTheInstalledOnes()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Presentation presentation = NewPresentation(Guid.NewGuid().ToString());
+                Editor e = BuildEditor();
+                SlideData first = new SlideData("first") { Duration = 4 }, second = new SlideData("second") { IsOnTimeline = true, Duration = 6 };
+                e.Manager.Collection.PushBack(new[] { first, second, new SlideData("third") });
+                Assert.Equal(new[] { first, second }, e.Manager.Collection.InstalledData);
+                Assert.Equal(4, second.StartTime);
+                Assert.Equal(10, presentation.PresentationLength);
             });
         }
 

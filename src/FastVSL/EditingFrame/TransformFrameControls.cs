@@ -495,13 +495,17 @@ namespace FastVSL.EditingFrame
             frameRect.anchorMax = Vector2.one;
             frameRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, baseImageRect.rect.width);
             frameRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, baseImageRect.rect.height);
+            frameWidth = frameRect.rect.width;
+            frameHeight = frameRect.rect.height;
+            lastNormalPosition = Vector3.zero;
         }
 
         internal bool isSaveAspectRatio;
         
         /// <summary>
         /// Whenever the base rect changes size, the frame is moved back to its stored normalised
-        /// position and the minimum size is rescaled to match.
+        /// position, its cached size is read again from the rescaled frame and the minimum size is
+        /// rescaled to match.
         /// </summary>
         private void Update()
         {
@@ -511,6 +515,8 @@ namespace FastVSL.EditingFrame
             {
                 lastBaseImageRectSize = baseImageRect.rect.size;
                 frameRect.localPosition = new Vector3(baseImageRect.rect.width * lastNormalPosition.x, baseImageRect.rect.height * lastNormalPosition.y, 0);
+                frameWidth = frameRect.rect.width;
+                frameHeight = frameRect.rect.height;
                 DetermineMinSize();
             }
         }

@@ -207,13 +207,13 @@ namespace FastVSL.SlideElements
             rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, newHeight);
 
             // The pivot is centred, so a change in height moves both edges. The position is
-            // shifted by half the change along the rotated up axis to keep the top edge in place.
-            // At 0 degrees, a growth of 20 moves y by 10.
+            // shifted by half the change against the rotated up axis to keep the top edge in place.
+            // At 0 degrees, a growth of 20 moves y by -10.
             if (Mathf.Abs(newHeight - height) > 1f)
             {
                 //adjusting local position, because pivot is in center
                 var localPosition = (Vector2)rect.localPosition;
-                var deltaY = (newHeight - rect.rect.height) / 2;
+                var deltaY = (height - newHeight) / 2;
 
                 var angle = rect.localRotation.eulerAngles.z * Mathf.Deg2Rad;
                 var deltaX = -deltaY * Mathf.Sin(angle);

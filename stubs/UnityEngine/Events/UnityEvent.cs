@@ -83,6 +83,11 @@ namespace UnityEngine.Events
             Add(call);
         }
 
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            Remove(call);
+        }
+
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Snapshot())

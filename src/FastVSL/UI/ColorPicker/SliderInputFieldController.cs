@@ -22,7 +22,9 @@ namespace FastVSL.UI.ColorPicker
 			SliderValueChange();
 			Slider.onValueChanged.AddListener(a =>
 			{
-				SliderValueChange();
+				// While the user types, the field keeps the typed text; it is formatted at end of edit.
+				if (!_input.isFocused)
+					SliderValueChange();
 			});
 			_input.onValueChanged.AddListener(a =>
 			{

@@ -14,6 +14,7 @@ namespace FastVSL.UI.Layers
         [SerializeField] RawImage image;
         [SerializeField] Text label;
         [SerializeField] SlideElements.BaseSlideElementController obj;
+        ReorderableList[] lists;
 
        
         public void OnBeginDrag(PointerEventData eventData)
@@ -38,11 +39,20 @@ namespace FastVSL.UI.Layers
         {
             // Each item listens to every ReorderableList in the scene, so a drop in any list
             // triggers an update on every item.
-            ReorderableList[] lists = FindObjectsOfType<ReorderableList>();  
+            lists = FindObjectsOfType<ReorderableList>();  
             // on drop change order in slide
             foreach (ReorderableList list in lists)
             {
                 list.OnElementDropped.AddListener(ElementDropped);
+            }
+        }
+
+        void OnDestroy()
+        {
+            // Items are destroyed and rebuilt on every open, so each one stops listening when it goes.
+            foreach (ReorderableList list in lists)
+            {
+                list.OnElementDropped.RemoveListener(ElementDropped);
             }
         }
 
@@ -83,12 +93,12 @@ namespace FastVSL.UI.Layers
 
         public void OnPointerDown(BaseEventData eventData)
         {
-            // Selection changes only when something is already selected.
+            // The selected element, if any, loses focus and the item's element is selected.
             if (SlidesManager.Instance.SelectedObject != null)
             {
                 SlidesManager.Instance.SelectedObject.OnLostFocus();
-                SlidesManager.Instance.SelectedObject = obj;
             }
+            SlidesManager.Instance.SelectedObject = obj;
         }
 
         private void ElementDropped(ReorderableList.ReorderableListEventStruct droppedStruct)

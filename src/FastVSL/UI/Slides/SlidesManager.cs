@@ -597,11 +597,11 @@ namespace FastVSL.UI.Slides {
                 int installIndex = _installedData.Length;
                 int arrayLength = dataList.Count(data => data.IsOnTimeline);
                 // When nothing is installed yet, the first slide of the batch will be forced onto
-                // the timeline by the order-0 rule below. One slot is reserved for it even though
-                // no slide in the batch is marked as installed.
-                if (arrayLength == 0 && installIndex == 0 && dataList.Length > 0) {
+                // the timeline by the order-0 rule below. One more slot is reserved for it when it
+                // is not marked as installed.
+                if (installIndex == 0 && dataList.Length > 0 && !dataList[0].IsOnTimeline) {
                     Debug.LogWarning("The first SlideData object must be installed.");
-                    arrayLength = 1;
+                    arrayLength += 1;
                 }
 
                 if (arrayLength > 0) {
@@ -1565,8 +1565,10 @@ namespace FastVSL.UI.Slides {
                 view.RequestThumbnailRender();
             };
             
+            bool isGroupBegun = false;
             try {
                 UndoController.Singleton.BeginGroup();
+                isGroupBegun = true;
                 UndoController.Singleton.Add(() => {
                     SelectedObject = null;
                     SlideController view = Collection.GetSlideController(slideId);
@@ -1580,6 +1582,12 @@ namespace FastVSL.UI.Slides {
             }
             catch (Exception e) {
                 Debug.LogException(e);
+                // Only a group that could not begin (another one is open) falls back to recording
+                // into the open group; a creation that failed inside its own group just closes it.
+                if (isGroupBegun) {
+                    UndoController.Singleton.FinishGroup();
+                    return;
+                }
                 UndoController.Singleton.Add(() => {
                     SelectedObject = null;
                     SlideController view = Collection.GetSlideController(slideId);
