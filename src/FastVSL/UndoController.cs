@@ -100,7 +100,7 @@ namespace FastVSL
             var rerenderTimelineIsNeeded = false;
             // One call stops after the first group in which a delegate actually ran. Groups with
             // only null delegates are passed through within the same call.
-            while (CurrentPointer > 0 && !rerenderTimelineIsNeeded)
+            while ((CurrentPointer > 0 || _currentGroup != null) && !rerenderTimelineIsNeeded)
                 if (_currentGroup == null)
                 {
                     _currentGroup = _history[--CurrentPointer];

@@ -37,8 +37,10 @@ namespace FastVSL.SlideElements
 
         public void Initialize(WatermarkElement watermarkElement)
         {
-            // Listeners are added on every call and never removed here, so each call adds one more
-            // subscription.
+            // A listener left by an earlier call is removed first, so each element keeps one
+            // subscription however often it is selected.
+            SlidesManager.Instance.SelectedObject.MoveToEvent.RemoveListener(SelectableObjectMoves);
+            SlidesManager.Instance.SelectedObject.AlignmentSelectableObjectEvent.RemoveListener(SelectableObjectMoves);
             SlidesManager.Instance.SelectedObject.MoveToEvent.AddListener(SelectableObjectMoves);
             SlidesManager.Instance.SelectedObject.AlignmentSelectableObjectEvent.AddListener(SelectableObjectMoves);
 

@@ -132,7 +132,7 @@ namespace FastVSL.TextPanel
 
             // FindIndex yields -1 when no option matches, and that value is handed to the dropdown
             // unchanged.
-            this._fontsDropdown.value = this._fontsDropdown.options.FindIndex(option => option.text.Replace(" (UnityEngine.Font", string.Empty).Equals(properties.FontName, StringComparison.OrdinalIgnoreCase));
+            this._fontsDropdown.value = this._fontsDropdown.options.FindIndex(option => option.text.Replace(" (UnityEngine.Font)", string.Empty).Equals(properties.FontName, StringComparison.OrdinalIgnoreCase));
             this._fontsDropdown.RefreshShownValue();
 
             this._fontsSizeDropdown.value = this._fontsSizeDropdown.options.FindIndex(option => option.text.Equals(properties.FontSize + "px"));
