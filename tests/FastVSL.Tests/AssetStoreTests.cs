@@ -166,6 +166,8 @@ namespace FastVSL.Tests
             Presentation.Current.AudioManager.Import(new Uri(path), (description, error) => (audio, failure) = (description, error));
             Wait(() => audio != null || failure != null);
             Assert.Null(failure);
+            // A track whose audio left the library comes first; the menu skips it.
+            Presentation.Current.AudioTracks.Add(new AudioTrack("removed-audio", 9));
             Presentation.Current.AudioTracks.Add(new AudioTrack(audio.UniqueIdentifier, 9));
             SpeechToTextHost.Reset();
             if (clip != null) SpeechToTextHost.SetPhrases(audio.UniqueIdentifier + ".ogg", ("hello world", 1.0, 2.5), (clip, 6.2, 8.0));

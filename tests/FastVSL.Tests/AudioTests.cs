@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -120,7 +121,12 @@ namespace FastVSL.Tests
             {
                 Presentation project = NewProject();
                 string source = MakeAudio("tone.mp3", "sine=frequency=440:duration=12");
-                AudioTrack track = ImportTrack(project, source);
+                // On a system whose culture writes a comma as the decimal separator.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                AudioTrack track;
+                try { track = ImportTrack(project, source); }
+                finally { CultureInfo.CurrentCulture = culture; }
 
                 string md5 = "md5-" + Convert.ToHexString(MD5.HashData(File.ReadAllBytes(source))).ToLowerInvariant();
                 Assert.Equal(md5, track.AudioIdentifier);
@@ -162,6 +168,41 @@ namespace FastVSL.Tests
                 Engine.RunFrames(5);
                 Assert.Equal(0, project.AudioTracks.Count);
                 Assert.Empty(project.AudioManager.GetAllDescriptions());
+
+                // Without ffmpeg on the path the import reports its error.
+                string tone = MakeAudio("missing.mp3", "sine=duration=1");
+                string path = Environment.GetEnvironmentVariable("PATH");
+                Exception error = null;
+                try
+                {
+                    Environment.SetEnvironmentVariable("PATH", Application.temporaryCachePath);
+                    project.AudioManager.Import(new Uri(tone), (description, failure) => error = failure);
+                    Wait(() => error != null);
+                }
+                finally { Environment.SetEnvironmentVariable("PATH", path); }
+                Assert.Empty(project.AudioManager.GetAllDescriptions());
+            });
+        }
+
+        [Fact]
+        public void TwoFilesImportedAtOnceKeepTheirOwnAudio()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Presentation project = NewProject();
+                new GameObject("Info").AddComponent<AudioInfo>();
+                var panel = new GameObject("AddAudio").AddComponent<AddAudioPanel>().Set("_background", new GameObject("Bg"));
+                string shorter = MakeAudio("three.mp3", "sine=duration=3"), longer = MakeAudio("six.mp3", "sine=duration=6");
+                StandaloneFileBrowser.QueuePick(shorter);
+                panel.ImportAudioHandler();
+                StandaloneFileBrowser.QueuePick(longer);
+                panel.ImportAudioHandler();
+                Wait(() => project.AudioTracks.Count == 2);
+
+                float Duration(string file) => project.AudioTracks.Items
+                    .Single(t => t.AudioIdentifier == "md5-" + Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant()).Duration;
+                Assert.InRange(Duration(shorter), 2.9f, 3.1f);
+                Assert.InRange(Duration(longer), 5.9f, 6.1f);
             });
         }
 
@@ -311,8 +352,9 @@ namespace FastVSL.Tests
                     input.Set("_audioSource", micObject.AddComponent<AudioSource>());
                     micObject.SetActive(true);
                     var dropdown = Rect("Devices", 100).gameObject.AddComponent<Dropdown>();
+                    var window = new GameObject("Window");
                     MicrophonePanel panel = Make<MicrophonePanel>("Panel", out GameObject panelObject)
-                        .Set("_microphonesDropdown", dropdown).Set("_panel", new GameObject("Window"));
+                        .Set("_microphonesDropdown", dropdown).Set("_panel", window);
                     panelObject.SetActive(true);
                     var addAudio = new GameObject("AddAudio").AddComponent<AddAudioPanel>().Set("_background", new GameObject("Bg")).Set("_microphonePanel", panel);
 
@@ -321,6 +363,9 @@ namespace FastVSL.Tests
                     panel.OnMicrophoneChanged(1);
                     Engine.RunFrames(150);
                     Assert.Contains(0.5f, listener.Levels);
+                    // A pause before the stop adds nothing to the clip.
+                    input.PauseRecord();
+                    Engine.RunFrames(90);
                     Make<StartRecordAnimation>("Countdown", out GameObject countdown).Set("_text", Rect("Text", 10).gameObject.AddComponent<Text>());
                     countdown.SetActive(true);
                     panel.OpenRecordAudioPanel();
@@ -335,6 +380,12 @@ namespace FastVSL.Tests
 
                     panel.ShowWindow();
                     Assert.Equal(1, dropdown.value);
+
+                    // With no microphone, return closes the panel.
+                    MicrophoneHost.Devices = new string[0];
+                    panel.ShowWindow();
+                    panel.OnReturnKeyCode();
+                    Assert.False(window.activeSelf);
                 }
                 finally
                 {
@@ -487,6 +538,65 @@ namespace FastVSL.Tests
             });
         }
 
+        // The slide sounds panel with its row template, as the editor holds it, enabled.
+        private static SlidesSoundsManager SoundsPanel(out RectTransform content)
+        {
+            Make<SlidesSoundElement>("Row", out GameObject row)
+                .Set("_title", Rect("Title", 10).gameObject.AddComponent<Text>()).Set("_presenteceToggle", Rect("Use", 10).gameObject.AddComponent<Toggle>())
+                .Set("_playToggle", Rect("Play", 10).gameObject.AddComponent<Toggle>()).Set("_playIcon", Rect("Icon", 10).gameObject.AddComponent<Image>());
+            content = Rect("Sounds", 100);
+            var panel = new GameObject("SoundsPanel", typeof(RectTransform), typeof(LayoutElement));
+            panel.SetActive(false);
+            var sounds = panel.AddComponent<SlidesSoundsManager>().Set("_audioSource", panel.AddComponent<AudioSource>())
+                .Set("_accordionElement", Rect("Accordion", 10).gameObject.AddComponent<AccordionElement>())
+                .Set("_content", content).Set("_elementPrefab", row).Set("_volumeSlider", Rect("Volume", 10).gameObject.AddComponent<Slider>());
+            panel.SetActive(true);
+            return sounds;
+        }
+
+        [Fact]
+        public void ASlidesSoundAddedToTheLibraryKeepsItsOneRow()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                typeof(GlobalAudioManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                Presentation project = NewProject();
+                string ding = MakeAudio("ding.wav", "sine=frequency=880:duration=1");
+                AudioFileDescription sound = null;
+                project.AudioManager.Import(new Uri(ding), (description, error) => sound = description);
+                Wait(() => sound != null);
+                SlidesManager.Instance.SelectedSlideData.TransitionAudioId = sound.UniqueIdentifier;
+                SlidesSoundsManager sounds = SoundsPanel(out RectTransform content);
+                Assert.Equal(1, content.childCount);
+
+                StandaloneFileBrowser.QueuePick(ding);
+                sounds.LoadSound();
+                Wait(() => GlobalAudioManager.Instance.GetAllDescriptions().Any());
+                Engine.RunFrames(2);
+                Assert.Equal(1, content.childCount);
+            });
+        }
+
+        [Fact]
+        public void AClipThatFailedToLoadIsLoadedWhenAskedAgain()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Presentation project = NewProject();
+                var late = new AudioFileDescription { UniqueIdentifier = Guid.NewGuid().ToString("N"), Name = "late" };
+                project.AudioManager.Add(late);
+                bool failed = false;
+                CommonAudioManager.LoadStream(late, item => failed = item.Clip == null);
+                Wait(() => failed);
+
+                Directory.CreateDirectory(Path.GetDirectoryName(project.AudioManager.GetPath(late)));
+                File.Copy(MakeAudio("late.wav", "sine=duration=1"), project.AudioManager.GetPath(late));
+                AudioClip clip = null;
+                CommonAudioManager.LoadStream(late, item => clip = item.Clip);
+                Wait(() => clip != null);
+            });
+        }
+
         [Fact]
         public void SlideTransitionSoundAndSoundsVolumeAreSetUndoably()
         {
@@ -496,17 +606,8 @@ namespace FastVSL.Tests
                 Presentation project = NewProject();
                 Make<AudioController>("Audio", out GameObject audio).Set("_audioSource", audio.AddComponent<AudioSource>());
                 audio.SetActive(true);
-                Make<SlidesSoundElement>("Row", out GameObject row)
-                    .Set("_title", Rect("Title", 10).gameObject.AddComponent<Text>()).Set("_presenteceToggle", Rect("Use", 10).gameObject.AddComponent<Toggle>())
-                    .Set("_playToggle", Rect("Play", 10).gameObject.AddComponent<Toggle>()).Set("_playIcon", Rect("Icon", 10).gameObject.AddComponent<Image>());
-                var volume = Rect("Volume", 10).gameObject.AddComponent<Slider>();
-                var content = Rect("Sounds", 100);
-                var panel = new GameObject("SoundsPanel", typeof(RectTransform), typeof(LayoutElement));
-                panel.SetActive(false);
-                var sounds = panel.AddComponent<SlidesSoundsManager>().Set("_audioSource", panel.AddComponent<AudioSource>())
-                    .Set("_accordionElement", Rect("Accordion", 10).gameObject.AddComponent<AccordionElement>())
-                    .Set("_content", content).Set("_elementPrefab", row).Set("_volumeSlider", volume);
-                panel.SetActive(true);
+                SlidesSoundsManager sounds = SoundsPanel(out RectTransform content);
+                var volume = (Slider)sounds.Get("_volumeSlider");
 
                 StandaloneFileBrowser.QueuePick(MakeAudio("ding.wav", "sine=frequency=880:duration=1"));
                 sounds.LoadSound();

@@ -123,6 +123,9 @@ namespace FastVSL.Audio
             // so the current volume is the redo value and the value saved at drag start is the
             // undo value.
             var newVolume = CurrentAudioTrack.Volume;
+            // Copied into a local so this undo keeps its own drag's start value after later drags
+            // overwrite the field.
+            var oldVolume = _backupVolumeValue;
             var redoAction = new UnityEngine.Events.UnityAction(() =>
             {
                 CurrentAudioTrack.Volume = newVolume;
@@ -133,9 +136,9 @@ namespace FastVSL.Audio
             // been assigned.
             UndoController.Singleton.Add(() =>
             {
-                CurrentAudioTrack.Volume = _backupVolumeValue;
-                AudioBarItem.AudioSource.volume = _backupVolumeValue;
-                _volumeSlider.value = _backupVolumeValue;
+                CurrentAudioTrack.Volume = oldVolume;
+                AudioBarItem.AudioSource.volume = oldVolume;
+                _volumeSlider.value = oldVolume;
             } , redoAction);
         }
 
@@ -207,10 +210,6 @@ namespace FastVSL.Audio
         /// <returns>The audio bar coroutine.</returns>
         private IEnumerator DestroyAudioBarCoroutine()
         {
-            // Destroy is deferred to the end of the frame, so the coroutine still runs to the end
-            // after this call.
-            Destroy(gameObject);
-
             if (AudioBarItem)
             {
                 // The bar's parent object is destroyed, not just the bar, so its whole container
@@ -226,6 +225,10 @@ namespace FastVSL.Audio
             {
                 _audioBarParent.localPosition = Vector3.zero;
             }
+
+            // The cell is destroyed last: destroying it stops this coroutine, so the reset above
+            // must run first.
+            Destroy(gameObject);
 
             yield return null;
         }

@@ -128,13 +128,28 @@ namespace FastVSL.Audio
 			yield return null;
 
 			// The old output is deleted first, so a failed run leaves no earlier file at that
-			// path.
-			if (File.Exists(finalAudioPath))
+			// path. A failure to delete it or to start ffmpeg is reported through the callback.
+			Exception failure = null;
+			try
 			{
-				File.Delete(finalAudioPath);
+				if (File.Exists(finalAudioPath))
+				{
+					File.Delete(finalAudioPath);
+				}
+
+				ffmpegProcess.Start();
+			}
+			catch (Exception exception)
+			{
+				failure = exception;
 			}
 
-			ffmpegProcess.Start();
+			if (failure != null)
+			{
+				yield return CallInMainThread(false, failure.Message, callback).ThreadSafeRunOnSchedule(StandardSchedulers.coroutineScheduler);
+				yield break;
+			}
+
 			while (!ffmpegProcess.HasExited)
 			{
 				yield return new WaitForSeconds(0.1f);

@@ -70,15 +70,16 @@ namespace FastVSL.Audio
 					}
 					else
 					{
-						// Every conversion writes to this one fixed temporary path, which
-						// ImportOgg then copies into RootPath.
-						var convertedUri = new Uri(Path.Combine(Path.GetTempPath(), "converted_file" + CommonAudioManager.DEFAULT_AUDIO_EXT));
+						// Each conversion writes to a temporary path of its own, which ImportOgg
+						// then copies into RootPath, so imports at the same time keep their files apart.
+						var convertedUri = new Uri(Path.Combine(Path.GetTempPath(), "converted_file_" + Guid.NewGuid().ToString("N") + CommonAudioManager.DEFAULT_AUDIO_EXT));
 						AudioConverter.Instance.Convert(driveLetter, WWW.UnEscapeURL(convertedUri.AbsolutePath),
 							(result, value) =>
 							{
 								if (result)
 								{
 									ImportOgg(uid, convertedUri, operationResult, name);
+									File.Delete(WWW.UnEscapeURL(convertedUri.AbsolutePath));
 								}
 								else
 								{

@@ -46,8 +46,8 @@ namespace FastVSL.Audio
 				          ? "Stream" + description.UniqueIdentifier
 				          : description.UniqueIdentifier;
 			// Proxies are only ever added here, so a loaded clip stays cached for the life of the
-			// instance.
-			if (_audioProxies.ContainsKey(key))
+			// instance; a proxy whose load failed is replaced by a new load.
+			if (_audioProxies.ContainsKey(key) && !_audioProxies[key].IsFailed)
 			{
 				_audioProxies[key].Subscribe(result);
 			}
@@ -56,7 +56,7 @@ namespace FastVSL.Audio
 				var path = GetPath(description);
 				var proxy = new AudioProxy(description, new Uri(path), _scheduler);
 				proxy.Subscribe(result);
-				_audioProxies.Add(key, proxy);
+				_audioProxies[key] = proxy;
 				proxy.CreateTask(isLoadStream).ThreadSafeRunOnSchedule(_scheduler);
 			}
 		}
@@ -82,6 +82,8 @@ namespace FastVSL.Audio
 
 			[CanBeNull]
 			private Action<AudioItem> _subscription;
+
+			public bool IsFailed { get; private set; }
 
 			public AudioProxy([NotNull]AudioFileDescription description, [NotNull]Uri uri, [NotNull]IRunner scheduler)
 			{
@@ -114,7 +116,11 @@ namespace FastVSL.Audio
 						_audioItem.Clip = www.GetAudioClip(false, isLoadStream);
 						_audioItem.Clip.name = _audioItem.AudioDescription.Name;
 						CallInMainThread().ThreadSafeRunOnSchedule(_scheduler);
-					}, errorMessage => CallInMainThread().ThreadSafeRunOnSchedule(StandardSchedulers.multiThreadScheduler));
+					}, errorMessage =>
+					{
+						IsFailed = true;
+						CallInMainThread().ThreadSafeRunOnSchedule(StandardSchedulers.multiThreadScheduler);
+					});
 			}
 
 			private IEnumerator CallInMainThread()

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace FastVSL.Audio
 {
@@ -15,7 +16,7 @@ namespace FastVSL.Audio
 		public void ParseData(string info)
 		{
 			string durationStr = GetKeyValue(info, DURATION_KEY);
-			float.TryParse(durationStr, out Duration);
+			float.TryParse(durationStr, NumberStyles.Float, CultureInfo.InvariantCulture, out Duration);
 
 			GetKeyValue(info, CODEC_NAME_KEY);
 		}

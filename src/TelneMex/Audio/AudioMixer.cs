@@ -110,7 +110,7 @@ namespace FastVSL.Audio
 
 		/// <summary>
 		/// Runs ffmpeg once and collects its stdout and stderr into one log. The process gets up to
-		/// 30 seconds, and each stream gets another 30 seconds to close.
+		/// 30 seconds, then it is killed, and each stream gets another 30 seconds to close.
 		/// </summary>
 		private void StartProcess(string opt)
 		{
@@ -173,6 +173,10 @@ namespace FastVSL.Audio
 					else
 					{
 						UnityEngine.Debug.LogWarning("AudioMixer: timed out.");
+						// Killed so it writes no more into a file the next step reads, and its
+						// streams close at once.
+						process.Kill();
+						process.WaitForExit();
 					}
 
 					string output = outputBuilder.ToString();

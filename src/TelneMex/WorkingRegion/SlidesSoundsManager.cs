@@ -53,7 +53,14 @@ namespace FastVSL.WorkingRegion
 		{
 			// Listener callbacks may arrive off the main thread, and Unity objects may only be
 			// created on it.
-			TaskUtil.RunInMainThread( () => AddSoundToList( audioDesc ) );
+			// A sound already listed from the presentation's manager keeps its row.
+			TaskUtil.RunInMainThread( () =>
+			{
+				if( GetAudioById( audioDesc.UniqueIdentifier ) == null )
+				{
+					AddSoundToList( audioDesc );
+				}
+			} );
 		}
 
 		public void DidRemove( IAudioManager manager, AudioFileDescription audioDesc )

@@ -183,15 +183,15 @@ namespace FastVSL.Audio.Record
 		/// </summary>
 		public void StopRecord()
 		{
-			IsPaused = false;
 			if (_visualizer != null)
 			{
 				_visualizer.enabled = true;
 			}
 			// The timer is stopped before the final Record so the last partial second is captured
-			// once.
+			// once. A paused recording was flushed at the pause, so the final Record reads nothing.
 			CancelInvoke("Record");
 			Record();
+			IsPaused = false;
 
 			Microphone.End(_microphone);
 			MicrophoneSource.Stop();

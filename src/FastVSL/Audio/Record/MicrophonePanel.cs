@@ -74,6 +74,12 @@ namespace FastVSL.Audio.Record
 
 		private void SaveSelectedMicrophone()
 		{
+			// With no devices there is nothing to save.
+			if (_devices == null || _devices.Count == 0)
+			{
+				return;
+			}
+
 			_microphoneStorage.CurrentMicrophoneName = _devices[_microphonesDropdown.value];
 		}
 

@@ -102,7 +102,9 @@ namespace FastVSL.UI.AutoSpeechRecognition
 		[UsedImplicitly]
 		public void Process()
 		{
-			var track = Presentation.Current.AudioTracks[_audioTrackMenu.value];
+			// The menu lists only the tracks that have an audio description, so its index counts
+			// those tracks alone.
+			var track = Presentation.Current.AudioTracks.Items.Where(item => Presentation.Current.AudioManager.GetAudioDescription(item.AudioIdentifier) != null).ElementAt(_audioTrackMenu.value);
 			var audioData = Presentation.Current.AudioManager.GetAudioDescription(track.AudioIdentifier);
 
 			if (audioData == null)
