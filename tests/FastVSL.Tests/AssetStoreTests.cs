@@ -206,6 +206,9 @@ namespace FastVSL.Tests
                     Wait(() => UnityEngine.Object.FindObjectOfType<Alert>() != null);
                     Assert.Contains(UnityEngine.Object.FindObjectOfType<Alert>().GetComponentsInChildren<Text>(), t => t.text.StartsWith("Recognition response empty"));
                     Assert.All(slides, slide => Assert.True(slide.IsOnTimeline));
+                    // With no audio track, Process recognizes nothing.
+                    foreach (AudioTrack track in Presentation.Current.AudioTracks.Items.ToList()) Presentation.Current.AudioTracks.Remove(track);
+                    settings.Process();
                     return;
                 }
                 Wait(() => !slides[1].IsOnTimeline);

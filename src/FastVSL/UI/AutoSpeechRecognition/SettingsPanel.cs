@@ -103,9 +103,9 @@ namespace FastVSL.UI.AutoSpeechRecognition
 		public void Process()
 		{
 			// The menu lists only the tracks that have an audio description, so its index counts
-			// those tracks alone.
-			var track = Presentation.Current.AudioTracks.Items.Where(item => Presentation.Current.AudioManager.GetAudioDescription(item.AudioIdentifier) != null).ElementAt(_audioTrackMenu.value);
-			var audioData = Presentation.Current.AudioManager.GetAudioDescription(track.AudioIdentifier);
+			// those tracks alone; with none listed there is nothing to recognize.
+			var track = Presentation.Current.AudioTracks.Items.Where(item => Presentation.Current.AudioManager.GetAudioDescription(item.AudioIdentifier) != null).ElementAtOrDefault(_audioTrackMenu.value);
+			var audioData = track == null ? null : Presentation.Current.AudioManager.GetAudioDescription(track.AudioIdentifier);
 
 			if (audioData == null)
             {
