@@ -166,6 +166,8 @@ namespace FastVSL.Tests
             Presentation.Current.AudioManager.Import(new Uri(path), (description, error) => (audio, failure) = (description, error));
             Wait(() => audio != null || failure != null);
             Assert.Null(failure);
+            // A track whose audio left the library comes first; the menu skips it.
+            Presentation.Current.AudioTracks.Add(new AudioTrack("removed-audio", 9));
             Presentation.Current.AudioTracks.Add(new AudioTrack(audio.UniqueIdentifier, 9));
             SpeechToTextHost.Reset();
             if (clip != null) SpeechToTextHost.SetPhrases(audio.UniqueIdentifier + ".ogg", ("hello world", 1.0, 2.5), (clip, 6.2, 8.0));
@@ -204,6 +206,9 @@ namespace FastVSL.Tests
                     Wait(() => UnityEngine.Object.FindObjectOfType<Alert>() != null);
                     Assert.Contains(UnityEngine.Object.FindObjectOfType<Alert>().GetComponentsInChildren<Text>(), t => t.text.StartsWith("Recognition response empty"));
                     Assert.All(slides, slide => Assert.True(slide.IsOnTimeline));
+                    // With no audio track, Process recognizes nothing.
+                    foreach (AudioTrack track in Presentation.Current.AudioTracks.Items.ToList()) Presentation.Current.AudioTracks.Remove(track);
+                    settings.Process();
                     return;
                 }
                 Wait(() => !slides[1].IsOnTimeline);
