@@ -85,11 +85,12 @@ namespace FastVSL {
 			}
 
 			/// <summary>
-			/// A lock never disposed still releases here once collected, so the cap returns
-			/// eventually rather than staying lifted forever.
+			/// A lock never disposed still releases once collected, so the cap returns
+			/// eventually rather than staying lifted forever. The release runs on the main thread,
+			/// as the engine API and the count need.
 			/// </summary>
 			~IdleLock() {
-				ReleaseUnmanagedResources();
+				Utils.TaskUtil.RunSafeInMainThread(ReleaseUnmanagedResources);
 			}
 		}
 

@@ -137,6 +137,30 @@ namespace FastVSL.Tests
         }
 
         [Fact]
+        public void LoadingAProjectRemovesItsOwnUnusedAudioAndNoOtherProjects()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                // A project without slides, as the editor saves it.
+                var project = new Presentation(Guid.NewGuid().ToString());
+                Presentation.SetCurrentPresentation(project);
+                new GameObject("Slides").AddComponent<SlidesManager>();
+                project.AudioManager.Add(new AudioFileDescription { UniqueIdentifier = "unused", Name = "unused" });
+                project.Save(false);
+
+                // Another project is the current one while this one is loaded.
+                var other = new Presentation(Guid.NewGuid().ToString());
+                Presentation.SetCurrentPresentation(other);
+                other.AudioManager.Add(new AudioFileDescription { UniqueIdentifier = "other", Name = "other" });
+                var reopened = new Presentation(project.Id);
+                reopened.SetSlidesManager(new GameObject("Slides2").AddComponent<SlidesManager>());
+                reopened.Load();
+                Assert.Empty(reopened.AudioManager.GetAllDescriptions());
+                Assert.Equal(new[] { "other" }, other.AudioManager.GetAllDescriptions().Select(d => d.UniqueIdentifier));
+            });
+        }
+
+        [Fact]
         public void FilesThatAreNotAudioAddNoTrack()
         {
             SceneHelper.OnMainThread(() =>

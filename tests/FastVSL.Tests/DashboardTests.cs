@@ -296,6 +296,13 @@ namespace FastVSL.Tests
                 Assert.Contains("Failed to import presentation.", Alerted());
                 Assert.Single(Library());
                 Assert.Single(scene.Cells(1));
+
+                // A picked file that is gone by the time of the import is refused the same way.
+                File.Delete(archive);
+                StandaloneFileBrowser.QueuePick(archive);
+                scene.Import.onClick.Invoke();
+                Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Alert>().Count(a => a.GetComponentsInChildren<Text>().Any(t => t.text == "Failed to import presentation.")));
+                Assert.Single(Library());
             });
         }
 

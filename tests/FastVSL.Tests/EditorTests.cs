@@ -187,6 +187,19 @@ namespace FastVSL.Tests
                 Assert.Empty(Engine.Log.Where(l => l.Contains("Exception")));
             });
         }
+        [Fact]
+        public void AProjectSavedWithoutSlidesOpensAgain()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                string id = Guid.NewGuid().ToString();
+                NewPresentation(id);
+                BuildEditor();
+                Editor reloaded = SaveAndReload(id);
+                Assert.Empty(Order(reloaded.Manager));
+            });
+        }
+
         private static void Pointer(Editor e, string what, float x, float y, int clicks = 1) =>
             e.RenderCanvas.GetType().GetMethod(what).Invoke(e.RenderCanvas, new object[] { new Vector2(x / 1280, y / 720), new PointerEventData(EventSystem.current) { clickCount = clicks } });
 

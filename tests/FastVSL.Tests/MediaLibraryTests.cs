@@ -211,6 +211,25 @@ namespace FastVSL.Tests
         }
 
         [Fact]
+        public void ALargeImageGetsAScaledThumbnailAndTheRenderTargetIsGivenBack()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Library l = BuildLibrary();
+                l.Controller.ShowWindow();
+                Engine.Step();
+                l.LocalTab.isOn = true;
+                RenderTexture target = RenderTexture.active;
+                Import(l, ImageFile("wide.png", 512, 288, Color.green));
+                Wait(() => Loaded(l.Cells(l.Local), 1));
+                string id = l.Cells(l.Local).Single().ElementId;
+                var metadata = Configuration.MainStorage.Get<MediaLibraryLocalImagesManager.ImageMetadata>(id);
+                Assert.Equal(256, Configuration.MainStorage.Get<Texture2D>(metadata.ThumbnailId).width);
+                Assert.Same(target, RenderTexture.active);
+            });
+        }
+
+        [Fact]
         public void PixabaySearchListsTheTaggedMatchesAndInsertsTheChosenImage()
         {
             SceneHelper.OnMainThread(() => WithPixabay(server =>

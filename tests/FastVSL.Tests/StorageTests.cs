@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using FastVSL.Core.Data;
 using FastVSL.Core.Data.Containers;
 using FastVSL.Internationalization;
 using FastVSL.Models;
+using FastVSL.Utils;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -41,6 +43,8 @@ namespace FastVSL.Tests
                 IContainer first = new FileSystemContainer(folder);
                 first.Put(new FileUploadStatus { Name = "clip.mp4", TotalBytes = 42 }, "upload-1");
                 first.Put(new FileUploadStatus { Name = "other.mp4" }, "upload-2");
+                first.Put(new FileUploadStatus { Name = "clip.mov" }, "clip.mov");
+                first.Put(new FileUploadStatus { Name = "clip.mp4" }, "clip.mp4");
                 var texture = new Texture2D(3, 2);
                 texture.SetPixel(1, 1, Color.red);
                 texture.Apply();
@@ -53,12 +57,79 @@ namespace FastVSL.Tests
                 var image = second.Get<Texture2D>("thumb");
                 Assert.Equal(3, image.width);
                 Assert.Equal(Color.red, image.GetPixel(1, 1));
-                Assert.Equal(new[] { "upload-1", "upload-2" }, second.Query<FileUploadStatus>().OrderBy(k => k));
+                Assert.Equal(new[] { "clip.mov", "clip.mp4", "upload-1", "upload-2" }, second.Query<FileUploadStatus>().OrderBy(k => k));
+                Assert.Equal("clip.mov", second.Get<FileUploadStatus>("clip.mov").Name);
+                // Read as a base type, as a copy of linked resources reads it.
+                Assert.Equal("other.mp4", ((FileUploadStatus)second.Get<string, object>("upload-2", typeof(FileUploadStatus))).Name);
 
                 second.Remove<FileUploadStatus>("upload-1");
                 Assert.False(new FileSystemContainer(folder).Contains<FileUploadStatus>("upload-1"));
-                Assert.Equal(new[] { "upload-2" }, new FileSystemContainer(folder).Query<FileUploadStatus>());
+                Assert.Equal(new[] { "clip.mov", "clip.mp4", "upload-2" }, new FileSystemContainer(folder).Query<FileUploadStatus>().OrderBy(k => k));
+
+                IContainer defaults = new ImmutableFileSystemContainer(folder);
+                Assert.Throws<NotSupportedException>(() => defaults.ClearAll());
+                Assert.Equal("other.mp4", defaults.Get<FileUploadStatus>("upload-2").Name);
             });
+        }
+
+        [Fact]
+        public void ZipContainerArchivesChangesMadeJustBeforeItIsDisposed()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                Directory.CreateDirectory(Application.persistentDataPath);
+                var zip = new Uri(Path.Combine(Application.persistentDataPath, "bundle.zip"));
+                using (var container = new ZipContainer(zip))
+                {
+                    container.Put(new FileUploadStatus { Name = "clip.mp4" }, "upload-1");
+                }
+                using (var reopened = new ZipContainer(zip))
+                {
+                    Assert.Equal("clip.mp4", reopened.Get<FileUploadStatus>("upload-1").Name);
+                }
+            });
+        }
+
+        [Fact]
+        public void MainThreadWorkThatThrowsFailsTheWaitingThreadInsteadOfBlockingIt()
+        {
+            SceneHelper.OnMainThread(() =>
+            {
+                var caught = new Exception[2];
+                var worker = new Thread(() =>
+                {
+                    try { TaskUtil.InvokeInMainThread<int>(() => throw new InvalidOperationException("function")); }
+                    catch (Exception e) { caught[0] = e; }
+                    try { TaskUtil.InvokeInMainThread(() => throw new InvalidOperationException("action")); }
+                    catch (Exception e) { caught[1] = e; }
+                }) { IsBackground = true };
+                worker.Start();
+                SceneHelper.Wait(() => !worker.IsAlive);
+                Assert.Equal(new[] { "function", "action" }, caught.Select(e => e?.Message));
+            });
+        }
+
+        [Fact]
+        public void IdsHashedOnSeveralThreadsAtOnceAreRight()
+        {
+            byte[][] images = Enumerable.Range(1, 4).Select(i => Enumerable.Repeat((byte)i, 100000).ToArray()).ToArray();
+            string[] expected = images.Select(b => Convert.ToHexString(MD5.HashData(b)).ToLowerInvariant()).ToArray();
+            int wrong = 0;
+            Thread[] workers = Enumerable.Range(0, 4).Select(i => new Thread(() =>
+            {
+                for (int n = 0; n < 100; n++)
+                {
+                    try
+                    {
+                        string id = i % 2 == 0 ? images[i].ComputeObjectId() : new MemoryStream(images[i]).ComputeObjectId();
+                        if (id != (i % 2 == 0 ? "" : "md5-") + expected[i]) Interlocked.Increment(ref wrong);
+                    }
+                    catch (Exception) { Interlocked.Increment(ref wrong); }
+                }
+            })).ToArray();
+            foreach (Thread worker in workers) worker.Start();
+            foreach (Thread worker in workers) worker.Join();
+            Assert.Equal(0, wrong);
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace FastVSL.Internationalization
 				return ret;
 			}
 
-			bool quoted = data[0] == '\"' && data[data.Length - 1] == '\"';
+			bool quoted = ret[0] == '\"' && ret[ret.Length - 1] == '\"';
 			return !quoted ? ret : ret.Substring(1, ret.Length - 2);
 		}
 

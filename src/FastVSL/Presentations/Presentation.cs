@@ -342,8 +342,9 @@ namespace FastVSL.Presentations
 
             _slidesManager.Collection.PushBack(slides);
 
-            _slidesManager.SetSelectedSlideIdentifier(slides[0].Id);
-            Presentation.Current.RemoveUnusedAudio();
+            if (slides.Length > 0)
+                _slidesManager.SetSelectedSlideIdentifier(slides[0].Id);
+            RemoveUnusedAudio();
         }
 
         private static SlideData CreateSlide(object rootObject)

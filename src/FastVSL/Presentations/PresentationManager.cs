@@ -37,9 +37,11 @@ namespace FastVSL.Presentations
             string presentationId = Guid.NewGuid().ToString();
 
             FileInfo archive = new FileInfo(packFilePath);
-            using (FileStream archiveStream = archive.OpenRead())
+            // Opening the file is inside the try, so a missing or unreadable file also ends in
+            // failCallback.
+            try
             {
-                try
+                using (FileStream archiveStream = archive.OpenRead())
                 {
                     string rootPath = GetPresentationRootPath(presentationId);
 
@@ -62,14 +64,14 @@ namespace FastVSL.Presentations
                     TarReader reader = new TarReader(archiveStream);
                     reader.ReadToEnd(rootPath);
                 }
-                catch (Exception exception)
-                {
-                    Debug.LogException(exception);
+            }
+            catch (Exception exception)
+            {
+                Debug.LogException(exception);
 
-                    failCallback("Failed to import presentation.");
+                failCallback("Failed to import presentation.");
 
-                    return;
-                }
+                return;
             }
 
             // Registration happens only after extraction succeeded, so a failed import never

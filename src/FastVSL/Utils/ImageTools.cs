@@ -80,7 +80,7 @@ namespace FastVSL.Utils
             }
             else
             {
-                container.Put(texture.GenarateThumbrail(), thumbnailId);
+                container.Put(thumbrail, thumbnailId);
             }
         }
 
@@ -122,13 +122,16 @@ namespace FastVSL.Utils
             FilterMode mode = FilterMode.Bilinear)
         {
             var texR = new Rect(0f, 0f, width, height);
-            GpuScaleTexture(texture, width, height, mode);
+            var previous = RenderTexture.active;
+            var tmp = GpuScaleTexture(texture, width, height, mode);
 
             var result = new Texture2D(width, height);
             // Reads from the active render target set by GpuScaleTexture, so that call must come
-            // first.
+            // first. The target is then given back and the temporary render texture destroyed.
             result.ReadPixels(texR, 0, 0, true);
             result.Apply(true);
+            RenderTexture.active = previous;
+            UnityEngine.Object.Destroy(tmp);
 
             return result;
         }
@@ -139,7 +142,7 @@ namespace FastVSL.Utils
             File.WriteAllBytes(filePath, bytes);
         }
 
-        private static void GpuScaleTexture(Texture2D src, int width, int height, FilterMode fmode)
+        private static RenderTexture GpuScaleTexture(Texture2D src, int width, int height, FilterMode fmode)
         {
             src.filterMode = fmode;
             src.Apply(true);
@@ -152,6 +155,7 @@ namespace FastVSL.Utils
             GL.LoadPixelMatrix(0, 1, 1, 0);
             GL.Clear(true, true, new Color(0f, 0f, 0f, 0f));
             Graphics.DrawTexture(new Rect(0, 0, 1.0f, 1.0f), src);
+            return tmp;
         }
         
         public static Texture2D CreateTexture(Color32 color, int width = 1, int height = 1)

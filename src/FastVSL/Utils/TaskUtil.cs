@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using JetBrains.Annotations;
 using Svelto.Tasks;
@@ -62,35 +63,43 @@ namespace FastVSL.Utils
 
 		/// <summary>
 		/// Blocks the calling thread until the update scheduler has run the function and signalled
-		/// the event; default(T) is returned only if the function itself returns it.
+		/// the event; default(T) is returned only if the function itself returns it. An exception
+		/// of the function is thrown again on the calling thread.
 		/// </summary>
 		public static T InvokeInMainThread<T>([NotNull] Func<T> function)
 		{
 			T ret = default(T);
+			Exception error = null;
 			AutoResetEvent autoEvent = new AutoResetEvent(false);
 
 			CreateEnumerator(() =>
 				             {
-					             ret = function();
-					             autoEvent.Set();
+					             try { ret = function(); }
+					             catch (Exception ex) { error = ex; }
+					             finally { autoEvent.Set(); }
 				             })
 				             .ThreadSafeRunOnSchedule(StandardSchedulers.updateScheduler);
 
-			// Waits here until the scheduled lambda has assigned ret and called Set.
+			// Waits here until the scheduled lambda has assigned ret or error and called Set.
 			autoEvent.WaitOne();
+			if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
 			return ret;
 		}
 
 		public static void InvokeInMainThread([NotNull] Action function)
 		{
+			Exception error = null;
 			AutoResetEvent autoEvent = new AutoResetEvent(false);
 
 			CreateEnumerator(() =>
 				             {
-					             function(); autoEvent.Set();
+					             try { function(); }
+					             catch (Exception ex) { error = ex; }
+					             finally { autoEvent.Set(); }
 				             }).ThreadSafeRunOnSchedule(StandardSchedulers.updateScheduler);
 
 			autoEvent.WaitOne();
+			if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
 		}
 	}
 }

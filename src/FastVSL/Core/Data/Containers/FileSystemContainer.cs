@@ -59,9 +59,9 @@ namespace FastVSL.Core.Data.Containers
             string prefferedExtension = formatter.GetPreferredExtension(type);
             if (prefferedExtension != null)
             {
-                // ChangeExtension replaces anything after the last dot. Key "42" becomes "42.xml",
-                // but keys "a.b" and "a.c" both become "a.xml" and share one file.
-                keyString = Path.ChangeExtension(keyString, prefferedExtension);
+                // The extension is appended, so key "42" becomes "42.xml" and keys "a.b" and "a.c"
+                // keep files of their own, "a.b.xml" and "a.c.xml".
+                keyString = keyString + "." + prefferedExtension;
             }
             // The layout is <_path>/<type folder>/<key>.<ext>. For example, key 42 of type Foo.Bar
             // with the XML formatter maps to <_path>/Foo.Bar/42.xml.

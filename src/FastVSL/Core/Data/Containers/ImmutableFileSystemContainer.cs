@@ -50,6 +50,15 @@ namespace FastVSL.Core.Data.Containers
             // notification is sent.
             throw new NotSupportedException("Operation 'Remove' isn't for immutable containers.");
         }
+
+        //------------------------------------------------------------------------------
+        /// <inheritdoc />
+        //------------------------------------------------------------------------------
+        public override void ClearAll()
+        {
+            // Always throws before the cache or the directory is touched.
+            throw new NotSupportedException("Operation 'ClearAll' isn't for immutable containers.");
+        }
         #endregion
     } //End of class
     #endregion

@@ -178,8 +178,17 @@ namespace FastVSL.Core.Data.Containers
             {
                 if (Directory.Exists(_tempDirectory))
                 {
-                    // Changes not yet archived are lost with the working directory. Errors are
-                    // logged rather than thrown, because this also runs from the finalizer.
+                    // A newer revision makes pending archive requests skip, and the changes are
+                    // archived here before the working directory goes. Errors are logged rather
+                    // than thrown, because this also runs from the finalizer.
+                    _revisionMutex.WaitOne();
+                    bool changed = _revisionNumber != 0;
+                    ++_revisionNumber;
+                    _revisionMutex.ReleaseMutex();
+                    if (changed)
+                    {
+                        DoZip(_tempDirectory, WWW.UnEscapeURL(_zipFile.AbsolutePath));
+                    }
                     Directory.Delete(_tempDirectory, true);
                 }
             }

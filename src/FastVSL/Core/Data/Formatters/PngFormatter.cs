@@ -58,8 +58,8 @@ namespace FastVSL.Core.Data.Formatters
         private const string _ERROR_MESSAGE_FORMAT = "PngFormatter can serialize/deserialize only 'UnityEngine.Texture2D' objects, but got '{0}'";
 
         /// <summary>
-        /// LoadImage treats a decoded width or height equal to this as failure. For example, both
-        /// 8x100 and 100x8 images are rejected.
+        /// LoadImage treats a decoded texture of this width and height as failure. For example,
+        /// 8x8 is rejected, but 8x100 and 100x8 images are kept.
         /// </summary>
         private const int _DUMMY_TEXTURE_SIZE = 8;
         /// <summary>
@@ -184,7 +184,7 @@ namespace FastVSL.Core.Data.Formatters
                     // the image.
                     texture = new Texture2D(2, 2); // any size, to be replaced by image size
                     if (texture.LoadImage(data) &&
-                        (texture.width != _DUMMY_TEXTURE_SIZE) && (texture.height != _DUMMY_TEXTURE_SIZE))
+                        !((texture.width == _DUMMY_TEXTURE_SIZE) && (texture.height == _DUMMY_TEXTURE_SIZE)))
                     {
                         return; // success
                     }
