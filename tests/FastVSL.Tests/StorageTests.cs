@@ -86,6 +86,11 @@ namespace FastVSL.Tests
                 using (var reopened = new ZipContainer(zip))
                 {
                     Assert.Equal("clip.mp4", reopened.Get<FileUploadStatus>("upload-1").Name);
+                    reopened.ClearAll();
+                }
+                using (var cleared = new ZipContainer(zip))
+                {
+                    Assert.Empty(cleared.Query<FileUploadStatus>());
                 }
             });
         }

@@ -122,6 +122,9 @@ namespace FastVSL.Core.Data.Containers
         public void ClearAll()
         {
             _innerContainer.ClearAll();
+            // The inner container deletes its whole directory; the working copy stays, empty, so
+            // that the archive can be made from it.
+            Directory.CreateDirectory(_tempDirectory);
 
             //Asynchronly clean archive here
             ScheduleArchivation();
