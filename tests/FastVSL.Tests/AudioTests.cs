@@ -43,6 +43,9 @@ namespace FastVSL.Tests
             return path;
         }
 
+        // The id the library gives an imported file: the md5 of its content.
+        private static string AudioId(string file) => "md5-" + Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
+
         // A project with one 10 s slide (or none yet), as the editor holds it.
         private static Presentation NewProject(bool withSlide = true)
         {
@@ -129,7 +132,7 @@ namespace FastVSL.Tests
                 try { track = ImportTrack(project, source); }
                 finally { CultureInfo.CurrentCulture = culture; }
 
-                string md5 = "md5-" + Convert.ToHexString(MD5.HashData(File.ReadAllBytes(source))).ToLowerInvariant();
+                string md5 = AudioId(source);
                 Assert.Equal(md5, track.AudioIdentifier);
                 string stored = project.AudioManager.GetPath(project.AudioManager.GetAudioDescription(md5));
                 Assert.Equal(Path.Combine(PresentationManager.GetPresentationRootPath(project.Id), "AudioLibrary", md5 + ".ogg"), stored);
@@ -225,7 +228,7 @@ namespace FastVSL.Tests
                 Wait(() => project.AudioTracks.Count == 2);
 
                 float Duration(string file) => project.AudioTracks.Items
-                    .Single(t => t.AudioIdentifier == "md5-" + Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant()).Duration;
+                    .Single(t => t.AudioIdentifier == AudioId(file)).Duration;
                 Assert.InRange(Duration(shorter), 2.9f, 3.1f);
                 Assert.InRange(Duration(longer), 5.9f, 6.1f);
             });

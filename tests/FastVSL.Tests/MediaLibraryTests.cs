@@ -192,26 +192,7 @@ namespace FastVSL.Tests
         }
 
         [Fact]
-        public void TheSameImageImportedTwiceIsListedOnce()
-        {
-            SceneHelper.OnMainThread(() =>
-            {
-                Library l = BuildLibrary();
-                l.Controller.ShowWindow();
-                Engine.Step();
-                l.LocalTab.isOn = true;
-                string path = ImageFile("a.png", 16, 12, Color.green);
-                Import(l, path);
-                Wait(() => Loaded(l.Cells(l.Local), 1));
-                Import(l, path);
-                Engine.RunFrames(20);
-                Wait(() => Loaded(l.Cells(l.Local), 1));
-                Assert.Single(Configuration.MainStorage.Query<MediaLibraryLocalImagesManager.ImageMetadata>());
-            });
-        }
-
-        [Fact]
-        public void ALargeImageGetsAScaledThumbnailAndTheRenderTargetIsGivenBack()
+        public void TheSameImageImportedTwiceIsListedOnceWithAScaledThumbnail()
         {
             SceneHelper.OnMainThread(() =>
             {
@@ -220,11 +201,15 @@ namespace FastVSL.Tests
                 Engine.Step();
                 l.LocalTab.isOn = true;
                 RenderTexture target = RenderTexture.active;
-                Import(l, ImageFile("wide.png", 512, 288, Color.green));
+                string path = ImageFile("a.png", 512, 288, Color.green);
+                Import(l, path);
                 Wait(() => Loaded(l.Cells(l.Local), 1));
-                string id = l.Cells(l.Local).Single().ElementId;
-                var metadata = Configuration.MainStorage.Get<MediaLibraryLocalImagesManager.ImageMetadata>(id);
-                Assert.Equal(256, Configuration.MainStorage.Get<Texture2D>(metadata.ThumbnailId).width);
+                Import(l, path);
+                Engine.RunFrames(20);
+                Wait(() => Loaded(l.Cells(l.Local), 1));
+                string id = Configuration.MainStorage.Query<MediaLibraryLocalImagesManager.ImageMetadata>().Single();
+                // A large image gets a scaled thumbnail, and the render target is given back.
+                Assert.Equal(256, Configuration.MainStorage.Get<Texture2D>(Configuration.MainStorage.Get<MediaLibraryLocalImagesManager.ImageMetadata>(id).ThumbnailId).width);
                 Assert.Same(target, RenderTexture.active);
             });
         }

@@ -104,8 +104,7 @@ namespace FastVSL.UI.AutoSpeechRecognition
 		{
 			// The menu lists only the tracks that have an audio description, so its index counts
 			// those tracks alone; with none listed there is nothing to recognize.
-			var track = Presentation.Current.AudioTracks.Items.Where(item => Presentation.Current.AudioManager.GetAudioDescription(item.AudioIdentifier) != null).ElementAtOrDefault(_audioTrackMenu.value);
-			var audioData = track == null ? null : Presentation.Current.AudioManager.GetAudioDescription(track.AudioIdentifier);
+			var audioData = Presentation.Current.AudioTracks.Items.Select(item => Presentation.Current.AudioManager.GetAudioDescription(item.AudioIdentifier)).Where(description => description != null).ElementAtOrDefault(_audioTrackMenu.value);
 
 			if (audioData == null)
             {
