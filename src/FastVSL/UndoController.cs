@@ -50,7 +50,7 @@ namespace FastVSL
             // While disabled, nothing is recorded and the unsaved count is left alone.
             if (_disableConter > 0) return;
 
-            var undoAction1 = new UndoAction
+            var action = new UndoAction
             {
                 Undo = undoAction,
                 Redo = redoAction
@@ -60,13 +60,13 @@ namespace FastVSL
             if (_currentGroup == null)
             {
                 BeginGroup();
-                _currentGroup.Add(undoAction1);
+                _currentGroup.Add(action);
 
                 FinishGroup();
             }
             else
             {
-                _currentGroup.Add(undoAction1);
+                _currentGroup.Add(action);
             }
 
             // Undo decrements this count. Undoing back to the save point gives 0. Undoing past it
