@@ -13,10 +13,10 @@ namespace FastVSL
 		{
 			// Listeners are detached while the base appends character by character, then get one
 			// call with the final text.
-			OnChangeEvent temp = onValueChanged;
+			OnChangeEvent valueChanged = onValueChanged;
 			onValueChanged = null;
 			base.Append(input);
-			onValueChanged = temp;
+			onValueChanged = valueChanged;
 			onValueChanged.Invoke(text);
 		}
 
