@@ -5,10 +5,10 @@ namespace FastVSL
 		private readonly string _message;
 		private readonly string _stack;
 
-		public LogMessage(string m, string s)
+		public LogMessage(string message, string stack)
 		{
-			_message = m;
-			_stack = s;
+			_message = message;
+			_stack = stack;
 		}
 
 		/// <summary>
