@@ -69,17 +69,17 @@ namespace FastVSL
 
 		private void CreateFontsList()
 		{
-			foreach (string t in Font.GetOSInstalledFontNames())
+			foreach (string fontName in Font.GetOSInstalledFontNames())
 			{
 				// 24 is only the base size of the dynamic font.
-				var f = Font.CreateDynamicFontFromOSFont(t, 24);
+				var font = Font.CreateDynamicFontFromOSFont(fontName, 24);
 
-				if (f.name.Equals(NAME_OF_ALWAYS_AVAILABLE_FONT))
+				if (font.name.Equals(NAME_OF_ALWAYS_AVAILABLE_FONT))
 				{
-					_standartFont = f;
+					_standartFont = font;
 				}
 
-				_listOfFonts.Add(f);
+				_listOfFonts.Add(font);
 			}
 		}
 
