@@ -40,7 +40,7 @@ namespace FastVSL
 		/// This is about one twelfth of a second of work per frame, after which building cells
 		/// yields to keep the UI responsive.
 		/// </summary>
-		private const float _TIME_PER_PORTION            = 0.0833333358168602f;
+		private const float _TIME_PER_PORTION            = 1f / 12f;
 
 		#region Unity members
 
