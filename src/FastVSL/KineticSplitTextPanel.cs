@@ -76,8 +76,7 @@ namespace FastVSL
 		{
 			InputFieldComponent.InputField.text = String.Empty;
 
-			var orderId = Presentation.Current.Id;
-			PresentationManager.DeletePresentation(orderId, SceneController.LoadDashboard);
+			PresentationManager.DeletePresentation(Presentation.Current.Id, SceneController.LoadDashboard);
 		}
 
 		[UsedImplicitly]

@@ -193,8 +193,7 @@ namespace FastVSL
 
 			_panel.SetActive(false);
 
-			var orderId = Presentation.Current.Id;
-			PresentationManager.DeletePresentation(orderId, SceneController.LoadDashboard);
+			PresentationManager.DeletePresentation(Presentation.Current.Id, SceneController.LoadDashboard);
 		}
 
 		[UsedImplicitly]
