@@ -155,12 +155,12 @@ namespace FastVSL.OAuth2
             string message;
             if (request.QueryString["error"] != null)
             {
-                message = string.Format("<html><head><title>Authentication was failed</title></head><body>{0}. You may now close this window...</body></HTML>", System.Security.SecurityElement.Escape(request.QueryString["error"]));
+                message = string.Format(Constants.HTML_AUTHENTICATION_ERROR, System.Security.SecurityElement.Escape(request.QueryString["error"]));
                 OnGetAccessCodeFailed(request.QueryString["error"]);
             }
             else if (request.QueryString["code"] != null && _stateValue != null && request.QueryString["state"] == _stateValue)
             {
-                message = "<html><head><title>Authentication Token Received</title></head><body>Received verification code. You may now close this window...</body></HTML>";
+                message = Constants.HTML_AUTHENTICATION_SUCCESSFUL;
                 OnAccessCodeResived(request.QueryString["code"]);
             }
             else
