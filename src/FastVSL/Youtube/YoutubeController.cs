@@ -140,8 +140,6 @@ namespace FastVSL.Youtube
 		{
 			_ResultID = id;
 
-			var localizer = Localization.Singleton;
-
 			Alert.Build( AlertType.YesNo )
 				.SetTitle( "Success" )
 				.SetText( "Upload success. Do you want to open video?" )
