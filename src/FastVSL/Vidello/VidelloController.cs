@@ -241,9 +241,8 @@ namespace FastVSL.Vidello
 		[UsedImplicitlyAttribute]
 		public void OnUploadVideoButtonClick()
 		{
-			// This local holds the typed video name, not the file path field.
-			string videoPath = videlloWindow.GetTrimUploadVideoName();
-			if (string.IsNullOrEmpty(videoPath))
+			string videoName = videlloWindow.GetTrimUploadVideoName();
+			if (string.IsNullOrEmpty(videoName))
 			{
 				Alert.ShowErrorMessage("Please insert video name");
 				return;
