@@ -61,15 +61,13 @@ namespace FastVSL.AssetStore
 		private void Awake()
 		{
 			var storage = Configuration.MainStorage;
-			bool setLoginFromIfStored;
 
-			var state = PlayerPrefs.GetInt(_KEY_FOR_REMEMBER_LOGIN, 0) != 0;
-			_rememberToggle.isOn = state;
-			setLoginFromIfStored = state;
+			var rememberLogin = PlayerPrefs.GetInt(_KEY_FOR_REMEMBER_LOGIN, 0) != 0;
+			_rememberToggle.isOn = rememberLogin;
 
 			// Only the first stored AuthData key is used to prefill the login.
 			var key = storage.Query<string, AuthData>().FirstOrDefault();
-			if (setLoginFromIfStored && key != null)
+			if (rememberLogin && key != null)
 			{
 				_loginField.text = storage.Get<AuthData>(key).Login;
 			}
@@ -118,13 +116,13 @@ namespace FastVSL.AssetStore
 
 			var storage = Configuration.MainStorage;
 
-			var fakeAutorizationCredits = new UserCredential();
-			fakeAutorizationCredits.Provider = _PROVIDER_NAME;
-			fakeAutorizationCredits.Login = _loginField.text;
-			fakeAutorizationCredits.Password = _passField.text;
+			var credential = new UserCredential();
+			credential.Provider = _PROVIDER_NAME;
+			credential.Login = _loginField.text;
+			credential.Password = _passField.text;
 			// Putting the credential into storage starts sign-in; the outcome arrives through the
 			// listener methods below.
-			storage.Put(fakeAutorizationCredits);
+			storage.Put(credential);
 		}
 
         [UsedImplicitlyAttribute]
