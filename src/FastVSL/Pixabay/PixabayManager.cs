@@ -146,14 +146,14 @@ namespace FastVSL.Pixabay
         private void ParseJsonResponse(string json)
         {
             var dict = (IDictionary<string, object>) Json.Deserialize(json);
-            object numObject;
-            dict.TryGetValue("totalHits", out numObject);
+            object totalHits;
+            dict.TryGetValue("totalHits", out totalHits);
             object hits;
-            var inner = dict.TryGetValue("hits", out hits);
-            var dictData = (IList<object>)hits;
-            if (dictData != null)
+            dict.TryGetValue("hits", out hits);
+            var hitList = (IList<object>)hits;
+            if (hitList != null)
             {
-                var pixabayList = dictData.Cast<IDictionary<string, object>>().Select(dataDictionary => new PixabayData
+                var pixabayList = hitList.Cast<IDictionary<string, object>>().Select(dataDictionary => new PixabayData
                 {
                     Id = ReadIntKey(dataDictionary, "id", 0),
                     PreviewHeight = ReadIntKey(dataDictionary, "previewHeight", 0),
@@ -167,7 +167,7 @@ namespace FastVSL.Pixabay
                 }).ToList();
 
                 OnSearchResult.Invoke(pixabayList);
-                OnMaxResultsCount.Invoke(numObject == null ? string.Empty : numObject.ToString());
+                OnMaxResultsCount.Invoke(totalHits == null ? string.Empty : totalHits.ToString());
             }
             else
             {
