@@ -84,10 +84,10 @@ namespace FastVSL.UI.Publish
                         using (var reader = new StreamReader(serverStream))
                         {
                             var body = reader.ReadToEnd();
-                            var jsonPatentData = Json.Deserialize(body) as IDictionary<string, object>;
+                            var fields = Json.Deserialize(body) as IDictionary<string, object>;
 
                             var errorResponse = new UploadErrorResponse();
-                            JsonApi.ParseAttributes(jsonPatentData, errorResponse, typeof(UploadErrorResponse));
+                            JsonApi.ParseAttributes(fields, errorResponse, typeof(UploadErrorResponse));
 
                             Debug.LogErrorFormat("{0}: {1}", response.StatusCode, errorResponse.Error);
                             ShowAlert(errorResponse.Error);
@@ -158,7 +158,7 @@ namespace FastVSL.UI.Publish
         public void ObjectWasAdded<TKey, TValue>([UsedImplicitlyAttribute]object sender, TKey key,
             TValue value)
         {
-            var stringValue = value as FileUploadStatus;
+            var status = value as FileUploadStatus;
             var stringKey = key as string;
             if (stringKey == null)
             {
@@ -171,7 +171,7 @@ namespace FastVSL.UI.Publish
                 _loader.SetTitle("Authorization");
                 _loader.SetStatus("Authorization...");
             }
-            _list.Add(new KeyValuePair<string, FileUploadStatus>(stringKey, stringValue));
+            _list.Add(new KeyValuePair<string, FileUploadStatus>(stringKey, status));
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace FastVSL.UI.Publish
         /// </summary>
         public void ObjectWasModified<TKey, TValue>([UsedImplicitlyAttribute]object sender, TKey key, TValue value)
         {
-            var stringValue = value as FileUploadStatus;
+            var status = value as FileUploadStatus;
             var stringKey = key as string;
             if (stringKey == null)
             {
@@ -189,7 +189,7 @@ namespace FastVSL.UI.Publish
 
             KeyValuePair<string, FileUploadStatus> item = _list.First((KeyValuePair<string, FileUploadStatus> it) => string.Equals(it.Key, stringKey));
             _list.Remove(item);
-            _list.Add(new KeyValuePair<string, FileUploadStatus>(stringKey, stringValue));
+            _list.Add(new KeyValuePair<string, FileUploadStatus>(stringKey, status));
 
             // The texts switch from authorization to upload once per loader session, on the first
             // progress update; ObjectWasRemoved resets the flag when the list empties.
@@ -203,8 +203,8 @@ namespace FastVSL.UI.Publish
             // Example: 5 MB of 20 MB gives "5 MB / 20 MB", using whatever format
             // HumanReadableFileSize produces. A value that is not a FileUploadStatus becomes null
             // and throws here.
-            _loader.SetProgress(new TextProgress(stringValue.UploadedBytes.HumanReadableFileSize() + " / " +
-                                                 stringValue.TotalBytes.HumanReadableFileSize()));
+            _loader.SetProgress(new TextProgress(status.UploadedBytes.HumanReadableFileSize() + " / " +
+                                                 status.TotalBytes.HumanReadableFileSize()));
         }
 
         public void ObjectWasRemoved<TKey>([UsedImplicitlyAttribute]object sender, TKey key, Type type)
