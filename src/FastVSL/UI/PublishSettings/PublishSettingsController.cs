@@ -101,9 +101,8 @@ namespace FastVSL.UI.PublishSettings
             if (File.Exists(videoFilePath))
             {
                 // An overwrite starts only after confirmation; declining leaves the dialog open.
-                var action = new UnityAction(StartPublish);
                 Alert.Build(AlertType.YesNo).SetTitle("Attention").SetText("Video file already exsists. Do you want to replace it?")
-                    .SetFirstButtonText("Overwrite").SetFirstButtonCallback(action)
+                    .SetFirstButtonText("Overwrite").SetFirstButtonCallback(StartPublish)
                     .Display();
             }
             else

@@ -14,8 +14,7 @@ namespace FastVSL.UI.PublishSettings
             DestPath = PlayerPrefs.GetString(PublishSettingsConstants.LAST_PUBLISH_PATH_KEY,
                 Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
             FileName = "EditorProject";
-            // Matches PublishSettingsConstants.SLIDER_DAFULT_VALUE.
-            VideoQuality = 0.6f;
+            VideoQuality = PublishSettingsConstants.SLIDER_DAFULT_VALUE;
             IsMetaEnabled = true;
             MetaTitle = "EditorProject";
             MetaDescription = string.Empty;
