@@ -49,8 +49,8 @@ namespace FastVSL.UI.AutoSpeechRecognition
 			AudioTracksData audioTracks = presentation.AudioTracks;
             
             if (audioTracks.Count > 0) {
-                foreach (AudioTrack dataPair in audioTracks.Items) {
-                    AudioFileDescription audioData = presentation.AudioManager.GetAudioDescription(dataPair.AudioIdentifier);
+                foreach (AudioTrack track in audioTracks.Items) {
+                    AudioFileDescription audioData = presentation.AudioManager.GetAudioDescription(track.AudioIdentifier);
                     if(audioData == null) {
                         continue;
                     }
