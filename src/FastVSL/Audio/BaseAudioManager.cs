@@ -35,15 +35,15 @@ namespace FastVSL.Audio
 		{
 			// Unescaped local path of the source, used both for the existence check and for the
 			// extension test.
-			var driveLetter = WWW.UnEscapeURL(uri.AbsolutePath);
-			if (uri.IsFile && !File.Exists(driveLetter))
+			var localPath = WWW.UnEscapeURL(uri.AbsolutePath);
+			if (uri.IsFile && !File.Exists(localPath))
 			{
 				operationResult(null, new FileNotFoundException("Incorrect file path", uri.AbsolutePath));
 				return;
 			}
 			if (name == null)
 			{
-				name = Path.GetFileNameWithoutExtension(driveLetter);
+				name = Path.GetFileNameWithoutExtension(localPath);
 			}
 
 			var rootPath = RootPath;
@@ -64,7 +64,7 @@ namespace FastVSL.Audio
 
 					// This is a substring test, not an end-of-path test: any path containing
 					// ".ogg" is treated as Ogg and is not converted.
-					if (driveLetter.Contains(CommonAudioManager.DEFAULT_AUDIO_EXT))
+					if (localPath.Contains(CommonAudioManager.DEFAULT_AUDIO_EXT))
 					{
 						ImportOgg(uid, uri, operationResult, name);
 					}
@@ -73,7 +73,7 @@ namespace FastVSL.Audio
 						// Each conversion writes to a temporary path of its own, which ImportOgg
 						// then copies into RootPath, so imports at the same time keep their files apart.
 						var convertedUri = new Uri(Path.Combine(Path.GetTempPath(), "converted_file_" + Guid.NewGuid().ToString("N") + CommonAudioManager.DEFAULT_AUDIO_EXT));
-						AudioConverter.Instance.Convert(driveLetter, WWW.UnEscapeURL(convertedUri.AbsolutePath),
+						AudioConverter.Instance.Convert(localPath, WWW.UnEscapeURL(convertedUri.AbsolutePath),
 							(result, value) =>
 							{
 								if (result)
@@ -92,21 +92,21 @@ namespace FastVSL.Audio
 
 		private void ImportOgg(string uid, Uri uri, Action<AudioFileDescription, Exception> operationResult, string name = null)
 		{
-			var driveLetter = WWW.UnEscapeURL(uri.AbsolutePath);
-			if (!driveLetter.Contains(CommonAudioManager.DEFAULT_AUDIO_EXT))
+			var localPath = WWW.UnEscapeURL(uri.AbsolutePath);
+			if (!localPath.Contains(CommonAudioManager.DEFAULT_AUDIO_EXT))
 			{
 				operationResult(null, new IOException("Only ogg files can be imported"));
 				return;
 			}
 
-			if (uri.IsFile && !File.Exists(driveLetter))
+			if (uri.IsFile && !File.Exists(localPath))
 			{
 				operationResult(null, new FileNotFoundException("Incorrect file path", uri.AbsolutePath));
 				return;
 			}
 			if (name == null)
 			{
-				name = Path.GetFileNameWithoutExtension(driveLetter);
+				name = Path.GetFileNameWithoutExtension(localPath);
 			}
 
 			var rootPath = RootPath;
@@ -121,7 +121,7 @@ namespace FastVSL.Audio
 			if (result == null)
 			{
 				var dest = Path.Combine(rootPath, uid + CommonAudioManager.DEFAULT_AUDIO_EXT);
-				File.Copy(driveLetter, dest, true);
+				File.Copy(localPath, dest, true);
 			}
 			// AddFile gets the existing description, or null, and decides whether to reuse it or
 			// create a new one.
