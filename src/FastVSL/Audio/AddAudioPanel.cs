@@ -53,10 +53,9 @@ namespace FastVSL.Audio
         [UsedImplicitly]
         public void RecordAudioHandler()
         {
-			// hasMicrophone is true when no devices are listed; that case only warns and keeps the
-			// panel open.
-			var hasMicrophone = Microphone.devices.Length == 0;
-			if (hasMicrophone)
+			// With no devices listed it only warns and keeps the panel open.
+			var noMicrophone = Microphone.devices.Length == 0;
+			if (noMicrophone)
 			{
 				Alert.ShowWarningMessage(Localization.Localize("Your microphone is not connected! Please check your connection."));
 				return;
