@@ -71,11 +71,11 @@ namespace FastVSL.Audio
 
 			// n is the count of '[' in filterSecondPart, so it needs exactly one bracketed label
 			// per input. "[a0][a2]" gives "concat=n=2:v=0:a=1[a]".
-			var numberOfAudios = string.Format(filterThirdPart, filterSecondPart.Count(character => character == '['));
-			var k = 0;
+			var concatFilter = string.Format(filterThirdPart, filterSecondPart.Count(character => character == '['));
+			var inputIndex = 0;
 			for (var i = 0; i < sourceAudioPaths.Length; i++)
 			{
-				// Only sources named in filterSecondPart become inputs, renumbered by k. Paths
+				// Only sources named in filterSecondPart become inputs, renumbered by inputIndex. Paths
 				// 0,1,2 with "[a0][a2]" give "[0:a]afifo[a0];[1:a]afifo[a2];".
 				if (!filterSecondPart.Contains(string.Format("[a{0}]", i)))
 				{
@@ -83,12 +83,12 @@ namespace FastVSL.Audio
 				}
 
 				sourceAudioPathFormatted += string.Format("-i \"{0}\" ", EscapeArgument(sourceAudioPaths[i]));
-				filterFirstPart += string.Format("[{0}:a]afifo[a{1}];", k, i);
+				filterFirstPart += string.Format("[{0}:a]afifo[a{1}];", inputIndex, i);
 
-				k++;
+				inputIndex++;
 			}
 
-			var filterComplex = string.Format("\"{0}{1}{2}\"", filterFirstPart, filterSecondPart, numberOfAudios);
+			var filterComplex = string.Format("\"{0}{1}{2}\"", filterFirstPart, filterSecondPart, concatFilter);
 			var arguments = string.Format(" -y {0} -filter_complex {1} -map \"[a]\" \"{2}\"", sourceAudioPathFormatted, filterComplex, EscapeArgument(finalAudioPath));
 
 			UnityEngine.Debug.Log(arguments);
