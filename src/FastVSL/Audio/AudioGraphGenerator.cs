@@ -69,7 +69,7 @@ namespace FastVSL.Audio
             var file = Presentation.Current.AudioManager.GetAudioDescription(audioId);
             
             // The graph is only generated once the clip has finished loading, so AudioTexture
-            // stays blank black-free until then.
+            // stays blank until then.
             CommonAudioManager.LoadNonStraem(file, item =>
             {
                 _audioClip = item.Clip;
@@ -83,7 +83,7 @@ namespace FastVSL.Audio
             // The texture counts as valid while the two widths differ by less than a factor of
             // two; for example, 300 against 500 gives 1.67 and is valid, while 300 against 600
             // gives 2 and is not.
-            return Mathf.Max(_textureSize, compareSize) / Mathf.Min(_textureSize, compareSize) < _MIN_TEXTURE_SIZE;
+            return Mathf.Max(_textureSize, compareSize) / Mathf.Min(_textureSize, compareSize) < 2;
         }
 
         private IEnumerator GenerateGraph()
