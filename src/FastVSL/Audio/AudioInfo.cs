@@ -50,11 +50,11 @@ namespace FastVSL.Audio
 				_ffprobe.Start();
 				// The whole output is read before waiting for exit; waiting first could block once
 				// the pipe buffer fills.
-				string str = _ffprobe.StandardOutput.ReadToEnd();
+				string output = _ffprobe.StandardOutput.ReadToEnd();
 
 				_ffprobe.WaitForExit();
 
-				audioInformation.ParseData(str);
+				audioInformation.ParseData(output);
 			}
 			catch (Exception ex)
 			{

@@ -28,13 +28,13 @@ namespace FastVSL.Audio
 		private string GetKeyValue(string info, string key)
 		{
 			string result = string.Empty;
-			int eIndex = info.IndexOf(key, StringComparison.Ordinal);
-			if (eIndex > -1)
+			int keyIndex = info.IndexOf(key, StringComparison.Ordinal);
+			if (keyIndex > -1)
 			{
-				int lastIndex = info.IndexOfAny(new[] {'\n', '\r'}, eIndex);
+				int lastIndex = info.IndexOfAny(new[] {'\n', '\r'}, keyIndex);
 				if (lastIndex > -1)
 				{
-                    int startIndex = eIndex + key.Length;
+                    int startIndex = keyIndex + key.Length;
                     int length = lastIndex - startIndex;
 					result = info.Substring(startIndex, length);
 					result = result.Trim();

@@ -20,11 +20,11 @@ namespace FastVSL.Audio
         
         private const string _AUDIO_TRACK_DATA_LIST_KEY = "TracksList";
 
-        private readonly IList<AudioTrack> _item = new List<AudioTrack>();
+        private readonly IList<AudioTrack> _items = new List<AudioTrack>();
         
-        public IEnumerable<AudioTrack> Items { get { return _item; } }
-        public int Count { get { return _item.Count; } }
-        public AudioTrack this[int key] { get { return _item[key]; } }
+        public IEnumerable<AudioTrack> Items { get { return _items; } }
+        public int Count { get { return _items.Count; } }
+        public AudioTrack this[int key] { get { return _items[key]; } }
 
         public Hashtable ToJson()
         {
@@ -52,7 +52,7 @@ namespace FastVSL.Audio
             {
                 var dict = JsonUtils.FromDictionary((Dictionary<string,object>)track);
                 var audioTrack = new AudioTrack(dict);
-                _item.Add(audioTrack);
+                _items.Add(audioTrack);
                 var time = audioTrack.BeginFrom + audioTrack.Duration;
                 if (time > maxTimeLength)
                 {
@@ -65,7 +65,7 @@ namespace FastVSL.Audio
 
         public void Add([NotNull] AudioTrack track)
         {
-            _item.Add(track);
+            _items.Add(track);
             if(TrackWasAddedAction != null)
                 TrackWasAddedAction(track);
         }
@@ -73,8 +73,8 @@ namespace FastVSL.Audio
         public void Remove([NotNull] AudioTrack track)
         {
             // The removal event is given the track's old index so views can drop the matching row.
-            var removedIndex = _item.IndexOf(track);
-            _item.RemoveAt(removedIndex);
+            var removedIndex = _items.IndexOf(track);
+            _items.RemoveAt(removedIndex);
             if(TrackWasRemovedAction != null)
                 TrackWasRemovedAction(track, removedIndex);
         }
