@@ -84,14 +84,13 @@ namespace FastVSL.Audio
 
         public Hashtable ToJson()
         {
-            var track = new Hashtable
+            return new Hashtable
             {
                 {_AUDIO_TRACK_AUDIO_KEY, AudioIdentifier},
                 {_AUDIO_TRACK_DURATION_KEY, Duration},
                 {_AUDIO_TRACK_VOLUME_KEY, Volume},
                 {_AUDIO_TRACK_BEGIN_KEY, BeginFrom}
             };
-            return track;
         }
 
         /// <summary>
