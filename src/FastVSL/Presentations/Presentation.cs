@@ -129,9 +129,9 @@ namespace FastVSL.Presentations
             set { _internalData.IsKineticModeEnabled = value; }
         }
 
-        public static void SetCurrentPresentation([NotNull] Presentation presenation)
+        public static void SetCurrentPresentation([NotNull] Presentation presentation)
         {
-            Current = presenation;
+            Current = presentation;
         }
 
         [CanBeNull] private static Presentation _currentPresentation;
@@ -365,12 +365,12 @@ namespace FastVSL.Presentations
                 var jsonElement = (Dictionary<string, object>)data;
 
                 var transformData = (Dictionary<string, object>)jsonElement["ElementTransform"];
-                var dataData = (Dictionary<string, object>)jsonElement["ElementData"];
+                var elementData = (Dictionary<string, object>)jsonElement["ElementData"];
                 
                 slide.ElementJson[index] = new Hashtable
                                            {
                                                { "ElementTransform", JsonUtils.FromDictionary(transformData) },
-                                               { "ElementData", JsonUtils.FromDictionary(dataData) }
+                                               { "ElementData", JsonUtils.FromDictionary(elementData) }
                                            };
                 index++;
             }
@@ -397,10 +397,10 @@ namespace FastVSL.Presentations
             if (description.UniqueIdentifier == null)
                 return false;
 
-            bool ComaprerIds(SlideData item) =>
+            bool UsesAudio(SlideData item) =>
                 string.Equals(description.UniqueIdentifier, item.TransitionAudioId);
 
-            return _slidesManager.Collection.OrderedData.Any(ComaprerIds)
+            return _slidesManager.Collection.OrderedData.Any(UsesAudio)
                    || (AudioTracks.Items.Any(track => string.Equals(description.UniqueIdentifier, track.AudioIdentifier)));
         }
 
