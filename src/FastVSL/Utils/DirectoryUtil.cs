@@ -22,17 +22,17 @@ namespace FastVSL.Utils
       var files = dir.GetFiles();
       foreach (var file in files)
       {
-        var tempPath = Path.Combine(destDirName, file.Name);
+        var destPath = Path.Combine(destDirName, file.Name);
         // An existing target file throws and stops the copy. Files already copied stay in place.
-        file.CopyTo(tempPath, false);
+        file.CopyTo(destPath, false);
       }
 
       if (!copySubDirs) return;
 
       foreach (var subdir in dirs)
       {
-        var tempPath = Path.Combine(destDirName, subdir.Name);
-        Copy(subdir.FullName, tempPath, true);
+        var destPath = Path.Combine(destDirName, subdir.Name);
+        Copy(subdir.FullName, destPath, true);
       }
     }
   }

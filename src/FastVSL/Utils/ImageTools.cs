@@ -57,7 +57,7 @@ namespace FastVSL.Utils
                         // to the image id.
                         if (generateThumbnail && !container.Contains<Texture2D>(thumbnailId))
                         {
-                            container.AddThumbrail(container.Get<Texture2D>(oid), oid, ref thumbnailId);
+                            container.AddThumbnail(container.Get<Texture2D>(oid), oid, ref thumbnailId);
                         }
 
                         succeedAction(oid, thumbnailId);
@@ -68,19 +68,19 @@ namespace FastVSL.Utils
             FileLoader.LoadFile(uri, loadedAction, failedAction);
         }
 
-        private static void AddThumbrail(this IContainer container, Texture2D texture, string textureId,
+        private static void AddThumbnail(this IContainer container, Texture2D texture, string textureId,
             ref string thumbnailId)
         {
-            var thumbrail = texture.GenarateThumbrail();
+            var thumbnail = texture.GenerateThumbnail();
 
             // Reference equality means the texture was small enough and no copy was made.
-            if (thumbrail == texture)
+            if (thumbnail == texture)
             {
                 thumbnailId = textureId;
             }
             else
             {
-                container.Put(thumbrail, thumbnailId);
+                container.Put(thumbnail, thumbnailId);
             }
         }
 
@@ -98,7 +98,7 @@ namespace FastVSL.Utils
             return "thumb-" + oid;
         }
 
-        private static Texture2D GenarateThumbrail(this Texture2D texture)
+        private static Texture2D GenerateThumbnail(this Texture2D texture)
         {
             var width = texture.width;
             var height = texture.height;
@@ -121,17 +121,17 @@ namespace FastVSL.Utils
         private static Texture2D Scale(this Texture2D texture, int width, int height,
             FilterMode mode = FilterMode.Bilinear)
         {
-            var texR = new Rect(0f, 0f, width, height);
+            var rect = new Rect(0f, 0f, width, height);
             var previous = RenderTexture.active;
-            var tmp = GpuScaleTexture(texture, width, height, mode);
+            var renderTexture = GpuScaleTexture(texture, width, height, mode);
 
             var result = new Texture2D(width, height);
             // Reads from the active render target set by GpuScaleTexture, so that call must come
             // first. The target is then given back and the temporary render texture destroyed.
-            result.ReadPixels(texR, 0, 0, true);
+            result.ReadPixels(rect, 0, 0, true);
             result.Apply(true);
             RenderTexture.active = previous;
-            UnityEngine.Object.Destroy(tmp);
+            UnityEngine.Object.Destroy(renderTexture);
 
             return result;
         }
@@ -148,14 +148,14 @@ namespace FastVSL.Utils
             src.Apply(true);
 
             //Create a new render texture for the blit.
-            var tmp = new RenderTexture(width, height, 32);
-            Graphics.SetRenderTarget(tmp);
+            var renderTexture = new RenderTexture(width, height, 32);
+            Graphics.SetRenderTarget(renderTexture);
 
             // Maps the unit square onto the whole target so DrawTexture fills it.
             GL.LoadPixelMatrix(0, 1, 1, 0);
             GL.Clear(true, true, new Color(0f, 0f, 0f, 0f));
             Graphics.DrawTexture(new Rect(0, 0, 1.0f, 1.0f), src);
-            return tmp;
+            return renderTexture;
         }
         
         public static Texture2D CreateTexture(Color32 color, int width = 1, int height = 1)
@@ -166,11 +166,11 @@ namespace FastVSL.Utils
             for (long i = pixels.LongLength - 1; i >= 0; i--)
                 pixels[i] = color;
 
-            var tx = new Texture2D(width, height);
-            tx.SetPixels32(pixels);
-            tx.Apply(false);
+            var texture = new Texture2D(width, height);
+            texture.SetPixels32(pixels);
+            texture.Apply(false);
 
-            return tx;
+            return texture;
         }
     }
 }

@@ -67,9 +67,9 @@ namespace FastVSL.Utils
 
             var dirs = subDir.GetDirectories();
 
-            foreach (var tmp in dirs)
+            foreach (var childDir in dirs)
             {
-                TarUtil.WriteDirectory(writer, tmp, subDirName);
+                TarUtil.WriteDirectory(writer, childDir, subDirName);
             }
         }
     }

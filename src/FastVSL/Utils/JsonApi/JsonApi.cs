@@ -79,25 +79,25 @@ namespace FastVSL.Utils.JsonApi
             }
 
             // Only a top-level JSON object is accepted; arrays and scalars fail here.
-            var obj = Json.Deserialize(json) as IDictionary<string, object>;
+            var root = Json.Deserialize(json) as IDictionary<string, object>;
 
-            if (obj == null)
+            if (root == null)
             {
                 throw new JsonApiInvalidDataException(_NOT_JSON);
             }
 
             IList<JsonApiResource> data = null;
 
-            if (obj.ContainsKey("data"))
+            if (root.ContainsKey("data"))
             {
-                data = JsonApi.ParsePrimaryData(obj["data"]);
+                data = JsonApi.ParsePrimaryData(root["data"]);
             }
 
             IList<JsonApiError> errors = null;
 
-            if (obj.ContainsKey("errors"))
+            if (root.ContainsKey("errors"))
             {
-                if (!(obj["errors"] is IList<object> errorsObject))
+                if (!(root["errors"] is IList<object> errorsObject))
                 {
                     throw new JsonApiInvalidDataException(_INVALID_ERROR_OBJECT);
                 }
@@ -107,10 +107,10 @@ namespace FastVSL.Utils.JsonApi
 
             IDictionary<string, object> meta = null;
 
-            if (obj.ContainsKey("meta"))
+            if (root.ContainsKey("meta"))
             {
                 // A meta value that is not an object is kept as null.
-                meta = obj["meta"] as IDictionary<string, object>;
+                meta = root["meta"] as IDictionary<string, object>;
             }
 
             return new JsonApiDocument(data, errors, meta);

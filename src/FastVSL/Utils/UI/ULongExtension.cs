@@ -17,10 +17,10 @@ namespace FastVSL.Utils.UI
 
 			// Picks the unit from the power of 1024, e.g. 1536 bytes gives magnitude 1 and "1.5
 			// KB".
-			int magnitute = Convert.ToInt32(Math.Floor(Math.Log(bytes, 1024)));
-			double convertedSize = Math.Round(bytes / Math.Pow(1024, magnitute), 1);
+			int magnitude = Convert.ToInt32(Math.Floor(Math.Log(bytes, 1024)));
+			double convertedSize = Math.Round(bytes / Math.Pow(1024, magnitude), 1);
 
-			return string.Format("{0} {1}", Math.Sign((decimal)bytes) * convertedSize, fileSizeFormats[magnitute]);
+			return string.Format("{0} {1}", Math.Sign((decimal)bytes) * convertedSize, fileSizeFormats[magnitude]);
 		}
 	}
 }
