@@ -56,8 +56,8 @@ namespace FastVSL.PoolObject
 
         private T CreateObject<T>(T prefab) where T : UiPoolObject
         {
-            GameObject obj = Instantiate(prefab.gameObject, _container, false);
-            T result = obj.GetComponent<T>();
+            GameObject instance = Instantiate(prefab.gameObject, _container, false);
+            T result = instance.GetComponent<T>();
             // Instantiate appends "(Clone)" to the name. Restoring the prefab name keeps Group
             // equal to the prefab's, so a pushed clone returns to the group the prefab pops from.
             result.name = prefab.name;

@@ -10,8 +10,7 @@ namespace FastVSL.Utils.Text
 		/// </summary>
 		public static string ColorToHex(Color32 color)
 		{
-			string hex = color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2") + color.a.ToString("X2");
-			return hex;
+			return color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2") + color.a.ToString("X2");
 		}
 
 		public static Color HexToColor(string hex)

@@ -42,8 +42,7 @@ namespace FastVSL.Utils.Text
 				font.RequestCharactersInTexture(symbol.ToString(), size, style);
 				font.GetCharacterInfo(symbol, out charInfo, size, style);
 			}
-			GliphSize glyph = new GliphSize { Width = charInfo.glyphWidth, Height = charInfo.glyphHeight };
-			return glyph;
+			return new GliphSize { Width = charInfo.glyphWidth, Height = charInfo.glyphHeight };
 		}
 
 		public static int GetMaxCharacterWidth(string fontName, int size, FontStyle style)

@@ -76,8 +76,7 @@ namespace FastVSL.Core.Data.Containers
 
             // Pairing the type with the key keeps equal keys of different types as separate cache
             // entries.
-            var dataKey = new KeyValuePair<Type, TKey>(type, key);
-            return dataKey;
+            return new KeyValuePair<Type, TKey>(type, key);
         }
 
         //------------------------------------------------------------------------------

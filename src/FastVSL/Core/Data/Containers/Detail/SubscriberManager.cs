@@ -17,7 +17,7 @@ namespace FastVSL.Core.Data.Containers.Detail
     {
         #region Private Fields
         //------------------------------------------------------------------------------
-        private readonly Hashtable _subscibers = new Hashtable();
+        private readonly Hashtable _subscribers = new Hashtable();
         #endregion
 
         #region External Methods
@@ -39,11 +39,11 @@ namespace FastVSL.Core.Data.Containers.Detail
         {
             // Listeners are kept per value type. The Hashtable indexer returns null for a type it
             // has never seen, so the first subscription for a type creates its list.
-            IList<IContainerListener> listeners = _subscibers[typeof(TValue)] as IList<IContainerListener>;
+            IList<IContainerListener> listeners = _subscribers[typeof(TValue)] as IList<IContainerListener>;
             if (listeners == null)
             {
                 listeners = new List<IContainerListener>();
-                _subscibers[typeof(TValue)] = listeners;
+                _subscribers[typeof(TValue)] = listeners;
             }
             // Duplicates are not checked. A listener subscribed twice for the same type gets every
             // notification twice.
@@ -55,7 +55,7 @@ namespace FastVSL.Core.Data.Containers.Detail
         //------------------------------------------------------------------------------
         public void Unsubcribe<TValue>(IContainerListener listener)
         {
-            IList<IContainerListener> listeners = _subscibers[typeof(TValue)] as IList<IContainerListener>;
+            IList<IContainerListener> listeners = _subscribers[typeof(TValue)] as IList<IContainerListener>;
             if (listeners != null)
             {
                 // List.Remove drops only the first matching entry, so a listener added twice needs
@@ -106,7 +106,7 @@ namespace FastVSL.Core.Data.Containers.Detail
         private void Notify(Action<IContainerListener> action, Type type)
         {
             // With no subscribers for the type, nothing is dispatched to the main thread.
-            IList<IContainerListener> listeners = _subscibers[type] as IList<IContainerListener>;
+            IList<IContainerListener> listeners = _subscribers[type] as IList<IContainerListener>;
             if (listeners == null)
             {
                 return;
