@@ -24,10 +24,10 @@ namespace FastVSL.Pool
             return _pool.Count > 0 ? _pool.Dequeue() : _parent.CreateListViewCell();
         }
 
-        public virtual void ReturnObject(Transform go)
+        public virtual void ReturnObject(Transform objectTransform)
         {
-            _pool.Enqueue(go.gameObject);
-            go.SetParent(_rootTransform, false);
+            _pool.Enqueue(objectTransform.gameObject);
+            objectTransform.SetParent(_rootTransform, false);
         }
     }
 }
