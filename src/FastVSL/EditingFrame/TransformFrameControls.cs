@@ -115,14 +115,13 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            // Despite their names, sin_alpha holds cos(angle) and cos_alpha holds sin(angle); the
-            // position line rotates the local shift (widthChange, heightChange) by the frame's
+            // The position line rotates the local shift (widthChange, heightChange) by the frame's
             // angle.
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
             // Half of each change goes to the centre because the frame grows on both sides of its
             // centre; e.g. height +20 at angle 0 moves the centre up 10.
-            localPosition = new Vector3(localPosition.x + (sin_alpha * widthChange - cos_alpha * heightChange)*0.5f, localPosition.y + (cos_alpha * widthChange + sin_alpha * heightChange)*0.5f, 0);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * widthChange - sin_alpha * heightChange)*0.5f, localPosition.y + (sin_alpha * widthChange + cos_alpha * heightChange)*0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
@@ -159,9 +158,9 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
-            localPosition = new Vector3(localPosition.x + (sin_alpha * widthChange - cos_alpha * -heightChange) * 0.5f, localPosition.y + (cos_alpha * widthChange + sin_alpha * -heightChange) * 0.5f, 0);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * widthChange - sin_alpha * -heightChange) * 0.5f, localPosition.y + (sin_alpha * widthChange + cos_alpha * -heightChange) * 0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
@@ -198,9 +197,9 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
-            localPosition = new Vector3(localPosition.x + (sin_alpha * -widthChange - cos_alpha * heightChange) * 0.5f, localPosition.y + (cos_alpha * -widthChange + sin_alpha * heightChange) * 0.5f, 0);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * -widthChange - sin_alpha * heightChange) * 0.5f, localPosition.y + (sin_alpha * -widthChange + cos_alpha * heightChange) * 0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
@@ -237,9 +236,9 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
-            localPosition = new Vector3(localPosition.x + (sin_alpha * widthChange - cos_alpha * heightChange) * 0.5f, localPosition.y + (cos_alpha * widthChange + sin_alpha * heightChange) * 0.5f, 0);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * widthChange - sin_alpha * heightChange) * 0.5f, localPosition.y + (sin_alpha * widthChange + cos_alpha * heightChange) * 0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
@@ -289,9 +288,9 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
-            localPosition = new Vector3(localPosition.x + (sin_alpha * -widthChange - cos_alpha * heightChange) * 0.5f, localPosition.y + (cos_alpha * -widthChange + sin_alpha * heightChange) * 0.5f, 0);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * -widthChange - sin_alpha * heightChange) * 0.5f, localPosition.y + (sin_alpha * -widthChange + cos_alpha * heightChange) * 0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
@@ -335,9 +334,9 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
-            localPosition = new Vector3(localPosition.x + (sin_alpha * widthChange - cos_alpha * heightChange) * 0.5f, localPosition.y + (cos_alpha * widthChange + sin_alpha * heightChange) * 0.5f, 0);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * widthChange - sin_alpha * heightChange) * 0.5f, localPosition.y + (sin_alpha * widthChange + cos_alpha * heightChange) * 0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
@@ -381,9 +380,9 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
-            localPosition = new Vector3(localPosition.x + (sin_alpha * -widthChange - cos_alpha * -heightChange) * 0.5f, localPosition.y + (cos_alpha * -widthChange + sin_alpha * -heightChange) * 0.5f, 0);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * -widthChange - sin_alpha * -heightChange) * 0.5f, localPosition.y + (sin_alpha * -widthChange + cos_alpha * -heightChange) * 0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
@@ -426,9 +425,9 @@ namespace FastVSL.EditingFrame
             }
 
             float angle = frameRect.localRotation.eulerAngles.z;
-            float sin_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
-            float cos_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
-            localPosition = new Vector3(localPosition.x + (sin_alpha * widthChange - cos_alpha * -heightChange) * 0.5f, localPosition.y + (cos_alpha * widthChange + sin_alpha * -heightChange) * 0.5f, 0);
+            float cos_alpha = Mathf.Cos(Mathf.PI / 180 * angle);
+            float sin_alpha = Mathf.Sin(Mathf.PI / 180 * angle);
+            localPosition = new Vector3(localPosition.x + (cos_alpha * widthChange - sin_alpha * -heightChange) * 0.5f, localPosition.y + (sin_alpha * widthChange + cos_alpha * -heightChange) * 0.5f, 0);
             this.frameRect.localPosition = localPosition;
             UpdateFrame();
         }
