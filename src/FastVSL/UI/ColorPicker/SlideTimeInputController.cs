@@ -76,7 +76,7 @@ namespace FastVSL.UI.ColorPicker
             {
                 var parts = value.Split(':');
                 var newTime = string.Empty;
-                int check_minuteS, check_hour;
+                int seconds, minutes;
 
                 // One part means no separator was typed, and more than three cannot be mapped to
                 // hours, minutes and seconds. A separator at either end of the raw text also
@@ -98,17 +98,17 @@ namespace FastVSL.UI.ColorPicker
                                 case 1:
                                     parts[0] = "0" + parts[0];
                                     newTime = newTime + parts[0] + _currentSymbol;
-                                    check_hour = int.Parse(parts[0]);
+                                    minutes = int.Parse(parts[0]);
                                     break;
                                 case 2:
-                                    var zero = int.Parse(parts[0]);
-                                    if (zero >= 60)
+                                    var typedMinutes = int.Parse(parts[0]);
+                                    if (typedMinutes >= 60)
                                     {
                                         parts[0] = "00";
                                     }
 
                                     newTime = newTime + parts[0] + _currentSymbol;
-                                    check_hour = int.Parse(parts[0]);
+                                    minutes = int.Parse(parts[0]);
                                     break;
                                 // More than two digits in a field restores the previous value and
                                 // returns at once.
@@ -122,18 +122,18 @@ namespace FastVSL.UI.ColorPicker
                                 case 1:
                                     parts[1] = "0" + parts[1];
                                     newTime += parts[1];
-                                    check_minuteS = int.Parse(parts[1]);
+                                    seconds = int.Parse(parts[1]);
                                     break;
                                 case 2:
-                                    var first = int.Parse(parts[1]);
+                                    var typedSeconds = int.Parse(parts[1]);
 
-                                    if (first >= 60)
+                                    if (typedSeconds >= 60)
                                     {
                                         parts[1] = "00";
                                     }
 
                                     newTime += parts[1];
-                                    check_minuteS = int.Parse(parts[1]);
+                                    seconds = int.Parse(parts[1]);
                                     break;
                                 default:
                                     ReturnToLastPositiveValue();
@@ -142,7 +142,7 @@ namespace FastVSL.UI.ColorPicker
 
                             // An all-zero duration such as "00:00" is rejected, so the stored
                             // value is always positive.
-                            if (check_hour == 0 && check_minuteS == 0)
+                            if (minutes == 0 && seconds == 0)
                             {
                                 ReturnToLastPositiveValue();
                                 return;
@@ -152,17 +152,17 @@ namespace FastVSL.UI.ColorPicker
                             _currentValue = newTime;
                             break;
                         case 3:
-                            int check_seconds;
+                            int hours;
                             switch (parts[0].Length)
                             {
                                 case 1:
                                     parts[0] = "0" + parts[0];
                                     newTime = newTime + parts[0] + _currentSymbol;
-                                    check_seconds = int.Parse(parts[0]);
+                                    hours = int.Parse(parts[0]);
                                     break;
                                 case 2:
                                     newTime = newTime + parts[0] + _currentSymbol;
-                                    check_seconds = int.Parse(parts[0]);
+                                    hours = int.Parse(parts[0]);
                                     break;
                                 default:
                                     ReturnToLastPositiveValue();
@@ -174,17 +174,17 @@ namespace FastVSL.UI.ColorPicker
                                 case 1:
                                     parts[1] = "0" + parts[1];
                                     newTime = newTime + parts[1] + _currentSymbol;
-                                    check_hour = int.Parse(parts[1]);
+                                    minutes = int.Parse(parts[1]);
                                     break;
                                 case 2:
-                                    var zero = int.Parse(parts[1]);
-                                    if (zero >= 60)
+                                    var typedMinutes = int.Parse(parts[1]);
+                                    if (typedMinutes >= 60)
                                     {
                                         parts[1] = "00";
                                     }
 
                                     newTime = newTime + parts[1] + _currentSymbol;
-                                    check_hour = int.Parse(parts[1]);
+                                    minutes = int.Parse(parts[1]);
                                     break;
                                 default:
                                     ReturnToLastPositiveValue();
@@ -196,25 +196,25 @@ namespace FastVSL.UI.ColorPicker
                                 case 1:
                                     parts[2] = "0" + parts[2];
                                     newTime += parts[2];
-                                    check_minuteS = int.Parse(parts[2]);
+                                    seconds = int.Parse(parts[2]);
                                     break;
                                 case 2:
-                                    var first = int.Parse(parts[2]);
+                                    var typedSeconds = int.Parse(parts[2]);
 
-                                    if (first >= 60)
+                                    if (typedSeconds >= 60)
                                     {
                                         parts[2] = "00";
                                     }
 
                                     newTime += parts[2];
-                                    check_minuteS = int.Parse(parts[2]);
+                                    seconds = int.Parse(parts[2]);
                                     break;
                                 default:
                                     ReturnToLastPositiveValue();
                                     return;
                             }
 
-                            if (check_seconds == 0 && check_hour == 0 && check_minuteS == 0)
+                            if (hours == 0 && minutes == 0 && seconds == 0)
                             {
                                 ReturnToLastPositiveValue();
                                 return;
