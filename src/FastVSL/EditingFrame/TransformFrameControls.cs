@@ -524,7 +524,7 @@ namespace FastVSL.EditingFrame
         /// <summary>
         /// E.g. a 640-wide base with originalTextureWidth 1280 gives a 16-unit minimum.
         /// </summary>
-        private float previewMinSize { get { return baseImageRect.rect.width * 32f / originalTextureWidth; } }
+        private float previewMinSize { get { return baseImageRect.rect.width * TransformFrameController.MIN_EDGE_SIZE / originalTextureWidth; } }
         private void DetermineMinSize()
         {
             float minSizeX = previewMinSize;

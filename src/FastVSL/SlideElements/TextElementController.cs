@@ -190,8 +190,8 @@ namespace FastVSL.SlideElements
             {
                 // The width is never narrower than the widest glyph or 32 units, so one character
                 // always fits on a line.
-                if (width < _maxCharacterWidth || width < 32)
-                    width = Mathf.Max(_maxCharacterWidth, 32);
+                if (width < _maxCharacterWidth || width < TransformFrameController.MIN_EDGE_SIZE)
+                    width = Mathf.Max(_maxCharacterWidth, TransformFrameController.MIN_EDGE_SIZE);
             }
 
             var settings = _textField.GetGenerationSettings(new Vector2(width, height));
@@ -201,7 +201,7 @@ namespace FastVSL.SlideElements
                             + _textField.fontSize * _MULTIPLIER_OF_PLACE_AT_END_OF_TEXT;
 
             // The height never drops below 32 units, so empty-looking text stays clickable.
-            newHeight = Mathf.Max(newHeight, 32);
+            newHeight = Mathf.Max(newHeight, TransformFrameController.MIN_EDGE_SIZE);
 
             rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
             rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, newHeight);
@@ -243,7 +243,7 @@ namespace FastVSL.SlideElements
         public void UpdateHeightForKinetic()
         {
             var rect = GetComponent<RectTransform>();
-            var newHeight = TextUtils.GetGlyphSize(_textField.font, 'A', (int)_data.FontSize, _data.Style).Height;
+            var newHeight = TextUtils.GetGlyphSize(_textField.font, 'A', _data.FontSize, _data.Style).Height;
             newHeight = newHeight * 2;
             TransformData.Height = newHeight;
             rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, newHeight);
@@ -534,10 +534,10 @@ namespace FastVSL.SlideElements
             var duration = letterAction.m_duration_progression;
 
             // When a progression is set, both Values arrays are indexed up to the longer length.
-            var frameCount = Mathf.Max(delay.Values.Length, duration.Values.Length);
-            var actionDurations = new float[frameCount];
+            var valueCount = Mathf.Max(delay.Values.Length, duration.Values.Length);
+            var actionDurations = new float[valueCount];
 
-            for (var i = 0; i < frameCount; i++)
+            for (var i = 0; i < valueCount; i++)
             {
                 var delayValue = delay.Progression != 0 ? delay.Values[i] : delay.Values[0];
                 var durationValue = duration.Progression != 0 ? duration.Values[i] : duration.Values[0];
