@@ -68,10 +68,10 @@ namespace FastVSL.UI.Layers
                     case SlideElementType.Text:
                         image.gameObject.SetActive(false);
                         label.gameObject.SetActive(true);
-                        var d = selectableObject.Data as TextElementData;
+                        var textData = selectableObject.Data as TextElementData;
                         // Labels show at most 11 characters, with newlines and tabs turned into
                         // spaces.
-                        var txt = d.Text.Length <= 11 ? d.Text : d.Text.Substring(0, 11);
+                        var txt = textData.Text.Length <= 11 ? textData.Text : textData.Text.Substring(0, 11);
                         label.text = string.Format("Text({0})", txt.Replace("\n", " ").Replace("\t", " "));
                         break;
                     case SlideElementType.Image:
@@ -79,10 +79,10 @@ namespace FastVSL.UI.Layers
                         image.gameObject.SetActive(true);
                         var elem = selectableObject as ImageElement;
                         image.texture = elem.Image;
-                        var xtrd = selectableObject.Data as ImageElementData;
+                        var imageData = selectableObject.Data as ImageElementData;
                         // Width divided by height, for example 1920 by 1080 gives about 1.78; a
                         // zero height gives infinity.
-                        fitter.aspectRatio = xtrd.TextureWidth*1.0f/xtrd.TextureHeight;
+                        fitter.aspectRatio = imageData.TextureWidth*1.0f/imageData.TextureHeight;
                         break;
                     default:
                         label.text = selectableObject.name;
