@@ -99,10 +99,10 @@ namespace FastVSL.UI.Slides
 				var textAnimation = LoadTextFromResourse(Data.TextAnimationName);
 				foreach (var item in _elementList)
 				{
-					var item2 = item as TextElementController;
-					if (item2 == null)
+					var textElement = item as TextElementController;
+					if (textElement == null)
 						continue;
-					item2.EffectJson = textAnimation;
+					textElement.EffectJson = textAnimation;
 				}
 			}
 			UpdateTextAnimationSpeed();
@@ -203,7 +203,6 @@ namespace FastVSL.UI.Slides
 			var go = Instantiate(prefab, _elementsLayer, false);
 			go.name = "Text";
 			var goController = go.GetComponent<TextElementController>();
-			var goElementData = data;
 			goController.ApplyData(transformData);
 
 			// A negative Order appends the element on top; otherwise it goes to that index, and
@@ -217,11 +216,11 @@ namespace FastVSL.UI.Slides
 				goController.transform.SetSiblingIndex(data.Order);
 			}
 
-			goElementData.Order = goController.transform.GetSiblingIndex();
+			data.Order = goController.transform.GetSiblingIndex();
 
 			// Any later change to the element marks this slide dirty and asks for a new thumbnail.
 			goController.OnHaveChages = RequestThumbnailRender;
-			goController.Data = goElementData;
+			goController.Data = data;
 
 			if (Presentation.Current.IsKineticModeEnabled)
 			{
@@ -273,7 +272,6 @@ namespace FastVSL.UI.Slides
 			var go = Instantiate(prefab, _elementsLayer, false);
 			go.name = "Image";
 			var goController = go.GetComponent<ImageElement>();
-			var goElementData = elementData;
 			goController.ApplyData(transformData);
 
 			if (elementData.Order < 0)
@@ -285,17 +283,17 @@ namespace FastVSL.UI.Slides
 				goController.transform.SetSiblingIndex(elementData.Order);
 			}
 
-			goElementData.Order = goController.transform.GetSiblingIndex();
+			elementData.Order = goController.transform.GetSiblingIndex();
 
 			goController.OnHaveChages = RequestThumbnailRender;
-			goController.Data = goElementData;
+			goController.Data = elementData;
 
 			// Removal also drops the element from the manager's list of all elements, then from
 			// this slide.
 			goController.OnRemove = delegate 
 			{
 				SlidesManager.Instance.RemoveElementFromListOfAllElements(goController);
-				RemoveElement(goElementData.UniqueIdentifier);
+				RemoveElement(elementData.UniqueIdentifier);
 
 				UpdateElementsOrder();
 				LayersControler.Instance.UpdateElementOrderAccordition();
@@ -374,8 +372,8 @@ namespace FastVSL.UI.Slides
 					var kineticTemplate = (KineticDesignTemplate)template;
 					// Kinetic slides cycle through the template's slides by order. Order 5 with 3
 					// template slides picks index 2.
-					var kineticTemplateId = Data.Order % kineticTemplate.Slides.Count;
-					var currentSlide = kineticTemplate.Slides[kineticTemplateId];
+					var templateSlideIndex = Data.Order % kineticTemplate.Slides.Count;
+					var currentSlide = kineticTemplate.Slides[templateSlideIndex];
 					_background.texture = null;
 					_gradient.enabled = false;
 					_gradient.Offset = -1;
