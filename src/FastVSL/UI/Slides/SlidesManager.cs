@@ -709,21 +709,21 @@ namespace FastVSL.UI.Slides {
                     return;
                 }
 
-                int i2 = 0;
-                for (; i2 < _installedData.Length; ++i2) {
-                    if (_installedData[i2] == data) {
+                int installIndex = 0;
+                for (; installIndex < _installedData.Length; ++installIndex) {
+                    if (_installedData[installIndex] == data) {
                         break;
                     }
                 }
 
-                ArrayExtension.Slice(ref _installedData, i2);
+                ArrayExtension.Slice(ref _installedData, installIndex);
                 // Start times are rebuilt from the removed slot onward to close the gap it leaves.
-                for (; i2 < _installedData.Length; ++i2) {
-                    if (i2 == 0) {
-                        _installedData[i2].StartTime = 0.0f;
+                for (; installIndex < _installedData.Length; ++installIndex) {
+                    if (installIndex == 0) {
+                        _installedData[installIndex].StartTime = 0.0f;
                     }
                     else {
-                        _installedData[i2].StartTime = _installedData[i2 - 1].EndTime;
+                        _installedData[installIndex].StartTime = _installedData[installIndex - 1].EndTime;
                     }
                 }
 
@@ -1152,16 +1152,16 @@ namespace FastVSL.UI.Slides {
                 if (kinetic != null) {
                     // Template slides repeat when there are more slides than templates. Order 5
                     // with 3 template slides uses template slide 2.
-                    int slideId = slide.Data.Order % kinetic.Slides.Count;
-                    FastVSL.DesignTemplates.Slide item = kinetic.Slides[slideId];
-                    IEnumerable<SlideElement> elements = item.Elements;
+                    int templateSlideIndex = slide.Data.Order % kinetic.Slides.Count;
+                    FastVSL.DesignTemplates.Slide templateSlide = kinetic.Slides[templateSlideIndex];
+                    IEnumerable<SlideElement> elements = templateSlide.Elements;
                     // Non-text elements come first. Text elements follow from the highest y to the
                     // lowest, so the pattern texts below fill the text fields from the top of the
                     // slide down.
                     IOrderedEnumerable<SlideElement> textOrdered = elements
-                            .Where(item1 => item1.Type == SlideElementType.Text)
-                            .OrderByDescending(item1 => ((TextSlideElement)item1).Position.y);
-                    IEnumerable<SlideElement> orderedList = elements.Where(item1 => item1.Type != SlideElementType.Text).Concat(textOrdered);
+                            .Where(element => element.Type == SlideElementType.Text)
+                            .OrderByDescending(element => ((TextSlideElement)element).Position.y);
+                    IEnumerable<SlideElement> orderedList = elements.Where(element => element.Type != SlideElementType.Text).Concat(textOrdered);
                     foreach (SlideElement elementTemplate in orderedList) {
                         Setup(slide.Controller, elementTemplate);
                     }
@@ -1713,10 +1713,10 @@ namespace FastVSL.UI.Slides {
             // Anchors are set so the element's box sits centred on the slide. For a 1280×720 slide
             // and a 640×360 element, the min anchor is (0.25, 0.25) and the max anchor is (0.75,
             // 0.75). When the element is larger than the slide, the values go below 0 and above 1.
-            float minAnchorValue = (canvasWidth - transformData.Width) * 0.5f / canvasWidth;
-            float minAnchorValue2 = (canvasHeight - transformData.Height) * 0.5f / canvasHeight;
-            transformData.MinAnchor = new Vector2(minAnchorValue, minAnchorValue2);
-            transformData.MaxAnchor = new Vector2(1f - minAnchorValue, 1f - minAnchorValue2);
+            float minAnchorX = (canvasWidth - transformData.Width) * 0.5f / canvasWidth;
+            float minAnchorY = (canvasHeight - transformData.Height) * 0.5f / canvasHeight;
+            transformData.MinAnchor = new Vector2(minAnchorX, minAnchorY);
+            transformData.MaxAnchor = new Vector2(1f - minAnchorX, 1f - minAnchorY);
             return transformData;
         }
 
@@ -1744,8 +1744,8 @@ namespace FastVSL.UI.Slides {
                 revertAction = () => {
                     SelectedObject = null;
                     SlideController v = Collection.GetSlideController(slideId);
-                    WatermarkElement icon1 = v.UpdateWatermark(revertData, transformDataCopy);
-                    AllElements.Add(icon1);
+                    WatermarkElement icon = v.UpdateWatermark(revertData, transformDataCopy);
+                    AllElements.Add(icon);
                     v.RequestThumbnailRender();
                 };
             }
