@@ -132,8 +132,7 @@ namespace FastVSL.UI.MediaLibrary
                 item = CreateCell(string.Empty);
                 item.ElementId = oid;
                 // Overrides the delete action set in CreateCell with one bound to this same item.
-                UnityAction action = () => DeleteImage(item);
-                item.OnDeleteEvent = action;
+                item.OnDeleteEvent = () => DeleteImage(item);
                 item.ActivityIndicatorActive = true;
             }
 
@@ -222,8 +221,7 @@ namespace FastVSL.UI.MediaLibrary
         protected override MediaLibraryElement CreateCell(string texturePath)
         {
             var element = base.CreateCell(texturePath);
-            UnityAction action = () => DeleteImage(element);
-            element.OnDeleteEvent = action;
+            element.OnDeleteEvent = () => DeleteImage(element);
             return element;
         }
 

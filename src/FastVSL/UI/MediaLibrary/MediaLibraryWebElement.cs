@@ -37,8 +37,8 @@ namespace FastVSL.UI.MediaLibrary
         {
             // ElementId is copied so the callbacks use the id that was current when the import
             // began.
-            var element = ElementId;
-            if (element == null || PixabayData == null)
+            var elementId = ElementId;
+            if (elementId == null || PixabayData == null)
             {
                 callback(false, 0, 0, null);
                 return;
@@ -47,9 +47,9 @@ namespace FastVSL.UI.MediaLibrary
             var container = Presentation.Current.Container;
             // A texture already in the current presentation is reused with the reported full image
             // size, not the loaded texture size.
-            if (container.Contains<Texture2D>(element, false))
+            if (container.Contains<Texture2D>(elementId, false))
             {
-                callback(true, PixabayData.ImageWidth, PixabayData.ImageHeight, element);
+                callback(true, PixabayData.ImageWidth, PixabayData.ImageHeight, elementId);
                 return;
             }
 
@@ -63,9 +63,9 @@ namespace FastVSL.UI.MediaLibrary
                         {
                             // The full texture goes to both the presentation and the shared
                             // web-image cache under the same id.
-                            container.Put(texture, element);
-                            Configuration.PixabayStorage.Put(texture, element);
-                            TaskUtil.RunSafeInMainThread(() => callback(true, texture.width, texture.height, element));
+                            container.Put(texture, elementId);
+                            Configuration.PixabayStorage.Put(texture, elementId);
+                            TaskUtil.RunSafeInMainThread(() => callback(true, texture.width, texture.height, elementId));
                         }
                         catch (Exception ex)
                         {
