@@ -74,7 +74,7 @@ namespace FastVSL.UI.CreateProject
             _projectNameInputField.text = _projectNameInputField.text.Trim();
             // Passes an identifier string rather than a bool, naming the text source for the
             // project.
-            var text = _createFromStratchToggle.isOn ? "TextTypeScratch" : "TextTypePaste";
+            var textType = _createFromStratchToggle.isOn ? "TextTypeScratch" : "TextTypePaste";
 
             if (string.IsNullOrEmpty(_projectNameInputField.text))
             {
@@ -82,7 +82,7 @@ namespace FastVSL.UI.CreateProject
             }
             else
             {
-                Delegate.CreateProject(_projectNameInputField.text, _kineticStyleToggle.isOn, text);
+                Delegate.CreateProject(_projectNameInputField.text, _kineticStyleToggle.isOn, textType);
             }
         }
 

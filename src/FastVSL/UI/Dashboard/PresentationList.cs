@@ -275,8 +275,8 @@ namespace FastVSL.UI.Dashboard
                 foreach (var item in _listItems)
                 {
                     var visible = false;
-                    var notNull = item.CurrentPresentationBrief != null;
-                    if (notNull)
+                    var hasBrief = item.CurrentPresentationBrief != null;
+                    if (hasBrief)
                     {
                         visible = item.CurrentPresentationBrief.Name.ToUpper().Contains(request);
                         visible |= item.CurrentPresentationBrief.TagString.ToUpper().Contains(request);
