@@ -20,9 +20,9 @@ namespace FastVSL.UI
         {
             // Item text carries the " (UnityEngine.Font)" suffix from Object.ToString. Stripping
             // it leaves the font name used for lookup.
-            var font = itemText.text.Replace(" (UnityEngine.Font)", string.Empty);
-            previewText.text = font;
-            previewText.font = FontManager.Singleton.GetFont(font);
+            var fontName = itemText.text.Replace(" (UnityEngine.Font)", string.Empty);
+            previewText.text = fontName;
+            previewText.font = FontManager.Singleton.GetFont(fontName);
             fontPreview.SetActive(true);
             // The preview is placed at the item row, the parent of the text.
             fontPreview.transform.position = itemText.transform.parent.position;

@@ -90,10 +90,10 @@ namespace FastVSL.UI.DesignSettings
 			if (positionToSort != null)
 			{
 				TransformExtend.Sort(positionToSort,
-					(transform1, transform2) =>
+					(first, second) =>
 					{
-						return transform1.GetSiblingIndex() == 0 ? -1 :
-							string.CompareOrdinal(transform1.name, transform2.name);
+						return first.GetSiblingIndex() == 0 ? -1 :
+							string.CompareOrdinal(first.name, second.name);
 					});
 			}
 		}
@@ -115,9 +115,9 @@ namespace FastVSL.UI.DesignSettings
 
 		protected virtual void RemoveCell(BaseDesignCell cell)
 		{
-			var gameObject = cell.gameObject;
+			var cellObject = cell.gameObject;
 			_cellList.Remove(cell);
-			Destroy(gameObject);
+			Destroy(cellObject);
 		}
 
 		/// <summary>

@@ -34,8 +34,8 @@ namespace FastVSL.UI.DesignSettings {
     void AddKineticTemplates() {
       var mainContainer = Configuration.MainStorage;
 
-      var galleryBases = mainContainer.Query<TemplateBrief>();
-      foreach( var key in galleryBases ) {
+      var templateKeys = mainContainer.Query<TemplateBrief>();
+      foreach( var key in templateKeys ) {
         Add( Configuration.MainStorage.Get<TemplateBrief>( key ), key );
       }
     }

@@ -76,13 +76,11 @@ namespace FastVSL.UI.DesignSettings {
         normolizedHeight = _backgroundImage.rectTransform.rect.height / _parentRect.rect.height,
       };
 
-      var imageDesignTemplate = new ImageDesignTemplate {
+      return new ImageDesignTemplate {
         ImageId = _imageId,
         Name = _backgroundImage.name,
         Size = imageTransform
       };
-
-      return imageDesignTemplate;
     }
 
     [UsedImplicitly]

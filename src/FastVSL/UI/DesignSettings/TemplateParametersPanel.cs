@@ -122,9 +122,9 @@ namespace FastVSL.UI.DesignSettings
             // Fills only an empty dropdown, so running again never duplicates font entries.
             if (_dropdownFontFamily != null && _dropdownFontFamily.options.Count == 0)
             {
-                foreach (var names in FontManager.Singleton.ListOfFonts)
+                foreach (var font in FontManager.Singleton.ListOfFonts)
                 {
-                    _dropdownFontFamily.options.Add(new UnityEngine.UI.Dropdown.OptionData(names.name));
+                    _dropdownFontFamily.options.Add(new UnityEngine.UI.Dropdown.OptionData(font.name));
                 }
                 _dropdownFontFamily.RefreshShownValue();          
             }
