@@ -221,12 +221,12 @@ namespace FastVSL.UI.Common.LoopScrollView
                     // Saves the current last visible index. If the refresh moves it forward while
                     // the first visible index is above 0, the view is jumped back one cell so the
                     // content does not appear to shift.
-                    var lastTypeStart = _scrollRect.ItemTypeEnd;
+                    var previousItemTypeEnd = _scrollRect.ItemTypeEnd;
 
                     RefreshCells();
 
                     if (_scrollRect.transform.childCount > 0
-                        && lastTypeStart < _scrollRect.ItemTypeEnd
+                        && previousItemTypeEnd < _scrollRect.ItemTypeEnd
                         && _scrollRect.ItemTypeStart > 0)
                     {
                         var rectTransformOfFirstChild = _scrollRect.transform.GetChild(0).GetComponent<RectTransform>();
