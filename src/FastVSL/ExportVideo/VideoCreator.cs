@@ -169,14 +169,13 @@ namespace FastVSL.ExportVideo
 				Description = _publishSettings.IsMetaEnabled ? _publishSettings.MetaDescription : null,
 				Comment = _publishSettings.IsMetaEnabled ? _publishSettings.MetaKeywords : null
 			};
-			IVideoSettingsModel videoSettings1 = videoSettings;
-			videoSettings1.SetVideoQuality(_publishSettings.VideoQuality);
+			videoSettings.SetVideoQuality(_publishSettings.VideoQuality);
 
 			IVideoExporter videoExporter = new ExporterToMP4();
 			// Old listeners are dropped so cancel reaches only this exporter.
 			_additionalCancelEvent.RemoveAllListeners();
 			_additionalCancelEvent.AddListener(videoExporter.RequestStopExport);
-			yield return videoExporter.ExportVideo(videoSettings1, _onSuccessAction, _onFailAction);
+			yield return videoExporter.ExportVideo(videoSettings, _onSuccessAction, _onFailAction);
 
 			ClearFinalAudio();
 			ClearFarmes();
