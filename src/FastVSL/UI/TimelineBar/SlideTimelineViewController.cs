@@ -153,8 +153,8 @@ namespace FastVSL.UI.TimelineBar
             }
 
             // If there are not any reusable cell instantiate new one
-            var sgo = Instantiate(_slideItemTemplate);
-            var barViewCell = sgo.GetComponent<SlideBarViewCell>();
+            var cellObject = Instantiate(_slideItemTemplate);
+            var barViewCell = cellObject.GetComponent<SlideBarViewCell>();
             barViewCell.Listener = this;
 
             return barViewCell;

@@ -58,8 +58,7 @@ namespace FastVSL.UI.TimelineBar
 
         public GameObject CreateListViewCell()
         {
-            var go = Instantiate(_timeLabelPrefab);
-            return go;
+            return Instantiate(_timeLabelPrefab);
         }
 
         /// <summary>

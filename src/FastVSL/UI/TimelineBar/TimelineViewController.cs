@@ -60,9 +60,9 @@ namespace FastVSL.UI.TimelineBar
             // current scale.
             if (index == 0)
             {
-                var slideBarViewCell = StaticViewCell.GetComponent<SlideTimelineViewController>();
-                slideBarViewCell.gameObject.SetActive(true);
-                slideBarViewCell.SetScale(_scale);
+                var slideTimeline = StaticViewCell.GetComponent<SlideTimelineViewController>();
+                slideTimeline.gameObject.SetActive(true);
+                slideTimeline.SetScale(_scale);
             }
             else
             {
