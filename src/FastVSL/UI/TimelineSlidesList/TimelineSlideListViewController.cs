@@ -124,8 +124,8 @@ namespace FastVSL.UI.TimelineSlidesList
             var cell = loopScroll.DequeueReusableCell() as TimelineSlidesListViewCell;
             if (cell != null) return cell;
 
-            var prefab = Instantiate(_cellPrefabSource);
-            cell = prefab.GetComponent<TimelineSlidesListViewCell>();
+            var cellObject = Instantiate(_cellPrefabSource);
+            cell = cellObject.GetComponent<TimelineSlidesListViewCell>();
             if (cell == null)
                 throw new InvalidOperationException("The prefab of TimelineSlidesListViewCell is broken.");
             cell.Init(DefaultThumbnails);

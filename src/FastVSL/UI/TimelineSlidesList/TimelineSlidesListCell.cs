@@ -73,10 +73,10 @@ namespace FastVSL.UI.TimelineSlidesList
             SlideOrder = slideController.Data.Order;
             SlideId = slideController.Data.Id;
             var slidesManager = SlidesManager.Instance;
-            var unpinned = slidesManager.CanUnpin(SlideId);
-            var pinned = slidesManager.CanPin(SlideId);
+            var canUnpin = slidesManager.CanUnpin(SlideId);
+            var canPin = slidesManager.CanPin(SlideId);
             // The pin toggle is shown only when the slide can be both pinned and unpinned.
-            _selectToggle.gameObject.SetActive(unpinned && pinned);
+            _selectToggle.gameObject.SetActive(canUnpin && canPin);
             // The start time editor stays hidden for the first slide (order 0) even when it is on
             // the timeline.
             _slideTime.SetActive(slideController.Data.IsOnTimeline && SlideOrder > 0);
@@ -88,8 +88,8 @@ namespace FastVSL.UI.TimelineSlidesList
             }
             // A slide neither on the timeline nor pinnable is disabled and dimmed by the blend
             // image.
-            interactable = slideController.Data.IsOnTimeline ||  pinned;
-            _blendImage.SetActive(!(slideController.Data.IsOnTimeline || pinned));
+            interactable = slideController.Data.IsOnTimeline ||  canPin;
+            _blendImage.SetActive(!(slideController.Data.IsOnTimeline || canPin));
             _slideTimeInputController.CurrentTime = slideController.Data.StartTime;
             _preview.texture = slideController.Thumbnail;
             //back events

@@ -63,7 +63,7 @@ namespace FastVSL.UI.TimelineSlidesList
 
         public void SlideTimeValueChanged(SlideController slide)
         {
-            var item = _cellList.FirstOrDefault(item1 => item1.SlideId == slide.Data.Id);
+            var item = _cellList.FirstOrDefault(cell => cell.SlideId == slide.Data.Id);
             if (item != null)
             {
                 item.DidUpdateSlide(slide);
@@ -187,8 +187,8 @@ namespace FastVSL.UI.TimelineSlidesList
 
         private void ShowPopup(Transform fromObject)
         {
-            var popupComponent = Instantiate(_popup, _scroll.transform);
-            popupComponent.transform.position = fromObject.position;
+            var popup = Instantiate(_popup, _scroll.transform);
+            popup.transform.position = fromObject.position;
         }
 
         /// <summary>
