@@ -338,8 +338,7 @@ namespace FastVSL.UI.TimelineBar
 		/// </summary>
 		private GraphStatus InitGraphStatus (int samplesCount, int channelCount, int width, int height)
 		{
-			GraphStatus result;
-			result = new GraphStatus {
+			var result = new GraphStatus {
 				Width = width,
 				Height = height,
 				SamplesRemaind = samplesCount,

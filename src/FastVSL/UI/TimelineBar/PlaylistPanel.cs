@@ -197,8 +197,8 @@ namespace FastVSL.UI.TimelineBar
 
 		private void UpdateScale ()
 		{
-			foreach (var value in audioBarList)
-				value.SetScale (scale);
+			foreach (var item in audioBarList)
+				item.SetScale (scale);
 			handler.SetScale (scale);
 			NormalizePivotOfSlidesContent ();
 		}

@@ -54,7 +54,7 @@ namespace FastVSL.UI.TimelineBar
         public class PositionOutOfRange : Exception
         {
             public PositionOutOfRange(float position, int order) :
-                base(string.Format("Position is our of range. Current position {0}", (object) position))
+                base(string.Format("Position is our of range. Current position {0}", position))
             {
                 try
                 {
@@ -246,16 +246,16 @@ namespace FastVSL.UI.TimelineBar
             var relPosition = _playListPanel.Handler.RelativePosition;
             var position = relPosition * _playListPanel.WholeTime;
 
-            var tmp = SlidesManager.Instance.SlideList.OrderBy(item => item.Data.StartTime).ToArray();
+            var slidesByStartTime = SlidesManager.Instance.SlideList.OrderBy(item => item.Data.StartTime).ToArray();
 
-            var firstSlide = tmp.FirstOrDefault(item => item.Data.StartTime > position && item.Data.IsOnTimeline);
+            var firstSlide = slidesByStartTime.FirstOrDefault(item => item.Data.StartTime > position && item.Data.IsOnTimeline);
 
             if (firstSlide != null && order > firstSlide.Data.Order)
             {
                 throw new PositionOutOfRange(position, order);
             }
 
-            var oldSlide = tmp.Last(item => item.Data.StartTime < position && item.Data.IsOnTimeline);
+            var oldSlide = slidesByStartTime.Last(item => item.Data.StartTime < position && item.Data.IsOnTimeline);
 
             if (order < oldSlide.Data.Order)
             {
@@ -415,9 +415,9 @@ namespace FastVSL.UI.TimelineBar
 			}
 			else
 			{
-				var arr = _slideCellList.OrderBy(item => item.Sibling).Where(item => item.SlideController.Data.IsOnTimeline).ToList();
+				var onTimelineCells = _slideCellList.OrderBy(item => item.Sibling).Where(item => item.SlideController.Data.IsOnTimeline).ToList();
 				// Only cells up to the count of on-timeline cells are tried to the right.
-				for (var i = 1; i < arr.Count() - currentIndex; i++)
+				for (var i = 1; i < onTimelineCells.Count() - currentIndex; i++)
 				{
 					var slideBarCellRef = _slideCellList.SingleOrDefault(s => s.Sibling == currentIndex + i);
 					if (slideBarCellRef != null)
@@ -470,9 +470,7 @@ namespace FastVSL.UI.TimelineBar
 
         private float GetBarWidth()
         {
-            var vp = _viewportParent.GetComponent<RectTransform>();
-
-            return vp.rect.width;
+            return _viewportParent.GetComponent<RectTransform>().rect.width;
         }
 
         private void SetRelativeSize(float percentage, int slideIndex)
@@ -529,10 +527,10 @@ namespace FastVSL.UI.TimelineBar
         {
             var barWidth = GetBarWidth();
 
-            var tmp = Instantiate(_slideItemTemplate, transform);
+            var cellObject = Instantiate(_slideItemTemplate, transform);
 
-            tmp.transform.localScale = Vector3.one;
-            tmp.transform.localPosition = new Vector3(0, 0, 0);
+            cellObject.transform.localScale = Vector3.one;
+            cellObject.transform.localPosition = new Vector3(0, 0, 0);
 
             var sortedVisibleSlideList =
                SlidesManager.Instance.SlideList.OrderBy(item => item.Data.StartTime).Where(item => item.Data.IsOnTimeline).ToList();
@@ -541,9 +539,9 @@ namespace FastVSL.UI.TimelineBar
             // that is off the timeline is not found and gets -1.
             var siblingIndex = sortedVisibleSlideList.FindIndex(item => item.Data.Order == controller.Data.Order);
 
-            tmp.transform.SetSiblingIndex(siblingIndex);
+            cellObject.transform.SetSiblingIndex(siblingIndex);
 
-            var slideBarCell = tmp.GetComponent<SlideBarCell>();
+            var slideBarCell = cellObject.GetComponent<SlideBarCell>();
 			slideBarCell.Init(siblingIndex, controller, this);
 			slideBarCell.SetClickAction(CellWasClicked);
 			slideBarCell.SetSize(barWidth);
@@ -580,8 +578,7 @@ namespace FastVSL.UI.TimelineBar
         /// </summary>
         public float GetSecondSize()
         {
-			var result =  GetBarWidth() / Presentation.Current.PresentationLength;
-            return result;
+            return GetBarWidth() / Presentation.Current.PresentationLength;
         }
 
         internal void CreateUndoRedo()
@@ -630,9 +627,9 @@ namespace FastVSL.UI.TimelineBar
 			}
 
 			// The next slide is found by order alone, whether or not it is on the timeline.
-			var new_Order = currentSlide.Data.Order + 1;
+			var nextOrder = currentSlide.Data.Order + 1;
 
-			var nextSlide = FastVSL.UI.Slides.SlidesManager.Instance.SlideList.FirstOrDefault(item => item.Data.Order == new_Order);
+			var nextSlide = FastVSL.UI.Slides.SlidesManager.Instance.SlideList.FirstOrDefault(item => item.Data.Order == nextOrder);
 
 			if (nextSlide == null)
 				return;
