@@ -66,11 +66,11 @@ namespace FastVSL.Audio
 
                 // Silence of the offset length is joined in front of each clip; for example, an
                 // offset of 2.5 makes the clip start at 2.5 s in its temporary file.
-                var optNoise =
+                var prependSilenceArguments =
                     String.Format(new CultureInfo("en-US"),
                         "-i \"{0}\" -i \"{1}\" -filter_complex \"aevalsrc=0:d={2} [s1];[s1][1:a]concat=n=2:v=0:a=1[aout]\" -map [aout] \"{3}\"",
                         EscapeQuotes(blankFilePath), EscapeQuotes(inputFile), keyValuePair.Value, EscapeQuotes(resultFile));
-                StartProcess(optNoise);
+                StartProcess(prependSilenceArguments);
 
 
 				newFilePathList.Add(resultFile);
